@@ -1,0 +1,6 @@
+namespace Velnonex.Chart {
+    public enum ChartDrawingMode {
+        Display,
+        Printer
+    }
+}

@@ -1,0 +1,9 @@
+namespace Velnonex.Chart {
+    /// <summary>
+    /// インジケータの各線群の描画スタイルです
+    /// </summary>
+    public enum IndicatorElementGraphStyle {
+        Normal,
+        Bar
+    }
+}

@@ -1,0 +1,12 @@
+namespace Velnonex.Data {
+    /// <summary>
+    /// カレンダーの切替子です。国内市場のカレンダーと、世界のFX用のカレンダーを切り替えます。
+    /// </summary>
+    public enum MarketCalendar {
+        /// <summary>
+        /// Japan is zero, so an unset field selects the domestic calendar.
+        /// </summary>
+        Japan,
+        WorldFX
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using Velnonex.Stock;
+
+namespace Velnonex.Ordering {
+  /// <summary>
+  /// Carries only a message, with no inner exception.
+  /// </summary>
+  public class IllegalOrderException : Exception {
+    public IllegalOrderException(string msg)
+      : base(msg) {
+    }
+  }
+}
