@@ -28,8 +28,8 @@ namespace Velnonex
             PoderosaPluginEnv.WINDOW_CAPTION_KEY = "Tactico";
 
             // バージョン情報の初期化
-            var eidtion = VelnonexEditions.Tactico;
-            VelnonexVersionInfo.Init(eidtion, VelnonexVersionCategory.Stable);
+            var eidtion = VelnonexEditions.WelvoTroPersonal;
+            VelnonexVersionInfo.Init(eidtion, VelnonexVersionCategory.Regular);
 
             try
             {
@@ -38,7 +38,7 @@ namespace Velnonex
                 Array.Copy(args, eargs, args.Length);
                 eargs[eargs.Length - 2] = "-p";
                 eargs[eargs.Length - 1] = String.Concat(
-                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
                     @"\",
                     VelnonexVersionInfo.USER_DATA_PATH);
 
