@@ -13,8 +13,8 @@ namespace Velnonex {
             string location = typeof(VelnonexRoot).Assembly.Location;
             // The trailing backslash is kept so file names can be appended directly. For example,
             // C:\App\Velnonex.dll becomes C:\App\.
-            _homeDir = location.Substring(0, location.LastIndexOf('\\') + 1);
-            _dataHomeDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\" + VelnonexVersionInfo.USER_DATA_PATH;
+            _homeDir = location.Substring(0, location.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
+            _dataHomeDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + System.IO.Path.DirectorySeparatorChar + VelnonexVersionInfo.USER_DATA_PATH.Replace('\\', System.IO.Path.DirectorySeparatorChar);
             // The folder is created here so that later reads and writes of options.conf have a
             // place to go.
             if (!System.IO.Directory.Exists(_dataHomeDir)) {
@@ -22,7 +22,7 @@ namespace Velnonex {
             }
             // The separator is added only after the existence check, which runs on the path
             // without it.
-            _dataHomeDir = _dataHomeDir + "\\";
+            _dataHomeDir = _dataHomeDir + System.IO.Path.DirectorySeparatorChar;
 
             // The extension folder sits under the application folder, not under the user data
             // folder.

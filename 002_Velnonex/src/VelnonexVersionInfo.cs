@@ -26,6 +26,8 @@ namespace Velnonex {
         CytaDex,
         CytaDex_Saison,
         XDSSDemo,
+        HatchukunTX,
+        CytaDex_Solromex = CytaDex_Saison,
     }
 
     /// <summary>
@@ -130,6 +132,15 @@ namespace Velnonex {
             get {
                 return EDITION == VelnonexEditions.CytaDex || EDITION == VelnonexEditions.CytaDex_Saison;
             }        
+        }
+
+        /// <summary>
+        /// The FX group whose first start opens the USDJPY chart; the same editions as IsCytaDexGroup.
+        /// </summary>
+        public static bool IsCentralRennemexGroup {
+            get {
+                return IsCytaDexGroup;
+            }
         }
     }
 

@@ -60,7 +60,7 @@ namespace Velnonex.Personal
                 get
                 {
                     return new IToolBarElement[] {
-                        new DialogToolBarElement("日足データ更新",  ScreeningPluginAccessor.GetToolbarBitmap(5), _downloadDailyDataCommand)
+                        new Velnonex.Forms.DialogToolBarElement("日足データ更新",  ScreeningPluginAccessor.GetToolbarBitmap(5), _downloadDailyDataCommand)
                         };
                 }
             }
@@ -71,40 +71,6 @@ namespace Velnonex.Personal
             {
                 return PUtil.DefaultGetAdapter(this, adapter);
             }
-        }
-
-        internal class DialogToolBarElement : IToolBarCommandButton
-        {
-            private string _text;
-            private Image _icon;
-            private IPoderosaCommand _command;
-
-            public DialogToolBarElement(string text, Image icon, IPoderosaCommand command)
-            {
-                _text = text;
-                _icon = icon;
-                _command = command;
-            }
-
-            public string Text { get { return _text; } }
-
-            public System.Drawing.ContentAlignment ImageAlign
-            {
-                get
-                {
-                    return System.Drawing.ContentAlignment.MiddleLeft;
-                }
-            }
-
-            public Image Icon { get { return _icon; } }
-            public bool IsEnabled(ICommandTarget target) { return _command.CanExecute(target); }
-            public string ToolTipText { get { return _text; } }
-
-            public IAdaptable GetAdapter(Type adapter)
-            {
-                return PUtil.DefaultGetAdapter(this, adapter);
-            }
-            public IPoderosaCommand Command { get { return _command; } }
         }
     }
 }

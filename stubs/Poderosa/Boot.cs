@@ -5,7 +5,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Poderosa.Commands;
+using Poderosa.Forms;
 using Poderosa.Plugins;
+using Poderosa.Preferences;
+using Poderosa.Sessions;
+using Poderosa.Usability;
+using Poderosa.View;
 
 namespace Poderosa.Boot {
     public static class PoderosaStartup {
@@ -24,22 +30,43 @@ namespace Poderosa.Boot {
         }
     }
 
-    internal class PoderosaApplication : IPoderosaApplication, IPoderosaWorld {
+    internal class PoderosaApplication : IPoderosaApplication, IPoderosaWorld, ICoreServices {
+        public const string CLOSE_ALL_COMMAND_ID = "org.poderosa.core.window.closeall";
         private readonly string _profileHomeDirectory;
         private readonly PluginManager _pluginManager;
         private readonly AdapterManager _adapterManager = new AdapterManager();
+        private readonly CommandManager _commandManager = new CommandManager();
+        private readonly WindowManager _windowManager = new WindowManager();
+        private readonly SessionManager _sessionManager;
+        private readonly PreferenceService _preferences;
         private bool _exiting;
-        private Form _mainForm;
+        private bool _firstWindowLoaded;
+        private bool _shutdownDone;
 
         public PoderosaApplication(string profileHomeDirectory) {
             _profileHomeDirectory = profileHomeDirectory;
+            _sessionManager = new SessionManager(_windowManager);
+            _preferences = new PreferenceService(profileHomeDirectory);
             _pluginManager = new PluginManager(this);
+            ((ExtensionPoint)_pluginManager.FindExtensionPoint(Poderosa.Boot.PluginManager.PREFERENCE_ID)).Registered = delegate(object supplier) {
+                try {
+                    _preferences.AddSupplier(supplier);
+                }
+                catch (Exception ex) {
+                    RuntimeUtil.ReportException(ex);
+                }
+            };
+            _commandManager.Register(new GeneralCommandImpl(CLOSE_ALL_COMMAND_ID, "すべてのウィンドウを閉じる", _commandManager.CommandCategories.File,
+                delegate(ICommandTarget target) { ExitApplication(); return CommandResult.Succeeded; }));
         }
 
         public string ProfileHomeDirectory {
             get { return _profileHomeDirectory; }
         }
         public IPluginManager PluginManager {
+            get { return _pluginManager; }
+        }
+        internal PluginManager PluginManagerImpl {
             get { return _pluginManager; }
         }
         public IAdapterManager AdapterManager {
@@ -49,6 +76,29 @@ namespace Poderosa.Boot {
             get { return _exiting; }
         }
 
+        // ---- ICoreServices ----
+        public ICommandManager CommandManager {
+            get { return _commandManager; }
+        }
+        public ISessionManager SessionManager {
+            get { return _sessionManager; }
+        }
+        internal SessionManager SessionManagerImpl {
+            get { return _sessionManager; }
+        }
+        public IWindowManager WindowManager {
+            get { return _windowManager; }
+        }
+        internal WindowManager WindowManagerImpl {
+            get { return _windowManager; }
+        }
+        public IPreferences Preferences {
+            get { return _preferences; }
+        }
+        public IExtensionPoint PreferenceExtensionPoint {
+            get { return _pluginManager.FindExtensionPoint(Poderosa.Boot.PluginManager.PREFERENCE_ID); }
+        }
+
         public IAdaptable GetAdapter(Type adapter) {
             return _adapterManager.GetAdapter(this, adapter);
         }
@@ -56,25 +106,141 @@ namespace Poderosa.Boot {
         public void Start() {
             _pluginManager.InitializePlugins();
             foreach (IRootExtension root in _pluginManager.FindExtensionPoint(Poderosa.Boot.PluginManager.ROOT_EXTENSION_ID).GetExtensions())
-                root.InitializeExtension();
+                Call(delegate { root.InitializeExtension(); });
+            RegisterHostMenus();
+            _commandManager.ResetToDefault();
 
-            _mainForm = new Form();
-            _mainForm.Text = PoderosaPluginEnv.WINDOW_CAPTION_KEY;
-            _mainForm.FormClosed += delegate { _exiting = true; };
-            Application.Run(_mainForm);
+            MainWindowForm w = new MainWindowForm(this);
+            _windowManager.Windows.Add(w);
+            _windowManager.SetActive(w);
+            w.Load += delegate { OnWindowLoaded(w); };
+            w.Shown += delegate { OnWindowShown(w); };
+            w.FormClosing += delegate(object sender, FormClosingEventArgs e) { OnWindowClosing(w, e); };
+            w.FormClosed += delegate { _windowManager.Windows.Remove(w); };
+            Application.Run(w);
+
             _exiting = true;
+            _sessionManager.TerminateAll();
             _pluginManager.TerminatePlugins();
+            _preferences.Flush();
         }
 
         public void ExitApplication() {
+            foreach (MainWindowForm w in _windowManager.Windows.ToArray())
+                w.Close();
+        }
+
+        private IMainWindowEventHandler[] Handlers {
+            get { return (IMainWindowEventHandler[])_pluginManager.FindExtensionPoint(Poderosa.Boot.PluginManager.MAIN_WINDOW_EVENT_ID).GetExtensions(); }
+        }
+
+        private void OnWindowLoaded(MainWindowForm w) {
+            bool first = !_firstWindowLoaded;
+            _firstWindowLoaded = true;
+            foreach (IMainWindowEventHandler h in Handlers) {
+                if (first)
+                    Call(delegate { h.OnFirstMainWindowLoaded(w); });
+                Call(delegate { h.OnMainWindowLoaded(w); });
+            }
+        }
+
+        private void OnWindowShown(MainWindowForm w) {
+            w.RebuildMenus();
+            w.RefreshToolBar();
+            foreach (IMainWindowEventHandler h in Handlers)
+                Call(delegate { h.OnAllWindowsLoaded(); });
+            w.RebuildMenus();       // groups registered while loading
+            w.RefreshToolBar();
+        }
+
+        // closing the last window shuts the application down, unless a handler cancels it
+        private void OnWindowClosing(MainWindowForm w, FormClosingEventArgs e) {
+            if (_shutdownDone || _windowManager.Windows.Count > 1)
+                return;
+            foreach (IMainWindowEventHandler h in Handlers) {
+                bool cancel = false;
+                Call(delegate { cancel = h.AskCancelClosingLastWindow(w); });
+                if (cancel) {
+                    e.Cancel = true;
+                    return;
+                }
+            }
             _exiting = true;
-            if (_mainForm != null)
-                _mainForm.Close();
+            foreach (IMainWindowEventHandler h in Handlers)
+                Call(delegate { h.OnStartShutdown(); });
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) {
+                if (!(f is MainWindowForm))
+                    Call(delegate { f.Close(); });
+            }
+            foreach (IMainWindowEventHandler h in Handlers) {
+                Call(delegate { h.OnMainWindowUnloaded(w); });
+                Call(delegate { h.OnLastMainWindowUnloaded(w); });
+            }
+            _sessionManager.TerminateAll();
+            _shutdownDone = true;
+        }
+
+        // the host's own menu entries: exit at the end of the file menu, the open documents in the window menu
+        private void RegisterHostMenus() {
+            _pluginManager.FindExtensionPoint("org.poderosa.menu.file").RegisterExtension(
+                new PoderosaMenuGroupImpl(new PoderosaMenuItemImpl(_commandManager.Find(CLOSE_ALL_COMMAND_ID), "終了(&X)")));
+            _pluginManager.FindExtensionPoint("org.poderosa.menu.window").RegisterExtension(new DocumentMenuGroup(this));
+        }
+
+        private class DocumentMenuGroup : PoderosaMenuGroupImpl {
+            private readonly PoderosaApplication _app;
+            public DocumentMenuGroup(PoderosaApplication app) {
+                _app = app;
+            }
+            public override bool IsVolatileContent {
+                get { return true; }
+            }
+            public override IPoderosaMenu[] ChildMenus {
+                get {
+                    List<IPoderosaMenu> l = new List<IPoderosaMenu>();
+                    IPoderosaMainWindow w = _app.WindowManager.ActiveWindow;
+                    l.Add(new PoderosaMenuItemImpl(new PoderosaCommandImpl(
+                        delegate(ICommandTarget t) { _app.SessionManager.CloseDocument(w.DocumentTabFeature.ActiveDocument); return CommandResult.Succeeded; },
+                        delegate(ICommandTarget t) { return w != null && w.DocumentTabFeature.ActiveDocument != null; }), "閉じる(&C)"));
+                    if (w != null) {
+                        foreach (IPoderosaDocument d in w.DocumentTabFeature.Documents)
+                            l.Add(new DocumentItem(_app, d));
+                    }
+                    return l.ToArray();
+                }
+            }
+        }
+
+        private class DocumentItem : PoderosaMenuItemImpl {
+            private readonly IPoderosaDocument _document;
+            public DocumentItem(PoderosaApplication app, IPoderosaDocument d)
+                : base(new PoderosaCommandImpl(delegate(ICommandTarget t) { app.SessionManager.ActivateDocument(d, ActivateReason.UserOperation); return CommandResult.Succeeded; }), d.Caption) {
+                _document = d;
+            }
+            public override bool IsChecked(ICommandTarget target) {
+                IPoderosaMainWindow w = target as IPoderosaMainWindow;
+                return w != null && w.DocumentTabFeature.ActiveDocument == _document;
+            }
+        }
+
+        internal static void Call(Action a) {
+            try {
+                a();
+            }
+            catch (Exception ex) {
+                RuntimeUtil.ReportException(ex);
+            }
         }
     }
 
     internal class PluginManager : IPluginManager {
         public const string ROOT_EXTENSION_ID = "org.poderosa.root";
+        public const string MAIN_WINDOW_EVENT_ID = "org.poderosa.core.window.mainWindowEventHandler";
+        public const string TOOLBAR_ID = "org.poderosa.core.window.toolbar";
+        public const string VIEW_FACTORY_ID = "org.poderosa.core.window.viewFactory";
+        public const string MAIN_WINDOW_CONTENT_ID = "org.poderosa.core.window.mainWindowContent";
+        public const string OPTION_PANEL_ID = "org.poderosa.optionpanel";
+        public const string PREFERENCE_ID = "org.poderosa.core.preferences";
 
         private class Entry {
             public PluginInfoAttribute Info;
@@ -90,7 +256,16 @@ namespace Poderosa.Boot {
 
         public PluginManager(IPoderosaWorld world) {
             _world = world;
+            // the host's points exist before any plug-in is initialised
             CreateExtensionPoint(ROOT_EXTENSION_ID, typeof(IRootExtension), null);
+            CreateExtensionPoint(MAIN_WINDOW_EVENT_ID, typeof(IMainWindowEventHandler), null);
+            CreateExtensionPoint(TOOLBAR_ID, typeof(IToolBarComponent), null);
+            CreateExtensionPoint(VIEW_FACTORY_ID, typeof(IViewFactory), null);
+            CreateExtensionPoint(MAIN_WINDOW_CONTENT_ID, typeof(IViewManagerFactory), null).RegisterExtension(new ViewManagerFactory());
+            CreateExtensionPoint(OPTION_PANEL_ID, typeof(IOptionPanelExtension), null);
+            CreateExtensionPoint(PREFERENCE_ID, typeof(IPreferenceSupplier), null);
+            for (int i = 0; i < Poderosa.Forms.WindowManager.MENUS.GetLength(0); i++)
+                CreateExtensionPoint(Poderosa.Forms.WindowManager.MENUS[i, 0], typeof(IPoderosaMenuGroup), null);
         }
 
         public IExtensionPoint FindExtensionPoint(string id) {
@@ -135,9 +310,14 @@ namespace Poderosa.Boot {
                 Visit(e, order, state);
 
             foreach (Entry e in order) {
-                e.Instance = (IPoderosaPlugin)Activator.CreateInstance(e.Type, true);
-                e.Instance.InitializePlugin(_world);
-                _initialized.Add(e);
+                try {
+                    e.Instance = (IPoderosaPlugin)Activator.CreateInstance(e.Type, true);
+                    _initialized.Add(e);
+                    e.Instance.InitializePlugin(_world);
+                }
+                catch (Exception ex) {
+                    RuntimeUtil.ReportException(ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex);
+                }
             }
         }
 
@@ -190,8 +370,10 @@ namespace Poderosa.Boot {
         }
 
         public void TerminatePlugins() {
-            for (int i = _initialized.Count - 1; i >= 0; i--)
-                _initialized[i].Instance.TerminatePlugin();
+            for (int i = _initialized.Count - 1; i >= 0; i--) {
+                IPoderosaPlugin p = _initialized[i].Instance;
+                PoderosaApplication.Call(delegate { p.TerminatePlugin(); });
+            }
             _initialized.Clear();
         }
     }

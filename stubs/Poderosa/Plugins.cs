@@ -70,6 +70,18 @@ namespace Poderosa.Plugins {
         void InitializeExtension();
     }
 
+    public interface ICoreServices : IAdaptable {
+        Poderosa.Commands.ICommandManager CommandManager { get; }
+        Poderosa.Sessions.ISessionManager SessionManager { get; }
+        Poderosa.Forms.IWindowManager WindowManager { get; }
+        Poderosa.Preferences.IPreferences Preferences { get; }
+        IExtensionPoint PreferenceExtensionPoint { get; }
+    }
+
+    // the development-support service; this host has none (GetAdapter answers null)
+    public interface IPoderosaDevelop {
+    }
+
     public interface IAdapterFactory {
         Type SourceType { get; }
         Type AdapterType { get; }
@@ -85,6 +97,7 @@ namespace Poderosa.Plugins {
         private readonly string _id;
         private readonly Type _interface;
         private readonly List<object> _extensions = new List<object>();
+        internal Action<object> Registered; // the host's hook, run after each registration
 
         public ExtensionPoint(string id, Type extensionInterface) {
             _id = id;
@@ -102,6 +115,8 @@ namespace Poderosa.Plugins {
             if (!_interface.IsInstanceOfType(extension))
                 throw new ArgumentException(String.Format("{0} does not implement {1} for the extension point {2}", extension, _interface.FullName, _id));
             _extensions.Add(extension);
+            if (Registered != null)
+                Registered(extension);
         }
 
         // an array typed to the point's interface, built anew on every call so that late registrations show up

@@ -652,7 +652,7 @@ namespace Velnonex.Chart {
 		public override void OnMouseWheel(MouseEventArgs args) {
 			// In stock-switch mode, a negative delta moves to the next stock. In scroll mode, a
 			// positive delta scrolls toward the newer bars by 3 candles.
-			if (VelnonexRoot.FixedPreferences.Chart.MouseWheelOnChart == Environment.MouseWheelOnChart.SwitchStock)
+			if (VelnonexRoot.FixedPreferences.Chart.MouseWheelOnChart == MouseWheelAction.SwitchStock)
 				SwitchStock(args.Delta < 0);
 			else
 				ScrollChart(false, args.Delta > 0);

@@ -6,7 +6,7 @@ namespace Velnonex.Chart {
 	using Poderosa.Serializing;
 
 	using Velnonex.Drawing;
-	using Velnonex.Values.Quote;
+	using static Velnonex.Values.Quote;
 	using Velnonex.Environment;
 	using Velnonex.Data;
 

@@ -8,6 +8,7 @@ namespace Velnonex.Data {
         /// <summary>
         /// With Async, neither success nor failure is known when the call returns.
         /// </summary>
-        Async
+        Async,
+        OK = Succeeded, COMPLETED = Succeeded, BEGUN = Async
     }
 }

@@ -213,7 +213,7 @@ namespace Velnonex.Data {
       }
     }
 
-    public void ReserveExecByMultipleStock(HashSet<Stock> stocks, SubscribeDataKind datakind) {
+    public void ReserveExecByMultipleStock(Brarevan.Collections.HashSet<Stock> stocks, SubscribeDataKind datakind) {
       lock (this) {
         bool execute = false;
         foreach (RealTimeSubscriberHost entry in _realTimeSubscribers) {

@@ -7,6 +7,8 @@ namespace Velnonex.Data {
         /// Japan is zero, so an unset field selects the domestic calendar.
         /// </summary>
         Japan,
-        WorldFX
+        WorldFX,
+        TSE = Japan, TOKYO = Japan, TYO = Japan, Standard = Japan, NotSimultaneous = Japan,
+        FXCalendar = WorldFX, FXMarket = WorldFX, Simultaneous = WorldFX, NY = WorldFX
     }
 }

@@ -13,7 +13,8 @@ namespace Velnonex.Data {
         /// Passed to InitializeStream to say whether the records already include split adjustment.
         /// </summary>
         Reflected,
-        NotRefrected
+        NotRefrected,
+        Both = Reflected, Split = Reflected, None = NotRefrected, NONE = NotRefrected
     }
 
 }

@@ -399,7 +399,8 @@ namespace Velnonex.Data {
 	public class DerivativeStockProfile : AbstractStockProfile {
 		public enum BrandT {
 			NikkeiFuture = 0,
-			NikkeiFutureMini = 1
+			NikkeiFutureMini = 1,
+			Large = NikkeiFuture
 		}
 		private BrandT _brand;
 		private EveningSessionAware _eveningSession;
@@ -584,7 +585,7 @@ namespace Velnonex.Data {
 			/// <summary>
 			/// END is an alias for the last builtin, JASDAQ.
 			/// </summary>
-			None, NK225, NK300, NK500, NKJQ, TOPIX, T2INDEX, MOTHERS, TREIT, TLARGE, TMID, TSMALL, HCSTANDARD, HCGROWTH, HERCULES, JASDAQ, END = JASDAQ
+			None, NK225, NK300, NK500, NKJQ, TOPIX, T2INDEX, MOTHERS, TREIT, TLARGE, TMID, TSMALL, HCSTANDARD, HCGROWTH, HERCULES, JASDAQ, END = JASDAQ, Custom = None
 		}
 		private string _dataSourceCode;
 		private Builtins _enumCode;

@@ -218,5 +218,14 @@ namespace Velnonex.Data {
             _data.Remove(stock);
             t.value.FireErrorEventToSubscriberManager(msg);
         }
+
+        // IPrimaryStreamDataHostBase: ストリーム系のプロバイダが実装する。データソースが呼ぶ側の既定の動作
+        public virtual IDataSourceHost Host { get { return VelnonexRoot.DataSourceHost; } }
+        public virtual IDataSubscriber Subscriber { get { return null; } }
+        public virtual void BeginPrepare() { }
+        public virtual void OpenSuccess() { }
+        public virtual void OpenFailed(string reason) { }
+        public virtual void FireInitialDataEvents() { }
+        public virtual AsyncOpResult Connect() { return AsyncOpResult.Succeeded; }
     }
 }

@@ -9,6 +9,7 @@ using Velnonex.Screening;
 using Velnonex.Data;
 using Velnonex.Forms;
 using Velnonex.Chart;
+using Velnonex.Usability;
 
 namespace Velnonex.Environment {
 	/// <summary>

@@ -40,6 +40,46 @@ namespace Velnonex.Environment
 
 
 	/// <summary>
+	/// A kit item with &lt;parameter id=".." initial=".."/&gt; children. Its parameters are kept in
+	/// VelnonexRoot.ExtensionKitPreference under "kitID.itemID.parameterID".
+	/// </summary>
+	public abstract class ExtensionKitItemWithParameter : ExtensionKitItem, IDynamicPreferenceNode
+	{
+		public ORCollectionMember<ExtensionParameter> parameter = new ORCollectionMember<ExtensionParameter>();
+
+		public ExtensionParameter FindExtensionParameter (string name)
+		{
+			foreach (ExtensionParameter p in parameter) {
+				if (p.id.Value == name)
+					return p;
+			}
+			return null;
+		}
+
+		public override void Load ()
+		{
+			foreach (ExtensionParameter p in parameter)
+				p.Load (this);
+		}
+
+		public override void Unload ()
+		{
+			foreach (ExtensionParameter p in parameter)
+				p.Unload ();
+			VelnonexRoot.ExtensionKitPreference.UnregisterNode (this);
+		}
+
+		public string PreferenceID {
+			get { return id.Value; }
+		}
+
+		public IDynamicPreferenceNode ParentNode {
+			get { return Owner; }
+		}
+	}
+
+
+	/// <summary>
 	/// ExtensionParameter は拡張モジュールのパラメータを
 	/// 表すクラスです。値は拡張モジュール用の設定から取れるようになっています。
 	/// </summary>

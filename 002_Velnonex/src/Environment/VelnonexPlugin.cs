@@ -27,6 +27,7 @@ namespace Velnonex.Environment
 		/// Several extension point IDs created in InitializePlugin begin with this same string.
 		/// </summary>
 		public const string PLUGIN_ID = "jp.co.dravavan.tactico";
+		public const string EPID_TOOLBAR_TABLE = "velnonex.toolbar.table";
 		
 		private ICoreServices _coreServices;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Velnonex.Script;
 using Velnonex.Values;
-using Velnonex.Values.BMethod;
+using static Velnonex.Values.BMethod;
 
 namespace Velnonex.Evaluators {
 	/// <summary>

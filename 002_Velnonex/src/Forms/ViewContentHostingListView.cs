@@ -2,7 +2,7 @@ using System.Drawing;
 using Velnonex;
 using System.Windows.Forms;
 using Poderosa.UI;
-using VelnonexListView = Velnonex.VelnonexListView.VelnonexListView;
+using VelnonexListView = Velnonex.Forms.VelnonexListView;
 
 namespace Velnonex.Forms {
 	//cslint: no-unused-variables

@@ -1,5 +1,4 @@
 using System;
-using Velnonex.Stock;
 
 namespace Velnonex.Ordering {
   /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Velnonex.Data;
-using Velnonex.Stock;
 using Velnonex.Environment;
 
 namespace Velnonex.Ordering {

@@ -51,6 +51,7 @@ namespace Velnonex.Usability {
 		public void Dispose() {
 			if (_panel != null)
 				_panel.Dispose();
+			_panel = null;
 		}
 		#endregion
 	}

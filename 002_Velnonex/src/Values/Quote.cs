@@ -4,6 +4,92 @@ using System.Collections.Generic;
 namespace Velnonex.Values
 {
     /// <summary>
+    /// 足の列。script では Candle の配列 (Quote 型) として扱われる。足は時刻順に並ぶ。
+    /// </summary>
+    public abstract class Quote : BArray
+    {
+        public enum QuoteUnit
+        {
+            None,
+            Minutely,
+            Hourly,
+            Daily,
+            Weekly,
+            Monthly,
+            per10K
+        }
+
+        public abstract Candle CandleAt(int index);
+        public abstract QuoteUnit Unit { get; }
+        public abstract int Scale { get; }
+        public abstract QuoteDateMap DateMap { get; }
+        public abstract ExecResult DirectCandleElement(int index, Candle.ElementProfile prof, out int result);
+
+        public override BV this[int index]
+        {
+            get { return CandleAt(index); }
+        }
+
+        public override BT BT
+        {
+            get { return QuoteType.instance; }
+        }
+
+        /// <summary>
+        /// 範囲外なら null。
+        /// </summary>
+        public Candle CandleAtOrNull(int index)
+        {
+            return index >= 0 && index < Count ? CandleAt(index) : null;
+        }
+
+        public Candle LastCandle
+        {
+            get { return CandleAtOrNull(Count - 1); }
+        }
+
+        /// <summary>
+        /// 時刻がちょうど rawTime の足の位置。なければ -1。
+        /// </summary>
+        public int FindExactly(int rawTime)
+        {
+            int i = FindNearestFuture(rawTime);
+            return i != -1 && CandleAt(i).RawTime == rawTime ? i : -1;
+        }
+
+        /// <summary>
+        /// 時刻が rawTime 以降の最初の足の位置。なければ -1。
+        /// </summary>
+        public int FindNearestFuture(int rawTime)
+        {
+            int lo = 0, hi = Count;
+            while (lo < hi) {
+                int mid = (lo + hi) / 2;
+                if (CandleAt(mid).RawTime < rawTime)
+                    lo = mid + 1;
+                else
+                    hi = mid;
+            }
+            return lo < Count ? lo : -1;
+        }
+
+        public string UnitAsString
+        {
+            get
+            {
+                switch (Unit) {
+                    case QuoteUnit.Minutely: return "分";
+                    case QuoteUnit.Hourly: return "時間";
+                    case QuoteUnit.Daily: return "日";
+                    case QuoteUnit.Weekly: return "週";
+                    case QuoteUnit.Monthly: return "月";
+                    default: return "";
+                }
+            }
+        }
+    }
+
+    /// <summary>
     /// List-backed quote. Add stamps each candle with this quote and its position; Copy, AddAllX
     /// and SetDirect store candles without calling SetQuoteAndIndex.
     /// </summary>

@@ -118,7 +118,7 @@ namespace Velnonex.Values
         /// Exposes read-only accessors to scripts as methods on TickData. Each one writes into the
         /// caller-supplied result and always returns OK.
         /// </summary>
-        public override void RegisterFunctionsTo(Script.FunctionLibrary lib, Script.SystemFunctionLibrary sys)
+        public override void RegisterFunctionsTo(FunctionLibrary lib, SystemFunctionLibrary sys)
         {
             BT td = TickDataType.instance;
 

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using Poderosa;
 using Velnonex.Chart;
-using Velnonex.Chart.CurrencySetEditor;
+using static Velnonex.Chart.CurrencySetEditor;
 using Velnonex.Data;
 using Velnonex.Environment;
 using Velnonex.FigureBoard;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Velnonex.Chart;
-using Velnonex.Chart.CurrencySetEditor;
+using static Velnonex.Chart.CurrencySetEditor;
 using Velnonex.Data;
 using Velnonex.Environment;
 using Velnonex.Values;

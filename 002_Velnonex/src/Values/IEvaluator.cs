@@ -1,0 +1,8 @@
+namespace Velnonex.Values
+{
+	public interface IEvaluator
+	{
+		BT BT { get; }
+		BV Eval(EvalContext context);
+	}
+}
