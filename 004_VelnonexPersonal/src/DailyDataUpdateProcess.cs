@@ -145,7 +145,7 @@ namespace Velnonex.Personal {
 		}
 
 		private FileStream OpenDailyDataStream(string code, out int latest_date) {
-			string fn = PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir + "daily\\" + code;
+			string fn = Path.Combine(PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir, "daily", code);
 			if (File.Exists(fn)) {
 				FileStream fs = new FileStream(fn, FileMode.Open, FileAccess.ReadWrite);
 				try {

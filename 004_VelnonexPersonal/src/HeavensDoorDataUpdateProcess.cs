@@ -32,7 +32,7 @@ namespace Velnonex.Personal
                     _host.OnDownloadStart(string.Format("{0}月{1}日の日足をダウンロード中...", date % 10000 / 100, date % 100));
                     string file = DownloadAndSaveToTempFile(date, temp_dir);
 
-                    ReadTempCSV(i, temp_dir + "\\" + file);
+                    ReadTempCSV(i, Path.Combine(temp_dir, file));
                 }
                 catch(WebException e){
                     HandleDownloadError(e);
@@ -54,7 +54,7 @@ namespace Velnonex.Personal
                 throw new FileNotFoundException("対象データがサーバ上にありません。しばらく時間をおいてから再試行してください。");
 
             Stream stream = resp.GetResponseStream();
-            string file = string.Format("{0}\\{1}.csv", temp_dir, date);
+            string file = Path.Combine(temp_dir, date + ".csv");
             Stream filestream = new FileStream(file, FileMode.Create, FileAccess.Write);
 
             PUtil.CopyStream(stream, filestream, 0x10000);

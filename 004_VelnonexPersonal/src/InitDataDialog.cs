@@ -138,7 +138,7 @@ namespace Velnonex.Personal {
             string tmpdir = PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir + "temp";
             if(!Directory.Exists(tmpdir))
                 Directory.CreateDirectory(tmpdir);
-            string destfile = tmpdir + "\\SD.zip";
+            string destfile = Path.Combine(tmpdir, "SD.zip");
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://www.datavendor.example/cyritia/startup/SD.zip");
             HttpWebResponse res = (HttpWebResponse)req.GetResponse();
             FileStream fs = new FileStream(destfile, FileMode.Create, FileAccess.Write);

@@ -14,7 +14,7 @@ namespace Velnonex.Personal
         public void OnFirstMainWindowLoaded(IPoderosaMainWindow window)
         {
             string data_home = PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir;
-            if (!File.Exists(data_home + "daily\\0201"))
+            if (!File.Exists(Path.Combine(data_home, "daily", "0201")))
                 PersonalPlugin.Instance.CoreServices.CommandManager.Execute(DataManagementCommands.InitDataCommand, window);
         }
 

@@ -27,7 +27,7 @@ namespace Velnonex.Personal {
 
         private unsafe static bool SneakDailyDataDate(string code, bool first, out int result_date) {
             result_date = 0;
-            string path = PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir + "daily\\" + code;
+            string path = Path.Combine(PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir, "daily", code);
             if(File.Exists(path)) {
                 FileStream fs = null;
                 try {

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using Velnonex;
 
 namespace Velnonex.Personal {
-    [Poderosa.Plugins.PluginInfo(Dependencies = "jp.co.dravavan.cyritia.screening", Author = "Sample Developers", Version = "1.0", ID = PLUGIN_ID)]
+    [Poderosa.Plugins.PluginInfo(Dependencies = "jp.co.dravavan.tactico.screening", Author = "Sample Developers", Version = "1.0", ID = PLUGIN_ID)]
     internal class PersonalPlugin : PluginBase, IVelnonexEditionSpecificInfo {
 
         public const string PLUGIN_ID = "welvotro.cyritia";
@@ -33,13 +33,13 @@ namespace Velnonex.Personal {
             mgr.FindExtensionPoint("org.poderosa.core.window.mainWindowEventHandler").RegisterExtension(new InitialDataChecker());
             
             _indexFile = new IndexFile();
-            mgr.FindExtensionPoint("jp.co.dravavan.cyritia.bootProcedure").RegisterExtension(_indexFile);
+            mgr.FindExtensionPoint("jp.co.dravavan.tactico.bootProcedure").RegisterExtension(_indexFile);
 
-            _velnonexEnv = (IVelnonexEnvironment)poderosa.PluginManager.FindPlugin("jp.co.dravavan.cyritia", typeof(IVelnonexEnvironment));
+            _velnonexEnv = (IVelnonexEnvironment)poderosa.PluginManager.FindPlugin("jp.co.dravavan.tactico", typeof(IVelnonexEnvironment));
             _dailyDataProvider = new OmegaChartStyleDailyDataProvider();
-            mgr.FindExtensionPoint("jp.co.dravavan.cyritia.dailyDataProvider").RegisterExtension(_dailyDataProvider);
+            mgr.FindExtensionPoint("jp.co.dravavan.tactico.dailyDataProvider").RegisterExtension(_dailyDataProvider);
 
-            mgr.FindExtensionPoint("jp.co.dravavan.cyritia.editionSpecificInfo").RegisterExtension(this);
+            mgr.FindExtensionPoint("jp.co.dravavan.tactico.editionSpecificInfo").RegisterExtension(this);
 
             _preferences = new PersonalPreferences();
             _coreServices.PreferenceExtensionPoint.RegisterExtension(_preferences);

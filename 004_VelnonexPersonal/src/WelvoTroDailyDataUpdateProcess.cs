@@ -35,7 +35,7 @@ namespace Velnonex.Personal
                     _host.OnDownloadStart(string.Format("{0}月{1}日の日足をダウンロード中...", date % 10000 / 100, date % 100));
                     string file = DownloadAndSaveToTempFile(date, temp_dir);
 
-                    ReadTempCSV(i, temp_dir + "\\" + file);
+                    ReadTempCSV(i, Path.Combine(temp_dir, file));
                 }
                 catch (WebException e) {
                     HandleDownloadError(e);
@@ -49,7 +49,7 @@ namespace Velnonex.Personal
                     string file = DownloadMarginDataToTempFile(tag, temp_dir);
                     _host.OnDownloadStart("信用残のダウンロード中...");
                     if (file.Length > 0)
-                        ReadMarginDataCSV(tag, temp_dir + "\\" + file);
+                        ReadMarginDataCSV(tag, Path.Combine(temp_dir, file));
                 }
                 catch (WebException e) {
                     _errorCode = ErrorCodeT.Network;
@@ -70,7 +70,7 @@ namespace Velnonex.Personal
             req.Credentials = new NetworkCredential(_account, _password);
             Stream stream = req.GetResponse().GetResponseStream();
 
-            string file = string.Format("{0}\\{1}.zip", temp_dir, date);
+            string file = Path.Combine(temp_dir, date + ".zip");
             Stream filestream = new FileStream(file, FileMode.Create, FileAccess.Write);
 
             PUtil.CopyStream(stream, filestream, 0x10000);
@@ -102,7 +102,7 @@ namespace Velnonex.Personal
                     req.Credentials = new NetworkCredential(_account, _password);
                     Stream stream = req.GetResponse().GetResponseStream();
 
-                    file = string.Format("{0}\\Z{1}.zip", temp_dir, intDate);
+                    file = Path.Combine(temp_dir, "Z" + intDate + ".zip");
                     Stream filestream = new FileStream(file, FileMode.Create, FileAccess.Write);
 
                     PUtil.CopyStream(stream, filestream, 0x10000);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Xml;
 using System.IO;
+using Poderosa;
 using Velnonex.Screening;
 using Brarevan;
 using Brarevan.ORT;
