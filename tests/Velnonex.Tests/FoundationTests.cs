@@ -5,6 +5,10 @@ using System.Runtime.InteropServices;
 using Brarevan.IO;
 using Brarevan.LocationOperation;
 using Brarevan.ORT;
+using Poderosa.Boot;
+using Poderosa.Plugins;
+using Poderosa.Preferences;
+using Velnonex.Drawing;
 using Velnonex.Screening;
 using Xunit;
 
@@ -106,6 +110,75 @@ namespace Velnonex.Tests {
             finally {
                 File.Delete(path);
             }
+        }
+
+        private class LineSettings : DrawingSettingsBase {
+            public DSBrush background;
+            public DSFont labelFont;
+            public DSPenStyle line;
+            public DSInt pitch;
+            public LineSettings() : base("line") {
+            }
+            protected override void CreateElements() {
+                background = DefineBrush("background", Color.FromArgb(255, 0, 128));
+                labelFont = DefineFont("labelFont", "Arial", 9, FontStyle.Bold);
+                line = DefinePenStyle("line", Color.Red, BPenStyle.DashStyle.Dot, 2);
+                pitch = DefinePositiveInt("pitch", 12);
+            }
+        }
+        private class DrawingSupplier : PreferenceSupplierImpl {
+            public readonly LineSettings Settings = new LineSettings();
+            public DrawingSupplier() : base("test.drawing") {
+            }
+            public override void InitializePreference(IPreferenceBuilder builder, IPreferenceFolder folder) {
+                Settings.Define(builder, folder);
+            }
+        }
+        private static LineSettings OpenDrawingSettings(string profile, out ICoreServices cs) {
+            cs = (ICoreServices)PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile }).GetAdapter(typeof(ICoreServices));
+            DrawingSupplier s = new DrawingSupplier();
+            cs.PreferenceExtensionPoint.RegisterExtension(s);
+            s.Settings.labelFont.Refresh();     // SmartFont does not read the preference by itself
+            return s.Settings;
+        }
+
+        // colors, fonts, pens and numbers of a drawing-settings group are kept as preference text and read back from it,
+        // also after the option file is written and read by a new start
+        [Fact]
+        public void DrawingSettingsItemsRoundTripThroughTheirStringForm() {
+            string profile = Path.Combine(Path.GetTempPath(), "velnonex-ds-" + Guid.NewGuid().ToString("N"));
+            ICoreServices cs;
+            LineSettings s = OpenDrawingSettings(profile, out cs);
+
+            Assert.Equal(Color.FromArgb(255, 0, 128).ToArgb(), s.background.col.ToArgb());
+            Assert.Equal("Arial", s.labelFont.SmartFont.name);
+            Assert.Equal(9f, s.labelFont.SmartFont.size);
+            Assert.Equal(FontStyle.Bold, s.labelFont.SmartFont.style);
+            Assert.Equal(Color.Red.ToArgb(), s.line.Color.ToArgb());
+            Assert.Equal(2, s.line.Width);
+            Assert.Equal(System.Drawing.Drawing2D.DashStyle.Dot, s.line.P.DashStyle);
+            Assert.Equal(12, s.pitch.V);
+
+            // the option dialog writes new values in the same text forms
+            SmartFont f = new SmartFont();
+            f.Set("Courier New", 11.5f, FontStyle.Italic);
+            s.background.PreferenceItem.Value = DrawingUtil.ColorToString(Color.FromArgb(128, 10, 20, 30));
+            s.labelFont.PreferenceItem.Value = f.ToString();
+            BPenStyle pen = new BPenStyle(Color.FromArgb(0, 64, 255), BPenStyle.DashStyle.Solid, 3);
+            pen.visible = false;
+            s.line.PreferenceItem.Value = pen.ToString();
+            s.pitch.UnderlyingItem.AsInt().Value = 0;     // refused: the pitch must be positive
+            cs.Preferences.Flush();
+
+            LineSettings r = OpenDrawingSettings(profile, out cs);
+            Assert.Equal(Color.FromArgb(128, 10, 20, 30).ToArgb(), r.background.col.ToArgb());
+            Assert.Equal("Courier New", r.labelFont.SmartFont.name);
+            Assert.Equal(11.5f, r.labelFont.SmartFont.size);
+            Assert.Equal(FontStyle.Italic, r.labelFont.SmartFont.style);
+            Assert.Equal(Color.FromArgb(0, 64, 255).ToArgb(), r.line.Color.ToArgb());
+            Assert.Equal(3, r.line.Width);
+            Assert.False(BPenStyle.Parse(r.line.PreferenceItem.Value).visible);
+            Assert.Equal(12, r.pitch.V);
         }
     }
 }

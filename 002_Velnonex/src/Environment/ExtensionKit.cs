@@ -8,7 +8,7 @@ using Velnonex.Screening;
 namespace Velnonex.Environment {
 	/// <summary>
 	/// One extension kit file: &lt;tactico-extension id="..." version="1.0"&gt; holding chart,
-	/// figureBoard, autotrading, pilotAutotrading and ATEditorIndicator elements. The field names are
+	/// figureBoard, autotrading, pilotAutotrading, ATEditorIndicator and screening elements. The field names are
 	/// the element names.
 	/// </summary>
 	public class ExtensionKit : OriginReportableObject, IDynamicPreferenceNode {
@@ -18,6 +18,7 @@ namespace Velnonex.Environment {
 		public ORCollectionMember<AutoTradingSchema> autotrading = new ORCollectionMember<AutoTradingSchema>();
 		public ORCollectionMember<PilotAutoTrading> pilotAutotrading = new ORCollectionMember<PilotAutoTrading>();
 		public ORCollectionMember<StEditorIndicatorItem> ATEditorIndicator = new ORCollectionMember<StEditorIndicatorItem>();
+		public ORCollectionMember<ScreeningSchema> screening = new ORCollectionMember<ScreeningSchema>();
 
 		private string _fileName;
 
@@ -38,6 +39,7 @@ namespace Velnonex.Environment {
 				foreach(AutoTradingSchema s in autotrading) yield return s;
 				foreach(PilotAutoTrading s in pilotAutotrading) yield return s;
 				foreach(StEditorIndicatorItem s in ATEditorIndicator) yield return s;
+				foreach(ScreeningSchema s in screening) yield return s;
 			}
 		}
 

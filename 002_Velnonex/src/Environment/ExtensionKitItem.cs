@@ -6,7 +6,7 @@ namespace Velnonex.Environment {
 	/// An element of an extension kit file that has an id. Its full ID is "kitID.id".
 	/// </summary>
 	public abstract class ExtensionKitItem : OriginReportableObject {
-		public ORText id;
+		public ORText id, description;
 
 		private ExtensionKit _owner;
 

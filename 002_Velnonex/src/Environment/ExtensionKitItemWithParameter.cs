@@ -43,7 +43,7 @@ namespace Velnonex.Environment
 	/// A kit item with &lt;parameter id=".." initial=".."/&gt; children. Its parameters are kept in
 	/// VelnonexRoot.ExtensionKitPreference under "kitID.itemID.parameterID".
 	/// </summary>
-	public abstract class ExtensionKitItemWithParameter : ExtensionKitItem, IDynamicPreferenceNode
+	public abstract class ExtensionKitItemWithParameter : ExtensionKitItem, IDynamicPreferenceNode, IParameterProvider
 	{
 		public ORCollectionMember<ExtensionParameter> parameter = new ORCollectionMember<ExtensionParameter>();
 
@@ -54,6 +54,14 @@ namespace Velnonex.Environment
 					return p;
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// 式の $name はこの要素のパラメータを引く。
+		/// </summary>
+		public INamedValue FindParameter (string name)
+		{
+			return FindExtensionParameter (name);
 		}
 
 		public override void Load ()

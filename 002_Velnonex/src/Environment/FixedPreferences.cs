@@ -22,12 +22,14 @@ namespace Velnonex.Environment {
 		private IStringPreferenceItem _savedPinCode;
 		private IBoolPreferenceItem _autoPinCode;
 		private IBoolPreferenceItem _pinCodeVerified;
+		private Velnonex.Ordering.OrderingPreferences _ordering = new Velnonex.Ordering.OrderingPreferences();
 
 		public FixedPreferences() : base("cyritia.common") {
 		}
 
 		public void RegisterExtension(IExtensionPoint pt) {
 			pt.RegisterExtension(this);
+			pt.RegisterExtension(_ordering);
 		}
 
 		/// <summary>
@@ -49,6 +51,9 @@ namespace Velnonex.Environment {
 			_pinCodeVerified = builder.DefineBoolValue(folder, "pinCodeVerified", false, null);
 		}
 
+		public Velnonex.Ordering.OrderingPreferences Ordering {
+			get { return _ordering; }
+		}
 		public bool AskQuit {
 			get { return _askQuit.Value; }
 			set { _askQuit.Value = value; }
@@ -111,7 +116,7 @@ namespace Velnonex.Environment {
 		/// Folder of the sound files the ordering options refer to, beside the program.
 		/// </summary>
 		public string SoundDir {
-			get { return System.IO.Path.Combine(VelnonexRoot.PathInfo.AppHomeDir, "sound"); }
+			get { return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(FixedPreferences).Assembly.Location), "sound"); }
 		}
 
 		/// <summary>

@@ -674,10 +674,10 @@ namespace Velnonex.FigureBoard {
             if (_session.Document.DocumentStatus != VelnonexDocumentStatus.Complete)
                 return;
             Keys c = args.KeyCode;
-            // Up and Down switch tabs only when the preference selects MovementTypeX. Down moves
+            // Up and Down switch tabs only when the preference selects SwitchTab. Down moves
             // forward.
             if (c == Keys.Up || c == Keys.Down)
-                if (VelnonexRoot.FixedPreferences.Chart.UpDownKeyAction == FormingMovementType.MovementTypeX)
+                if (VelnonexRoot.FixedPreferences.Chart.UpDownKeyAction == UpDownKeyAction.SwitchTab)
                     SwitchTab(_session, c == Keys.Down);
         }
 

@@ -33,7 +33,7 @@ namespace Velnonex.FigureBoard {
 		public ORText subExpression;
 
 		private void AvoidWarning() {
-			expression = null;
+			expression = default(ORText);
 		}
 	}
 

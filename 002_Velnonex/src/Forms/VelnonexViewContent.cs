@@ -26,7 +26,7 @@ namespace Velnonex.Forms {
 
 		public abstract IPoderosaDocument IPoderosaDocument { get; }
 
-		public Control ContainerControl {
+		public VelnonexDefaultControl ContainerControl {
 			get {
 				return _container;
 			}

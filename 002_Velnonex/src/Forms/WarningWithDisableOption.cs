@@ -9,6 +9,7 @@ namespace Velnonex.Forms {
   /// </summary>
   public class WarningWithDisableOption : VelnonexDefaultForm {
     private CheckBox _checkBox;
+    private Label _messageLabel;
 
     public WarningWithDisableOption(string title, string message, string checkText, MessageBoxButtons buttons) {
       Text = title;
@@ -20,7 +21,7 @@ namespace Velnonex.Forms {
       Label icon = new Label();
       icon.Image = SystemIcons.Warning.ToBitmap();
       icon.Bounds = new Rectangle(12, 12, 36, 36);
-      Label label = new Label();
+      Label label = _messageLabel = new Label();
       label.Text = message;
       label.MaximumSize = new Size(330, 0);
       label.AutoSize = true;
@@ -51,6 +52,17 @@ namespace Velnonex.Forms {
       right -= 88;
       Controls.Add(b);
       return b;
+    }
+
+    /// <summary>
+    /// Makes the message area taller by height, moving the check box and the buttons down.
+    /// </summary>
+    public void AddMessageLabelHeight(int height) {
+      foreach (Control c in Controls) {
+        if (c.Top > _messageLabel.Top)
+          c.Top += height;
+      }
+      ClientSize = new Size(ClientSize.Width, ClientSize.Height + height);
     }
 
     public bool CheckBoxChecked {

@@ -54,7 +54,7 @@ public class NewPositionSimpleOrderItem {
 /// </summary>
 public class OrderFormParameter { 
 	public enum Category { NewPosition, ClosePosition, Change }
-	public enum ClosePositionType { MultiplePosition, SpecifiedElement, GenhikiGenwatasi }
+	public enum ClosePositionType { MultiplePosition, SpecifiedElement, GenhikiGenwatasi, ForAll = MultiplePosition, WholeMixedPosition = MultiplePosition, ParticularPosition = SpecifiedElement }
 
 	private OrderFormParameter(Category c) {
 		_category = c;

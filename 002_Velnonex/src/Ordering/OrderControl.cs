@@ -1733,7 +1733,7 @@ namespace Velnonex.Ordering {
 			return ret;
 		}
 		private static Bitmap LargeBitmap(int index) {
-			return OrderingPlugin.OrderingIcons.GetBitmap(index);
+			return (Bitmap)OrderingPlugin.OrderingIcons.GetBitmap(index);
 		}
 
 		public void InitToolTipText(ToolTip tt) {

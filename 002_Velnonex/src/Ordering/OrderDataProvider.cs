@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using Velnonex.Data;
+using Velnonex.Environment;
 
 namespace Velnonex.Ordering {
 	/// <summary>
@@ -12,12 +14,20 @@ namespace Velnonex.Ordering {
 		private OrderDataElement<TradeOrderList> _derivativeOrder;
 		private OrderDataElement<TradePositionList> _stockPosition;
 		private OrderDataElement<TradePositionList> _derivativePosition;
+		private OrderDataElement<TradeOrderList> _fxOrder;
+		private OrderDataElement<TradePositionList> _fxPosition;
+		private OrderAccountInfo _accountInfo;
+		private IOrderItemFormatter _orderItemFormatter;
 
 		public OrderDataProvider() {
 			_stockOrder = new OrderDataElement<TradeOrderList>(this, delegate(ref string msg) { return Source.RefreshStockOrder(ref msg); });
 			_derivativeOrder = new OrderDataElement<TradeOrderList>(this, delegate(ref string msg) { return Source.RefreshDerivativeOrder(ref msg); });
 			_stockPosition = new OrderDataElement<TradePositionList>(this, delegate(ref string msg) { return Source.RefreshStockPosition(ref msg); });
 			_derivativePosition = new OrderDataElement<TradePositionList>(this, delegate(ref string msg) { return Source.RefreshDerivativePosition(ref msg); });
+			_fxOrder = new OrderDataElement<TradeOrderList>(this, delegate(ref string msg) { return Source.RefreshFXOrder(ref msg); });
+			_fxPosition = new OrderDataElement<TradePositionList>(this, delegate(ref string msg) { return Source.RefreshFXPosition(ref msg); });
+			_accountInfo = new OrderAccountInfo();
+			_orderItemFormatter = new OrderItemFormatter();
 		}
 
 		public OrderDataElement<TradeOrderList> StockOrder {
@@ -33,6 +43,22 @@ namespace Velnonex.Ordering {
 			get { return _derivativePosition; }
 		}
 
+		public OrderDataElement<TradeOrderList> FXOrder {
+			get { return _fxOrder; }
+		}
+		public OrderDataElement<TradePositionList> FXPosition {
+			get { return _fxPosition; }
+		}
+		/// <summary>
+		/// What the logged-in account may trade; the data source sets it at login.
+		/// </summary>
+		public OrderAccountInfo AccountInfo {
+			get { return _accountInfo; }
+		}
+		public IOrderItemFormatter OrderItemFormatter {
+			get { return _orderItemFormatter; }
+		}
+
 		private IOrderDataSource Source {
 			get { return VelnonexRoot.DataSourceHost.ExternalEnvironment.OrderDataSource; }
 		}
@@ -44,6 +70,59 @@ namespace Velnonex.Ordering {
 			IDataSourceEnvironment env = VelnonexRoot.DataSourceHost.ExternalEnvironment;
 			if(env==null || env.OrderDataSource==null)
 				throw new VelnonexException("発注機能を持つデータソースに接続されていません");
+		}
+
+		public void SendNewOrCloseOrder(TradeOrderItem item, string pinCode) {
+			EnsureDataSource();
+			Source.SendNewOrCloseOrder(item, pinCode);
+		}
+		public void SendSpecifiedElementCloseOrder(TradeOrderItem item, string pinCode) {
+			EnsureDataSource();
+			Source.SendSpecifiedElementCloseOrder(item, pinCode);
+		}
+		public void SendChangeOrder(TradeOrderItem item, string pinCode) {
+			EnsureDataSource();
+			Source.SendChangeOrder(item, pinCode);
+		}
+		public void SendCancelOrder(TradeOrderItem item, string pinCode) {
+			EnsureDataSource();
+			Source.SendCancelOrder(item, pinCode);
+		}
+
+		public KeyValuePair<string, long>[] GetPowerInfo() {
+			EnsureDataSource();
+			return Source.GetPowerInfo();
+		}
+
+		/// <summary>
+		/// Without a data source the callback gets Failed at once.
+		/// </summary>
+		public void GetStockSnapshot(AbstractStockProfile profile, StockSnapshotDelegate callback) {
+			IDataSourceEnvironment env = VelnonexRoot.DataSourceHost.ExternalEnvironment;
+			if(env==null || env.OrderDataSource==null)
+				callback(AsyncOpResult.Failed, null);
+			else
+				env.OrderDataSource.GetStockSnapshot(profile, callback);
+		}
+
+		/// <summary>
+		/// A reserved (Preparing) order is kept in the stock or derivative order list, not sent.
+		/// The next list from the broker replaces it.
+		/// </summary>
+		public void AddReservedOrder(TradeOrderItem item) {
+			OrderDataElement<TradeOrderList> e = item.Stock.Profile.IsDerivative? _derivativeOrder : _stockOrder;
+			if(e.Value==null)
+				e.InternalSetValueAndStatus(new TradeOrderList(), VelnonexDocumentStatus.Complete);
+			e.Value.AddItem(item);
+			e.CallEventDelegates();
+		}
+		/// <summary>
+		/// The caller fires the list's events.
+		/// </summary>
+		public void RemoveReservedOrder(TradeOrderItem item) {
+			OrderDataElement<TradeOrderList> e = item.Stock.Profile.IsDerivative? _derivativeOrder : _stockOrder;
+			if(e.Value!=null)
+				e.Value.RemoveItem(item);
 		}
 
 		public TradeOrderItem FindTradeOrderItemByID(string orderCode) {

@@ -9,6 +9,9 @@ namespace Velnonex.Ordering {
 		public void AddItem(TradeOrderItem item) {
 			_items.Add(item);
 		}
+		public void RemoveItem(TradeOrderItem item) {
+			_items.Remove(item);
+		}
 		public int Count {
 			get { return _items.Count; }
 		}

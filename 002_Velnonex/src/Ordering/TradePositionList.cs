@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Velnonex.Data;
 
 namespace Velnonex.Ordering {
 	public class TradePositionList : IEnumerable<TradePositionItem> {
@@ -17,6 +18,16 @@ namespace Velnonex.Ordering {
 		}
 		public void Sort(Comparison<TradePositionItem> comparison) {
 			_items.Sort(comparison);
+		}
+		/// <summary>
+		/// The first position of the stock with the same deal type, side and account, or null.
+		/// </summary>
+		public TradePositionItem FindByPositionType(Stock stock, OrderDealType dealType, LongShort longShort, OrderKouza kouza) {
+			foreach(TradePositionItem item in _items) {
+				if(item.Stock==stock && item.DealType==dealType && item.LongShort==longShort && item.OrderKouza==kouza)
+					return item;
+			}
+			return null;
 		}
 		public IEnumerator<TradePositionItem> GetEnumerator() {
 			return _items.GetEnumerator();

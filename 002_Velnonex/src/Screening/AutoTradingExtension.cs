@@ -39,7 +39,7 @@ namespace Velnonex.Screening {
         }
 
         private void AvoidWarning() {
-            title = longshort = termStats = null;
+            title = longshort = termStats = default(ORText);
             signalSelector = new SignalSelectorSchema();
         }
 

@@ -16,6 +16,11 @@ namespace Velnonex.Values
 			_value = yyyymmdd;
 		}
 
+		public BDate(int year, int month, int day)
+		{
+			_value = year * 10000 + month * 100 + day;
+		}
+
 		public BDate(BDate d)
 		{
 			_value = d._value;
@@ -84,6 +89,11 @@ namespace Velnonex.Values
 		public static string FormatMD(BDate d)
 		{
 			return string.Format("{0}/{1}", d.Month, d.Day);
+		}
+
+		public static string FormatMD(int yyyymmdd)
+		{
+			return FormatMD(new BDate(yyyymmdd));
 		}
 
 		public static string FormatMMDD(BDate d)

@@ -3,12 +3,12 @@ using System;
 namespace Velnonex.Values
 {
 	/// <summary>
-	/// 時刻。整数形式は 日付インデックス * DateUnit + 0時からの秒数。秒数は 24:00 (86400) まで取る。
+	/// 時刻。整数形式は (日付インデックス &lt;&lt; 20) + 0時からの秒数。秒数は 24:00 (86400) まで取る。
 	/// 日付インデックスは QuoteDateMap の位置を指す。
 	/// </summary>
 	public class BTime : BV
 	{
-		public const int DateUnit = 100000;
+		public const int DateUnit = 1 << 20;
 		public const int MaxAsInt = int.MaxValue;
 
 		int _value;
@@ -16,6 +16,11 @@ namespace Velnonex.Values
 		public BTime(int raw)
 		{
 			_value = raw;
+		}
+
+		public BTime(BTime t)
+		{
+			_value = t._value;
 		}
 
 		public BTime(int hour, int minute, int second)
@@ -69,7 +74,12 @@ namespace Velnonex.Values
 		/// </summary>
 		public static int AsMinutelyInt(int raw)
 		{
-			return raw - raw % 60;
+			return raw - raw % DateUnit % 60;
+		}
+
+		public int AsMinutelyInt()
+		{
+			return AsMinutelyInt(_value);
 		}
 
 		public static string FormatHHMM(BTime t)

@@ -16,16 +16,18 @@ namespace Velnonex.Values
 	/// </summary>
 	public class Candle : BV
 	{
+		public delegate int ElementDelegate(Candle c);
+
 		/// <summary>
 		/// 足の要素ひとつの取り出し方。_offset はレコード先頭からのバイト位置。
 		/// </summary>
 		public class ElementProfile
 		{
-			public Func<Candle, int> _delegate;
+			public ElementDelegate _delegate;
 			public int _offset;
 			public bool _askBidAdjustmentRequired;
 
-			public ElementProfile(Func<Candle, int> d, int offset, bool askBid)
+			public ElementProfile(ElementDelegate d, int offset, bool askBid)
 			{
 				_delegate = d;
 				_offset = offset;
@@ -105,9 +107,12 @@ namespace Velnonex.Values
 		public int Index { get { return _index; } }
 		public Quote BaseQuote { get { return _quote; } }
 
-		public BTime Time
+		/// <summary>
+		/// 0時からの秒数。日付インデックスの部分は除く。
+		/// </summary>
+		public int Time
 		{
-			get { return new BTime(_time); }
+			get { return _time % BTime.DateUnit; }
 		}
 
 		public int DateIndex
@@ -121,14 +126,14 @@ namespace Velnonex.Values
 		}
 
 		/// <summary>
-		/// 日付の対応表を持つ足 (日中足) はそこから引き、日足以上では時刻そのものが yyyymmdd。
+		/// 日付 (yyyymmdd)。日付の対応表を持つ足 (日中足) はそこから引き、日足以上では時刻そのものが yyyymmdd。
 		/// </summary>
-		public BDate Date
+		public int Date
 		{
 			get
 			{
 				QuoteDateMap m = _quote == null ? null : _quote.DateMap;
-				return m != null ? m.DateAt(DateIndex) : new BDate(_time);
+				return m != null ? m.DateAt(DateIndex).AsInt() : _time;
 			}
 		}
 
@@ -161,11 +166,19 @@ namespace Velnonex.Values
 		{
 			if (dest == null)
 				return new Candle(c);
-			dest._high = Math.Max(dest._high, c._high);
-			dest._low = Math.Min(dest._low, c._low);
-			dest._close = c._close;
-			dest._volume += c._volume;
+			dest.Update(c);
 			return dest;
+		}
+
+		/// <summary>
+		/// この足に c の期間を足し込む。
+		/// </summary>
+		public void Update(Candle c)
+		{
+			_high = Math.Max(_high, c._high);
+			_low = Math.Min(_low, c._low);
+			_close = c._close;
+			_volume += c._volume;
 		}
 
 		public void Let(Candle c)

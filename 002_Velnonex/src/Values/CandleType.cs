@@ -48,7 +48,7 @@ namespace Velnonex.Values
 
 		static ExecResult GetDate(BV target, EvalContext extra, BV[] args, BV result)
 		{
-			((BDate)result).LetInt(((Candle)target).Date.AsInt());
+			((BDate)result).LetInt(((Candle)target).Date);
 			return ExecResult.OK;
 		}
 	}

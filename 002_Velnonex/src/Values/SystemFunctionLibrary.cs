@@ -481,7 +481,7 @@ namespace Velnonex.Values
 			}
 			public override ExecResult Execute(EvalContext context,Evaluator[] evaluators,BV result)
 			{
-				if(context.CurrentTime==null)
+				if(context.CurrentDate==null)
 					return ExecResult.Nil;
 				((BDate)result).LetInt(context.CurrentDate.AsInt());
 				return ExecResult.OK;

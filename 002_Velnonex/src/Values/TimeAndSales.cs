@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Velnonex.Data;
 
 namespace Velnonex.Values
 {
@@ -88,6 +90,41 @@ namespace Velnonex.Values
 			TimeAndSales r = new TimeAndSales();
 			r._ticks.AddRange(_ticks.GetRange(start, length));
 			return r;
+		}
+
+		/// <summary>
+		/// startTime から endTime まで scale 分ごとの足を作る。前場と後場の間は飛ばす。引けちょうどの約定は
+		/// その前の足に入れる。約定のない足は直前の値で出来高 0、最初の約定より前なら Nil。
+		/// </summary>
+		public ConcreteQuote ConvertToQuotes(int startTime, int endTime, StockExchange ex, int scale)
+		{
+			ConcreteQuote q = new ConcreteQuote(Quote.QuoteUnit.Minutely, scale);
+			q.SetQuoteDateMap(new QuoteDateMap(new BDate[] { new BDate(BDate.DateTimeToInt(DateTime.Today)) }));
+			int breakStart = MarketUtil.GetZenbaCloseTime(ex).AsInt();
+			int breakEnd = MarketUtil.GetGobaOpenTime(ex).AsInt();
+			int duration = scale * 60, index = 0, price = 0;
+			for (int t = startTime; t < endTime; t += duration) {
+				if (t >= breakStart && t < breakEnd)
+					continue;
+				int next = t + duration;
+				bool closing = next == breakStart || next >= endTime;
+				Candle c = null;
+				while (index < _ticks.Count && (closing ? _ticks[index].Time <= next : _ticks[index].Time < next)) {
+					TickData tick = _ticks[index++];
+					if (c == null)
+						c = new Candle(q, q.Count, t, tick.Price, tick.Volume);
+					else
+						c.Update(tick.Price, tick.Volume);
+				}
+				if (c == null) {
+					c = new Candle(q, q.Count, t, price, 0);
+					if (price == 0)
+						c.Flags = CandleFlags.Nil;
+				}
+				price = c.Close;
+				q.Add(c);
+			}
+			return q;
 		}
 
 		/// <summary>

@@ -152,11 +152,11 @@ namespace Velnonex.GradientChart {
                 int image_h= _imageWidth * 4 / 5;
 
                 _pivot = FigureBoard.FXFigureBoardPlugin.Instance.Preferences.RelativeChartPivot;
-                // Chooses how many bars back from the newest the relative lines are pivoted: Left
-                // uses the full width (the image's left edge), Middle half of it, and any other
+                // Chooses how many bars back from the newest the relative lines are pivoted: Begin
+                // uses the full width (the image's left edge), Center half of it, and any other
                 // value the last bar.
-                int bar_offset = _pivot == RelativeChartPivot.Left ? _imageWidth :
-                                 _pivot == RelativeChartPivot.Middle ? _imageWidth / 2 : 
+                int bar_offset = _pivot == RelativeChartPivot.Begin ? _imageWidth :
+                                 _pivot == RelativeChartPivot.Center ? _imageWidth / 2 : 
                                                                        1;
 
                 lock (this) {

@@ -16,6 +16,7 @@ using Velnonex.Drawing;
 using Velnonex.Data;
 using Velnonex.Chart;
 using Velnonex.Values;
+using static Velnonex.Values.Quote;
 
 namespace Velnonex.GradientChart {
     internal class GradientChartViewContent : VelnonexViewContent {
@@ -233,13 +234,13 @@ namespace Velnonex.GradientChart {
         }
 
         /// <summary>
-        /// Returns true when the document is not Ready, so OnPaint draws nothing more; while
+        /// Returns true when the document is not Available, so OnPaint draws nothing more; while
         /// Loading it shows the status message and a waiting mark in the middle.
         /// </summary>
         private bool PaintIncompleteCases(PaintEventArgs args) {
             Graphics g = args.Graphics;
             switch (_session.Document.DocumentStatus) {
-                case VelnonexDocumentStatus.Ready:
+                case VelnonexDocumentStatus.Available:
                     return false;
                 case VelnonexDocumentStatus.Loading:
                     g.DrawString(_session.Document.DocumentStatusMessage, _container.Font, Brushes.White, 8, 8);
@@ -317,12 +318,12 @@ namespace Velnonex.GradientChart {
 
         public override void OnKeyDown(KeyEventArgs args) {
             base.OnKeyDown(args);
-            if (_session.Document.DocumentStatus != VelnonexDocumentStatus.Ready)
+            if (_session.Document.DocumentStatus != VelnonexDocumentStatus.Available)
                 return;
 
             Keys key = args.KeyCode;
             if (key == Keys.Up || key == Keys.Down) {
-                if (VelnonexRoot.FixedPreferences.Chart.UpDownKeyAction == UpDownKeyAction.MoveTab) {
+                if (VelnonexRoot.FixedPreferences.Chart.UpDownKeyAction == UpDownKeyAction.SwitchTab) {
                     SwitchTab(_session, key == Keys.Down);
                 }
             }

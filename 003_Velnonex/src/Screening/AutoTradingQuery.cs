@@ -52,6 +52,7 @@ namespace Velnonex.Screening
             None,
             Monthly,
             Yearly,
+            Nothing = None,
         }
 
         public enum ResultDisplayStyleT
@@ -493,11 +494,8 @@ namespace Velnonex.Screening
                 if (bt != BT.Bool)
                     throw new FormatException(string.Format("{0}はbool型の式を書く必要があります", cs.condition.ParseMandatoryString()));
 
-                // These types take a limit-price expression. The list matches
-                // AutoTradingUtil.IsSashineRequired, so the two must change together.
-                if (result.type == ConditionType.LimitBuyTriggered ||
-                    result.type == ConditionType.LimitSellTriggered ||
-                    result.type == ConditionType.TakeProfitTriggered )
+                // These types take a limit-price expression (AutoTradingUtil.IsSashineRequired).
+                if (AutoTradingUtil.IsSashineRequired(result.type))
                 {
                     if (cs.sashine.IsOmitted)
                         throw new FormatException("指値指定の式が必要です");
@@ -630,7 +628,10 @@ namespace Velnonex.Screening
         {
             return ct == ConditionType.LimitBuyTriggered ||
                    ct == ConditionType.LimitSellTriggered ||
-                   ct == ConditionType.TakeProfitTriggered;
+                   ct == ConditionType.TakeProfitTriggered ||
+                   ct == ConditionType.Sashine ||
+                   ct == ConditionType.Gyakusashine ||
+                   ct == ConditionType.Yorisashi;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Velnonex.Screening
         Timeout,
         EndOfData
     }
-    public enum JaldelioScreeningMethod { Zenjistuhi, Yosen }
+    public enum JaldelioScreeningMethod { Zenjistuhi, Yosen, CloseAfterClose = Zenjistuhi }
     /// <summary>
     /// Lets a filter veto or rewrite signals during an auto-trading run, configured by its
     /// parameter string.

@@ -234,7 +234,7 @@ namespace Velnonex.Screening {
         private ChartSessionBase GetOrCreateTargetSession(Stock stock) {
             foreach (ISession session in VelnonexPlugin.Instance.SessionManager.AllSessions) {
                 ChartSessionBase cs = session as ChartSessionBase;
-                if (cs != null && cs.GetSourceSchema().ChartUnit == QuoteUnit.Daily && cs.CurrentStock == stock) {
+                if (cs != null && cs.GetSourceSchema().ChartUnit == Quote.QuoteUnit.Daily && cs.CurrentStock == stock) {
                     // A chart still loading is returned without being activated.
                     if (cs.ChartDocument.DocumentStatus == VelnonexDocumentStatus.Ready) //リソース未ロード時はフォーカスを与えない(与える意味が無い)
                         VelnonexPlugin.Instance.SessionManager.ActivateDocument(cs.IPoderosaDocument, ActivateReason.ByOperation);

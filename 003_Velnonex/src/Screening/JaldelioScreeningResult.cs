@@ -141,8 +141,8 @@ namespace Velnonex.Screening
         private double GetTradeAmount(Quote q)
         {
             const int DayCount = 5;
-            // Fewer than 5 candles returns -1, so the stock fails any filter of zero or more.
-            if (q.Count < DayCount)
+            // No data or fewer than 5 candles returns -1, so the stock fails any filter of zero or more.
+            if (q == null || q.Count < DayCount)
             {
                 return (double)-1;
             }
@@ -150,7 +150,7 @@ namespace Velnonex.Screening
             for (int i = q.Count - DayCount; i < q.Count; i++)
             {
                 Candle c = q.CandleAt(i);
-                sum += c.Close * c.Volume;
+                sum += (double)c.Close * c.Volume;
             }
             return sum;
         }

@@ -50,9 +50,9 @@ namespace Velnonex.Screening
             _endDatePicker = new DateTimePicker();
             // Both pickers are bounded to the same range; setting Value later throws if the latest
             // data date falls outside it.
-            _startDatePicker.MaxDate = new DateTime(2010, 12, 31);
+            _startDatePicker.MaxDate = new DateTime(2030, 12, 31);
             _startDatePicker.MinDate = new DateTime(1990, 1, 1);
-            _endDatePicker.MaxDate = new DateTime(2010, 12, 31);
+            _endDatePicker.MaxDate = new DateTime(2030, 12, 31);
             _endDatePicker.MinDate = new DateTime(1990, 1, 1);
             _progressLabel = FormUtil.CreateLabel("");
             _okButton = FormUtil.CreateOKButton();

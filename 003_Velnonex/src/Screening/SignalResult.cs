@@ -316,8 +316,4 @@ namespace Velnonex.Screening {
 
 
 	}
-
-	public enum SignalResultType {
-		None, Exit, Losscut, Duplicated, Timeout
-	}
 }

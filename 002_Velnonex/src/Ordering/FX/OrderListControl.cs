@@ -239,7 +239,7 @@ namespace Velnonex.Ordering.FX {
 							DrawStringUtil.MiddleLeftWithClip(g, FormatOrderDateTime(item.OrderDate, item.OrderTime), _settings.labelFont.F, _settings.labelColor.B, _posTime.x, center_t, _posTime.width);
 						// A null LimitDateValue shows 当日 only for Today; every other LimitDate
 						// shows 週末.
-						string limitText = item.LimitDateValue==null? (item.LimitDate==LimitDateType.Today? "当日" : "週末") : BDate.FormatMMDD(item.LimitDateValue) + "まで";
+						string limitText = item.LimitDateValue==null? (item.LimitDate==OrderLimitDate.Today? "当日" : "週末") : BDate.FormatMMDD(item.LimitDateValue) + "まで";
 						DrawStringUtil.MiddleLeftWithClip(g, limitText, _settings.labelFont.F, _settings.labelColor.B, _posTime.x, center_b, _posTime.width);
 					}
 				}
@@ -427,7 +427,7 @@ namespace Velnonex.Ordering.FX {
 			// rather than a change form.
 			if(item.OrderStatus==OrderStatus.Preparing) {
 				//preparng data
-				if(item.NewOrClose==NewOrClose.New)
+				if(item.NewOrClose==OrderNewClose.New)
 					param = OrderFormParameter.ForNewPosition(item);
 				else
 					param = OrderFormParameter.ForClosePosition(item);

@@ -149,7 +149,7 @@ namespace Velnonex.Ordering.FX {
 					if(headerMode) {
 						DrawStringUtil.MiddleCenter(g, "種別", _settings.largeLabelFont.F, _settings.labelColor.B, _posType.center, yc);
 					} else {
-						DrawStringUtil.MiddleCenter(g, _formatter.FormatPosition(item.DealType, item.LongShort), _settings.largeLabelFont.F, (item.LongShort == LongShortEnum.Buy ? _settings.creditBuyColor.B : _settings.creditSellColor.B), _posType.center, yc);
+						DrawStringUtil.MiddleCenter(g, _formatter.FormatPosition(item.DealType, item.LongShort), _settings.largeLabelFont.F, (item.LongShort == LongShort.Buy ? _settings.creditBuyColor.B : _settings.creditSellColor.B), _posType.center, yc);
 					}
 				}
 				if(_posStock.width > 0) {
@@ -330,7 +330,7 @@ namespace Velnonex.Ordering.FX {
 			// the combined display only for Settle deals; every other case closes the whole mixed
 			// position.
 			if(item.ElementCount == 1) {
-				if(_parentForm.DisplayStyle == PositionListDisplayStyle.CombineSameStock && item.DealType != DealType.Settle) {
+				if(_parentForm.DisplayStyle == PositionListDisplayStyle.CombineSameStock && item.DealType != OrderDealType.Settle) {
 					single = null; // 決済注文の場合のみ明細を選択できる
 				} else {
 					single = item.LastTradeItem;

@@ -47,7 +47,7 @@ namespace Velnonex.Ordering.FX {
 			CreateContentControls();//この中でListControlの作成を要求している
 
 			//レイアウト調整。さっき呼んだ仮想メソッドの結果を期待する
-			_rectOp = new Brarevan.LocationOperation.RectangleOperatorBuilder(Brarevan.LocationOperation.SplitDir.Left)
+			_rectOp = new Brarevan.LocationOperation.RectangleOperatorBuilder((int)Brarevan.LocationOperation.SplitDir.Left)
 				.SplitTop(48)
 				.SplitFixed(Brarevan.LocationOperation.SplitDir.Right, 96)
 				.PlaceControl(ContentAlignment.MiddleLeft, _refreshButton, 88, 28)

@@ -510,7 +510,7 @@ namespace Velnonex.Ordering.Sec {
 			// Positions with any order restriction get no icon. That makes them unclickable and,
 			// through OnMouseMove, unhoverable. Every non-Genbutsu deal type uses the credit close
 			// icon.
-			if (item.OrderRestriction == OrderProperty.OrderRestriction.None) {
+			if (item.OrderRestriction == OrderRestriction.None) {
 				return (item.DealType == OrderDealType.Genbutsu) ? _iconSetInfoForGenbutsu : _iconSetInfoForShinnyo;
 			} else {
 				return null;

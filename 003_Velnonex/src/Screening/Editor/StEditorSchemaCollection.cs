@@ -20,7 +20,7 @@ using System.Collections.Generic;
     {
         public StEditorSchemaCollection()
         {
-            _schemas = new List<Hulk.Element.AutoTradingSchema>();
+            _schemas = new List<AutoTradingSchema>();
         }
 
         public IEnumerable<AutoTradingSchema> Items {

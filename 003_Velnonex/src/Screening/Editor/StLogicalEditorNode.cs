@@ -114,7 +114,7 @@ namespace Velnonex.Screening.Editor
                 case LogicalNodeType.Const:
                     // Const and Indicator assume _argument is set here, unlike Label, which falls
                     // back when it is null.
-                    bld.Append(((StEditorNodeConstantArgument)_argument).Value == 0 ? "false" : "true");
+                    bld.Append(((StEditorNodeConstantArgument)_argument).Value == 0 ? "false " : "true ");
                     break;
                 case LogicalNodeType.Indicator:
                     // Indicator is written as the kit id, a space, then the indicator's own
