@@ -118,6 +118,15 @@ namespace Poderosa.Usability {
                     return;
                 }
             }
+            for (int i = 0; i < _pages.Length; i++) {
+                if (_initialized[i]) {
+                    foreach (IPreferenceFolder f in _folders[i]) {
+                        PreferenceFolder folder = f as PreferenceFolder;
+                        if (folder != null)
+                            folder.Listeners.ForEach(l => l.OnPreferenceImport(f, f));
+                    }
+                }
+            }
             _preferences.Flush();
             DialogResult = DialogResult.OK;
         }

@@ -41,6 +41,7 @@ namespace Poderosa.Preferences {
         int ChildCount { get; }
         IPreferenceFolder FindChildFolder(string id);   // null when none
         IPreferenceItem FindItem(string id);            // null when none
+        void AddChangeListener(IPreferenceChangeListener listener);  // told after the option dialog commits this folder
     }
 
     public interface IPreferenceItem : IPreferenceItemBase {
@@ -215,6 +216,7 @@ namespace Poderosa.Preferences {
 
     internal class PreferenceFolder : PreferenceNode, IPreferenceFolder {
         private readonly List<PreferenceNode> _children = new List<PreferenceNode>();
+        internal readonly List<IPreferenceChangeListener> Listeners = new List<IPreferenceChangeListener>();
         public StructuredText Stored;       // what options.conf held for this folder (kept for entries no item reads)
 
         public T Add<T>(T node, string id) where T : PreferenceNode {
@@ -232,6 +234,9 @@ namespace Poderosa.Preferences {
         }
         public int ChildCount {
             get { return _children.Count; }
+        }
+        public void AddChangeListener(IPreferenceChangeListener listener) {
+            Listeners.Add(listener);
         }
         public IPreferenceFolder FindChildFolder(string id) {
             return Find(id) as PreferenceFolder;

@@ -93,6 +93,8 @@ namespace Velnonex.Tests
             public TradeOrderItem Refused = new TradeOrderItem(null);
             public TradeOrderItem Good;
             public List<string> GoodMessages;
+            public List<string> SetupMessages;
+            public List<string> PageMessages;
         }
 
         // the start as Program.Main makes it but with ordering and alerts left enabled; once the window is idle the
@@ -139,9 +141,11 @@ namespace Velnonex.Tests
 
             Assert.Equal(new bool[] { true, true, true, true }, r.Commands);
             Assert.Equal(3, r.OrderingToolBarButtons);
+            Assert.Empty(r.PageMessages);
             Assert.Equal(new bool[] { true, true }, r.OptionPagesCommitted);
             Assert.True(r.AlertPreferenceFound);
 
+            Assert.Empty(r.SetupMessages);
             Assert.Null(r.Refused);
             Assert.Equal(new string[] { "数量が入力されていません" }, r.RefusedMessages);
 
@@ -170,14 +174,16 @@ namespace Velnonex.Tests
             }
             // each ordering page is filled from its preference folders and written back
             List<bool> committed = new List<bool>();
-            foreach (IOptionPanelExtension page in world.PluginManager.FindExtensionPoint("org.poderosa.optionpanel").GetExtensions()) {
-                if (!(page is OrderingOptionPanelExtension) && !(page is Velnonex.Ordering.Sec.OrderingAndPoisitionOptionPanelExtension))
-                    continue;
-                Poderosa.Preferences.IPreferenceFolder[] folders = page.PreferenceFolderIDsToEdit.Select(id => cs.Preferences.FindPreferenceFolder(id)).ToArray();
-                page.InitiUI(folders);
-                committed.Add(page.ContentPanel != null && page.Commit(folders));
-                page.Dispose();
-            }
+            r.PageMessages = ShownMessages(delegate {
+                foreach (IOptionPanelExtension page in world.PluginManager.FindExtensionPoint("org.poderosa.optionpanel").GetExtensions()) {
+                    if (!(page is OrderingOptionPanelExtension) && !(page is Velnonex.Ordering.Sec.OrderingAndPoisitionOptionPanelExtension))
+                        continue;
+                    Poderosa.Preferences.IPreferenceFolder[] folders = page.PreferenceFolderIDsToEdit.Select(id => cs.Preferences.FindPreferenceFolder(id)).ToArray();
+                    page.InitiUI(folders);
+                    committed.Add(page.ContentPanel != null && page.Commit(folders));
+                    page.Dispose();
+                }
+            });
             r.OptionPagesCommitted = committed.ToArray();
             r.AlertPreferenceFound = AlertPlugin.Instance != null && cs.Preferences.FindPreferenceFolder("cyritia.alert") != null;
 
@@ -189,10 +195,14 @@ namespace Velnonex.Tests
 
             using (KeyedOrderControl form = new KeyedOrderControl(host)) {
                 form.OrderContentChanged += delegate { };
-                Assert.Equal(CommandResult.Succeeded, form.InitContent(OrderFormParameter.ForNewPosition(toyota, price)));
+                CommandResult init = CommandResult.Failed;
+                r.SetupMessages = ShownMessages(delegate {
+                    init = form.InitContent(OrderFormParameter.ForNewPosition(toyota, price));
+                    form.Press(Keys.Q);   // 現物
+                    form.Press(Keys.B);   // 買
+                });
+                Assert.Equal(CommandResult.Succeeded, init);
                 VolumeInputBox volume = form.Controls.OfType<VolumeInputBox>().First();
-                form.Press(Keys.Q);   // 現物
-                form.Press(Keys.B);   // 買
 
                 volume.SetTextByInt(0);
                 r.RefusedMessages = ShownMessages(delegate { r.Refused = form.CreateTradeOrderItemUI(); });

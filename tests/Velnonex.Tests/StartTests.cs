@@ -8,6 +8,9 @@ using Poderosa.Boot;
 using Poderosa.Plugins;
 using Xunit;
 
+// the start and several tests set the program's static root (VelnonexRoot); they run one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Velnonex.Tests
 {
     // plug-ins of the test assembly, found by the same discovery as the program's own

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Velnonex.Script;
 using Velnonex.Values;
+using Velnonex.Environment;
 
 namespace Velnonex.Chart {
 	/// <summary>

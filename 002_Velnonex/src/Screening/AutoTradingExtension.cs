@@ -162,7 +162,7 @@ namespace Velnonex.Screening {
                 // tag.offset is an absolute file offset, so it is added to the view's base
                 // address. Size is in bytes, and 32 bytes make one candle: 3200 bytes is 100
                 // candles.
-                result = new MMFQuote(new IntPtr(_baseAddress.ToInt32() + tag.offset), tag.Size / 32, Quote.QuoteUnit.Daily);
+                result = new MMFQuote(new IntPtr(_baseAddress.ToInt64() + tag.offset), tag.Size / 32, Quote.QuoteUnit.Daily);
                 // result is set even when this returns false. False here only means the source
                 // file held more candles than the builder kept.
                 return tag.FullyRead;

@@ -120,14 +120,17 @@ namespace Velnonex.Screening {
 		}
 
 		/// <summary>
-		/// 代表銘柄のローカルデータの最終日、なければ推定の最新取引日。
+		/// 代表銘柄(一覧になければ最後の個別銘柄)のローカルデータの最終日、なければ推定の最新取引日。
 		/// </summary>
-		private static int GetLatestDate() {
+		internal static int GetLatestDate() {
 			IStaticQuoteDataLoader loader = VelnonexRoot.DateBasedQuoteProvider.GetDataLoader();
-			int last;
 			if(loader==null)
 				return BDate.DateTimeToInt(DateTime.Today);
-			if(loader.GetLatestDateOfLocalData(ScreeningPlugin.Instance.GetRepresentativeStock(), Quote.QuoteUnit.Daily, out last))
+			AbstractStockProfile rep = VelnonexRoot.GlobalStockCollection.FindExact(VelnonexVersionInfo.IsFXEdition? "USDJPY" : "NK225");
+			if(rep==null)
+				rep = VelnonexRoot.GlobalStockCollection.LastBasicStock;
+			int last;
+			if(rep!=null && loader.GetLatestDateOfLocalData(rep.Primary, Quote.QuoteUnit.Daily, out last))
 				return last;
 			return loader.GuessLatestTradeDate;
 		}

@@ -93,10 +93,7 @@ namespace Velnonex.Screening {
 			_schemaBox.Enabled = _schemas.Length>0;
 
 			// 期間は最新のデータまでの1年間
-			DateTime end = DateTime.Today;
-			IStaticQuoteDataLoader loader = VelnonexRoot.DateBasedQuoteProvider.GetDataLoader();
-			if(loader!=null)
-				end = BDate.ToDateTime(loader.GuessLatestTradeDate);
+			DateTime end = BDate.ToDateTime(ScreeningDialog.GetLatestDate());
 			_dateLog._endDatePicker.Value = end;
 			_dateLog._startDatePicker.Value = end.AddYears(-1);
 		}
