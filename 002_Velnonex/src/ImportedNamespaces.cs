@@ -33,3 +33,9 @@ namespace Velnonex.Shikihou { }
 namespace Velnonex.Values.BuiltIn { }
 namespace Velnonex.Xml { }
 namespace Velnonex.Checker { }
+namespace Hulk.Element { }
+namespace Hulk.Engine { }
+namespace Hulk.ReportGen { }
+namespace Hulk.Indicator { }
+namespace Hulk.Data { }
+namespace Hephaestus.Command { }

@@ -346,7 +346,7 @@ namespace Velnonex.Chart {
 					// The zero level gets a label but no line.
 					if (v!=0)
 						g.DrawLine(pen, _volumeLocation.Left, y, rx, y);
-					g.DrawString(MarketUtil.FormatUnitScale(v), _settings.volumeLabelFont.F, br, rx, y - fho / 2);
+					g.DrawString(MarketUtil.FormatUnitScale((int)v), _settings.volumeLabelFont.F, br, rx, y - fho / 2);
 				}
 			}
 		}

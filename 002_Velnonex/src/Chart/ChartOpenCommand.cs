@@ -18,7 +18,8 @@ namespace Velnonex.Chart {
 		public enum OpenStyleT {
 			NewTab,		//新しいタブにチャートを開く
 			SameSchema,	//同じスキーマのチャートが存在すればそれを拝借、無ければ新しいタブ
-			SameSession //同じチャートセッションに開く
+			SameSession, //同じチャートセッションに開く
+			AlwaysNewTab = NewTab
 		}
 
 		private ChartSchema _schema;

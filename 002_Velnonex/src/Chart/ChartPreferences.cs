@@ -22,6 +22,7 @@ namespace Velnonex.Chart {
 		private RealTimeChartViewSettings _realTimeChartViewSettings = new RealTimeChartViewSettings("realTimeChartView");
 		private StaticChartViewSettings _staticChartViewSettings = new StaticChartViewSettings("staticChartView");
 		private PFDrawingSettings _pointAndFigureDrawingSettings = new PFDrawingSettings("pointAndFigureDrawing");
+		private MultipleIndicatorEditorSettings _multipleIndicatorEditorSettings = new MultipleIndicatorEditorSettings("multipleIndicatorEditor");
 
 		private EnumPreferenceItem<ColorScheme> _colorScheme;
 		private EnumPreferenceItem<AskBid> _askBidPriceMode;
@@ -58,6 +59,7 @@ namespace Velnonex.Chart {
 			_realTimeChartViewSettings.Define(builder, folder);
 			_staticChartViewSettings.Define(builder, folder);
 			_pointAndFigureDrawingSettings.Define(builder, folder);
+			_multipleIndicatorEditorSettings.Define(builder, folder);
 		}
 
 		public void OnPreferenceImport(IPreferenceFolder oldvalues, IPreferenceFolder newvalues) {
@@ -71,6 +73,7 @@ namespace Velnonex.Chart {
 		public RealTimeChartViewSettings RealTimeChartViewSettings { get { return _realTimeChartViewSettings; } }
 		public StaticChartViewSettings StaticChartViewSettings { get { return _staticChartViewSettings; } }
 		public PFDrawingSettings PointAndFigureDrawingSettings { get { return _pointAndFigureDrawingSettings; } }
+		public MultipleIndicatorEditorSettings MultipleIndicatorEditorSettings { get { return _multipleIndicatorEditorSettings; } }
 
 		public EnumPreferenceItem<ColorScheme> ColorSchemeItem { get { return _colorScheme; } }
 		public AskBid AskBidPriceMode { get { return _askBidPriceMode.Value; } }

@@ -402,7 +402,7 @@ namespace Velnonex.Chart {
 		private void SerializeFreeLine(FreeLineSet lineset) {
 			// Free lines are saved per stock, unit and scale only for non-minute charts. Lines
 			// drawn on minute charts are not saved.
-			if (_sessionBase.GetSourceSchema().ChartUnit != Unit.Minute) {
+			if (_sessionBase.GetSourceSchema().ChartUnit != Values.Quote.QuoteUnit.Minutely) {
 				ChartSchema s = _sessionBase.GetSourceSchema();
 				FreeLineSerializeUtil.SetValue(_sessionBase.CurrentStock, s.ChartUnit, s.ChartScale, lineset.Serialize(_sessionBase.ChartDocument.SourceQuote));
 			}

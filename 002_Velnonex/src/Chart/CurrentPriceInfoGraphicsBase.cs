@@ -102,7 +102,7 @@ namespace Velnonex.Chart {
 				int dir = (move==RealtimeInfoStringBase.MoveT.Up) ? -1 : 1;
 
 				switch(_settings.priceAnimationStyle) {
-					case CurrentPriceInfoGraphicsSettings.AnimationStyle.Slide: {
+					case CurrentPriceInfoGraphicsSettings.PriceAnimationStyle.Slide: {
 						if(weight < 1.0) {
 							br = new SolidBrush(DrawingUtil.ProportionalColor(back , col , 1 - weight));
 							DrawClippedString(g , prev , font , br , rect , rect.Y - dir * height , align);
@@ -116,7 +116,7 @@ namespace Velnonex.Chart {
 						}
 						break;
 					}
-					case CurrentPriceInfoGraphicsSettings.AnimationStyle.Wipe: {
+					case CurrentPriceInfoGraphicsSettings.PriceAnimationStyle.Wipe: {
 						Brush remaining = new SolidBrush(col);
 						Brush filled = new SolidBrush(back);
 						// Wipe: while weight < 1 the row is filled with the text color and the

@@ -100,7 +100,8 @@ namespace Velnonex.Chart
 
 		public enum PriceAnimationStyle {
 			Slide,
-			Blink
+			Blink,
+			Wipe = Blink
 		}
 		
 	}

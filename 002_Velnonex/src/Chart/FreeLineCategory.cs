@@ -4,6 +4,7 @@ namespace Velnonex.Chart {
     /// </summary>
     public enum FreeLineCategory{
         Normal,
-        AlertCrossing //アラート（障害線）
+        AlertCrossing, //アラート（障害線）
+        Auto = Normal
     }
 }

@@ -25,7 +25,7 @@ namespace Velnonex.Chart {
         }
         public string[] PreferenceFolderIDsToEdit {
             get {
-                return new string[] { "cyritia.chart", "cyritia.itaDrawing", "cyritia.currentPriceInfoDrawing" };
+                return new string[] { "cyritia.chart", "cyritia.chart.itaDrawing", "cyritia.chart.currentPriceInfoDrawing" };
             }
         }
         public System.Windows.Forms.Panel ContentPanel {

@@ -108,7 +108,7 @@ namespace Velnonex.Chart {
 			// add no entries.
 			if (VelnonexVersionInfo.EDITION == VelnonexEditions.Demonstration) {
 				IPoderosaCommand cmd = new FreeLineCommands.ToggleLineCategory(_session.Document, line);
-				PoderosaMenuGroupImpl m = new PoderosaMenuGroupImpl(new PoderosaMenuItemImpl(cmd, line.Category == LineCategory.BUYSELL ? "ラインをクロスしたらアラート通知(&A)" : "アラート通知を解除(&C)"));
+				PoderosaMenuGroupImpl m = new PoderosaMenuGroupImpl(new PoderosaMenuItemImpl(cmd, line.Category == FreeLineCategory.Normal ? "ラインをクロスしたらアラート通知(&A)" : "アラート通知を解除(&C)"));
 				return new IPoderosaMenuGroup[] { m };
 			}
 			else {

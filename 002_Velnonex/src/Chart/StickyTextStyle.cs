@@ -8,6 +8,7 @@ namespace Velnonex.Chart {
         /// and not by casting.
         /// </summary>
         Normal,
-        TitleAndBody
+        TitleAndBody,
+        TitleOnly
     }
 }

@@ -10,6 +10,8 @@ namespace Velnonex.Chart {
         /// <summary>
         /// 株価を切り替えます。
         /// </summary>
-        SwitchStock
+        SwitchStock,
+        TabSwitch = SwitchTab,
+        MoveTab = SwitchTab
     }
 }

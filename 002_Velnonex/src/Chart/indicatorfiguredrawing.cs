@@ -108,7 +108,7 @@ namespace Velnonex.Chart {
             if (y != null && r.IntersectsWith(ref clip)) {
                 string text;
                 // Daily FX charts put the month and day before the time label.
-                if (VelnonexVersionInfo.IsFXEdition && data.SourceSchema.ChartUnit == ChartUnit.Day) {
+                if (VelnonexVersionInfo.IsFXEdition && data.SourceSchema.ChartUnit == Values.Quote.QuoteUnit.Daily) {
                     BDate bd = data.QuoteDateMap.DateAt(y.DateIndex);
                     text = string.Format("{0}月{1}日 {2}", bd.Month, bd.Day, data.GetTimeLabel(y.RawTime));
                 } else {
