@@ -15,8 +15,6 @@ using Velnonex.Screening.Editor;
 using Velnonex.Values;
 using Xunit;
 
-// The screening plug-in, VelnonexRoot and the script function roots are process-wide, as are the ones the start test sets.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Velnonex.Tests
 {
