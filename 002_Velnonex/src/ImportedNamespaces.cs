@@ -39,3 +39,4 @@ namespace Hulk.ReportGen { }
 namespace Hulk.Indicator { }
 namespace Hulk.Data { }
 namespace Hephaestus.Command { }
+namespace Velnonex.QuoteSchemaV2 { }

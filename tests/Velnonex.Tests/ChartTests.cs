@@ -71,6 +71,9 @@ namespace Velnonex.Tests
         {
             VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
             string profile = Path.Combine(Path.GetTempPath(), "velnonex-chart-" + Guid.NewGuid().ToString("N"));
+            // not a first launch: no default layout is restored, and closing does not ask
+            Directory.CreateDirectory(profile);
+            File.WriteAllText(Path.Combine(profile, "options.conf"), "Poderosa {\n\tcyritia.common {\n\t\tfirstLaunch=false\n\t\taskQuit=false\n\t}\n}\n");
             List<string> seen = new List<string>();
             Exception failure = null;
 

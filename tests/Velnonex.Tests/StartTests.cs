@@ -50,6 +50,8 @@ namespace Velnonex.Tests
             Exception failure = null;
             IPluginManager pluginManager = null;
 
+            // the program's user data folder (ApplicationData) goes to a temporary folder too
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", profile);
             Thread ui = new Thread(delegate() {
                 try {
                     IPoderosaApplication app = PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile });
@@ -60,15 +62,22 @@ namespace Velnonex.Tests
                         "jp.co.dravavan.tactico.alert",
                         "jp.co.dravavan.tactico.ordering",
                         "test.disabled"});
-                    EventHandler close = null;
-                    close = delegate {
+                    // each time the program is idle, the topmost form is closed (the first start's data set-up offer,
+                    // then the main window, without the quit question)
+                    Application.Idle += delegate {
                         if (Application.OpenForms.Count == 0)
                             return;
-                        Application.Idle -= close;
-                        caption = Application.OpenForms[0].Text;
-                        Application.OpenForms[0].Close();
+                        Form f = Application.OpenForms[Application.OpenForms.Count - 1];
+                        var fld = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                        System.Console.Error.WriteLine("DBG " + Application.OpenForms.Count + " " + f.GetType() + " " + f.Text + " " + f.Visible + " " + (fld == null ? "" : fld.GetValue(f)));
+                        if (f is Poderosa.Forms.IPoderosaMainWindow) {
+                            if (VelnonexRoot.FixedPreferences.FirstLaunch)
+                                return; // the start has not reached its end yet
+                            caption = f.Text;
+                            VelnonexRoot.FixedPreferences.AskQuit = false;
+                        }
+                        f.Close();
                     };
-                    Application.Idle += close;
                     app.Start();
                 }
                 catch (Exception ex) {
@@ -85,8 +94,11 @@ namespace Velnonex.Tests
             Assert.True(order.IndexOf("test.first") < order.IndexOf("test.second") && order.IndexOf("test.first") >= 0);
             Assert.DoesNotContain("test.disabled", order);
             Assert.DoesNotContain("test.needsDisabled", order);
-            Assert.NotNull(pluginManager.FindPlugin("org.poderosa.core.sessions", typeof(IPoderosaPlugin)));
-            Assert.Null(pluginManager.FindPlugin("jp.co.dravavan.tactico.figureBoard", typeof(IPoderosaPlugin)));
+            foreach (string id in new string[] { "org.poderosa.core.sessions", "jp.co.dravavan.tactico", "jp.co.dravavan.tactico.chart",
+                    "jp.co.dravavan.tactico.screening", "jp.co.dravavan.tactico.autotrading", "welvotro.cyritia" })
+                Assert.NotNull(pluginManager.FindPlugin(id, typeof(IPoderosaPlugin)));
+            foreach (string id in new string[] { "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" })
+                Assert.Null(pluginManager.FindPlugin(id, typeof(IPoderosaPlugin)));
             Assert.True(Directory.Exists(profile));
         }
     }

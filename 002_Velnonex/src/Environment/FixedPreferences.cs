@@ -23,6 +23,7 @@ namespace Velnonex.Environment {
 		private IBoolPreferenceItem _autoPinCode;
 		private IBoolPreferenceItem _pinCodeVerified;
 		private Velnonex.Ordering.OrderingPreferences _ordering = new Velnonex.Ordering.OrderingPreferences();
+		private Velnonex.Chart.ChartPreferences _chart = new Velnonex.Chart.ChartPreferences();
 
 		public FixedPreferences() : base("cyritia.common") {
 		}
@@ -30,6 +31,7 @@ namespace Velnonex.Environment {
 		public void RegisterExtension(IExtensionPoint pt) {
 			pt.RegisterExtension(this);
 			pt.RegisterExtension(_ordering);
+			pt.RegisterExtension(_chart);
 		}
 
 		/// <summary>
@@ -53,6 +55,9 @@ namespace Velnonex.Environment {
 
 		public Velnonex.Ordering.OrderingPreferences Ordering {
 			get { return _ordering; }
+		}
+		public Velnonex.Chart.ChartPreferences Chart {
+			get { return _chart; }
 		}
 		public bool AskQuit {
 			get { return _askQuit.Value; }

@@ -19,5 +19,11 @@ namespace Velnonex.Values
 		{
 			get { return _index; }
 		}
+
+		public void AddIndex(string code)
+		{
+			if (!_index.Contains(code))
+				_index.Add(code);
+		}
 	}
 }
