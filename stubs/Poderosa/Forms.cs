@@ -48,7 +48,7 @@ namespace Poderosa.Forms {
     }
 
     public interface IWindowManager : IAdaptable {
-        IPoderosaMainWindow ActiveWindow { get; }   // null when there is none
+        IPoderosaMainWindow ActiveWindow { get; }   // null before the first window
         IPoderosaMainWindow[] MainWindows { get; }
         void RefreshToolBar();                      // re-reads the enabled state of every toolbar element
     }

@@ -24,8 +24,10 @@ namespace Poderosa.Forms {
         private readonly List<MainWindowForm> _windows = new List<MainWindowForm>();
         private MainWindowForm _active;
 
+        // after the last window closed it stays the (disposed) last one: the program's data thread and
+        // timer still marshal to it until the plug-ins are terminated, and drop their work once it is disposed
         public IPoderosaMainWindow ActiveWindow {
-            get { return _active != null && !_active.IsDisposed ? _active : _windows.FirstOrDefault(); }
+            get { return _active != null && (!_active.IsDisposed || _windows.Count == 0) ? _active : _windows.FirstOrDefault(); }
         }
         public IPoderosaMainWindow[] MainWindows {
             get { return _windows.ToArray(); }

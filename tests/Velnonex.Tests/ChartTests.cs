@@ -69,49 +69,15 @@ namespace Velnonex.Tests
         [Fact]
         public void AChartSessionFromTheFactoryLoadsItsStockMovesBetweenStocksAndSwitchesSplitReflection()
         {
-            VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
-            string profile = Path.Combine(Path.GetTempPath(), "velnonex-chart-" + Guid.NewGuid().ToString("N"));
-            // not a first launch: no default layout is restored, and closing does not ask
-            Directory.CreateDirectory(profile);
-            File.WriteAllText(Path.Combine(profile, "options.conf"), "Poderosa {\n\tcyritia.common {\n\t\tfirstLaunch=false\n\t\taskQuit=false\n\t}\n}\n");
             List<string> seen = new List<string>();
-            Exception failure = null;
-
-            Thread ui = new Thread(delegate() {
-                try {
-                    IPoderosaApplication app = PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile });
-                    ((IPoderosaWorld)app.GetAdapter(typeof(IPoderosaWorld))).PluginManager.DisablePlugin(new string[] {
-                        "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" });
-                    EventHandler idle = null;
-                    idle = delegate {
-                        if (Application.OpenForms.Count == 0)
-                            return;
-                        Application.Idle -= idle;
-                        Form window = Application.OpenForms[0];
-                        try {
-                            Run(window, seen, delegate(Exception ex) { failure = ex; window.Close(); });
-                        }
-                        catch (Exception ex) {
-                            failure = ex;
-                            window.Close();
-                        }
-                    };
-                    Application.Idle += idle;
-                    app.Start();
-                }
-                catch (Exception ex) {
-                    failure = failure ?? ex;
-                }
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ui.Join(TimeSpan.FromSeconds(90)), "the chart steps did not finish");
-            Assert.Null(failure);
+            ProgramStart.Run("chart", new string[] {
+                    "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
+                delegate(IPoderosaWorld world, Form main) { Run(seen); });
             Assert.Equal(new[] { "loaded", "next", "prev", "split" }, seen.ToArray());
         }
 
         // on the UI thread of the started program; each step waits for the document to complete again
-        static void Run(Form window, List<string> seen, Action<Exception> fail)
+        static void Run(List<string> seen)
         {
             Loader loader = new Loader();
             typeof(DateBasedQuoteProvider).GetField("_dataLoader", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(VelnonexRoot.DateBasedQuoteProvider, loader);
@@ -126,52 +92,45 @@ namespace Velnonex.Tests
             StaticChartSession session = (StaticChartSession)ChartPlugin.Instance.StaticChartSessionFactory.CreateSession("test.daily-ma,1301");
             IPoderosaMainWindow main = VelnonexPlugin.Instance.ActivePoderosaWindow;
             VelnonexPlugin.Instance.SessionManager.StartNewSession(session, main.ViewManager.GetCandidateViewForNewDocument());
-            StaticChartDocument doc = session.Document;
 
-            int step = 0;
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += delegate {
-                if (session.Document.DocumentStatus != VelnonexDocumentStatus.Complete)
-                    return;
-                try {
-                    Quote q = session.Document.SourceQuote;
-                    switch (step++) {
-                        case 0:
-                            // split 1:2 on 02-29 reflected: the earlier prices are halved; MA(3) of the closes 1030, 1040, 1050
-                            Assert.Same(a, session.CurrentStock);
-                            Assert.Equal(6, q.Count);
-                            Assert.Equal(500, q.CandleAt(0).Close);
-                            Assert.Equal(1050, q.CandleAt(5).Close);
-                            RuntimeIndicatorElement ma = session.Document.Indicators.GetElementAt(0);
-                            Assert.Equal("MA3", ma.Label);
-                            Assert.Equal(1040.0, session.Document.GetIndicatorValue(ma, session.Document.SectionInfo.LastPosition), 6);
-                            seen.Add("loaded");
-                            session.ViewContent.OnKeyDown(new KeyEventArgs(Keys.Down));
-                            break;
-                        case 1:
-                            Assert.Same(b, session.CurrentStock);
-                            Assert.Equal(550, q.CandleAt(5).Close);
-                            seen.Add("next");
-                            session.ViewContent.OnKeyDown(new KeyEventArgs(Keys.Up));
-                            break;
-                        case 2:
-                            Assert.Same(a, session.CurrentStock);
-                            seen.Add("prev");
-                            ChartPlugin.Instance.ChartCommands.toggleReflectSplit.InternalExecute((ICommandTarget)session.ViewContent);
-                            Assert.Equal(SplitReflection.None, VelnonexRoot.FixedPreferences.Chart.ReflectSplit);
-                            Assert.Equal(1000, session.Document.SourceQuote.CandleAt(0).Close);
-                            seen.Add("split");
-                            timer.Stop();
-                            window.Close();
-                            break;
-                    }
-                }
-                catch (Exception ex) {
-                    timer.Stop();
-                    fail(ex);
-                }
-            };
-            timer.Start();
+            // split 1:2 on 02-29 reflected: the earlier prices are halved; MA(3) of the closes 1030, 1040, 1050
+            WaitComplete(session);
+            Quote q = session.Document.SourceQuote;
+            Assert.Same(a, session.CurrentStock);
+            Assert.Equal(6, q.Count);
+            Assert.Equal(500, q.CandleAt(0).Close);
+            Assert.Equal(1050, q.CandleAt(5).Close);
+            RuntimeIndicatorElement ma = session.Document.Indicators.GetElementAt(0);
+            Assert.Equal("MA3", ma.Label);
+            Assert.Equal(1040.0, session.Document.GetIndicatorValue(ma, session.Document.SectionInfo.LastPosition), 6);
+            seen.Add("loaded");
+
+            session.ViewContent.OnKeyDown(new KeyEventArgs(Keys.Down));
+            WaitComplete(session);
+            Assert.Same(b, session.CurrentStock);
+            Assert.Equal(550, session.Document.SourceQuote.CandleAt(5).Close);
+            seen.Add("next");
+
+            session.ViewContent.OnKeyDown(new KeyEventArgs(Keys.Up));
+            WaitComplete(session);
+            Assert.Same(a, session.CurrentStock);
+            seen.Add("prev");
+
+            ChartPlugin.Instance.ChartCommands.toggleReflectSplit.InternalExecute((ICommandTarget)session.ViewContent);
+            Assert.Equal(SplitReflection.None, VelnonexRoot.FixedPreferences.Chart.ReflectSplit);
+            Assert.Equal(1000, session.Document.SourceQuote.CandleAt(0).Close);
+            seen.Add("split");
+        }
+
+        // the program's messages are handled until the document is complete
+        static void WaitComplete(StaticChartSession session)
+        {
+            DateTime limit = DateTime.Now.AddSeconds(60);
+            do {
+                Assert.True(DateTime.Now < limit, "the chart steps did not finish");
+                Application.DoEvents();
+                Thread.Sleep(20);
+            } while (session.Document.DocumentStatus != VelnonexDocumentStatus.Complete);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Windows.Forms;
+using Poderosa.Plugins;
 using Velnonex.Chart;
 using Velnonex.Data;
 using Velnonex.Drawing;
@@ -32,12 +33,15 @@ namespace Velnonex.Tests
         [Fact]
         public void ScratchPadShowsTheValueOfAScriptAndRefusesOneThatDoesNotParse()
         {
-            using (Form owner = new Form())
-            using (ScriptScratchPad pad = new ScriptScratchPad(owner)) {
-                ((TextBox)Field(pad, "_scriptBox")).Text = "let((a = 6, b = 7)\n a * b - 2)";
-                pad.GetType().GetMethod("OnEval", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pad, new object[] { null, null });
-                Assert.Equal("40", ((TextBox)Field(pad, "_valueLabel")).Text);
-            }
+            // in the started program, its main window the pad's owner
+            ProgramStart.Run("figureboard", new string[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
+                delegate(IPoderosaWorld world, Form main) {
+                    using (ScriptScratchPad pad = new ScriptScratchPad(main)) {
+                        ((TextBox)Field(pad, "_scriptBox")).Text = "let((a = 6, b = 7)\n a * b - 2)";
+                        pad.GetType().GetMethod("OnEval", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pad, new object[] { null, null });
+                        Assert.Equal("40", ((TextBox)Field(pad, "_valueLabel")).Text);
+                    }
+                });
 
             VelnonexException e = Assert.Throws<VelnonexException>(() =>
                 EvaluatorBuilderFromText.BuildStandAlone("let((a = 6)\n a * )", null, null, LocalVariable.EmptyArray, BV.EmptyArray));

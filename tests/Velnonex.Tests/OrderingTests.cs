@@ -97,47 +97,14 @@ namespace Velnonex.Tests
             public List<string> PageMessages;
         }
 
-        // the start as Program.Main makes it but with ordering and alerts left enabled; once the window is idle the
+        // the start as Program.Main makes it but with ordering and alerts left enabled; once the start has ended the
         // plug-ins' registrations are looked up and an order form is filled in, then the window is closed
         [Fact]
         public void EnabledOrderingAndAlertPluginsRegisterAndTheOrderFormChecksWhatIsEntered()
         {
-            VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
-            PoderosaPluginEnv.WINDOW_CAPTION_KEY = "Tactico";
-            string profile = Path.Combine(Path.GetTempPath(), "velnonex-ordering-" + Guid.NewGuid().ToString("N"));
             Result r = new Result();
-            Exception failure = null;
-
-            Thread ui = new Thread(delegate() {
-                try {
-                    IPoderosaApplication app = PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile });
-                    IPoderosaWorld world = (IPoderosaWorld)app.GetAdapter(typeof(IPoderosaWorld));
-                    world.PluginManager.DisablePlugin(new string[] { "zenmelio.tactico", "jp.co.dravavan.tactico.figureBoard" });
-                    EventHandler run = null;
-                    run = delegate {
-                        if (Application.OpenForms.Count == 0)
-                            return;
-                        Application.Idle -= run;
-                        Form main = Application.OpenForms[0];
-                        try {
-                            Check(world, r);
-                        }
-                        catch (Exception ex) {
-                            failure = ex;
-                        }
-                        main.Close();
-                    };
-                    Application.Idle += run;
-                    app.Start();
-                }
-                catch (Exception ex) {
-                    failure = ex;
-                }
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ui.Join(TimeSpan.FromSeconds(90)), "the main window did not close");
-            Assert.Null(failure);
+            ProgramStart.Run("ordering", new string[] { "zenmelio.tactico", "jp.co.dravavan.tactico.figureBoard" },
+                delegate(IPoderosaWorld world, Form main) { Check(world, r); });
 
             Assert.Equal(new bool[] { true, true, true, true }, r.Commands);
             Assert.Equal(3, r.OrderingToolBarButtons);

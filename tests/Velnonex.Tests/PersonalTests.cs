@@ -152,46 +152,39 @@ namespace Velnonex.Tests
             server.Start();
             System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port + "/");
 
-            // the core and screening plug-ins as the other tests set them up, and the personal plug-in's data folder and preferences
-            VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
-            if (VelnonexRoot.Functions == null) {
-                VelnonexEnvironmentParam p = new VelnonexEnvironmentParam();
-                p.SetupForUnitTest();
-                VelnonexRoot.Init(p);
-            }
-            IPoderosaWorld world = (IPoderosaWorld)PoderosaStartup.CreatePoderosaApplication(new[] { "-p", TempDir("profile") }).GetAdapter(typeof(IPoderosaWorld));
-            ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
-            if (ScreeningPlugin.Instance == null)
-                new ScreeningPlugin().InitializePlugin(world);
-            VelnonexRoot.FixedPreferences.RegisterExtension(cs.PreferenceExtensionPoint);
-            Type pluginType = PersonalType("PersonalPlugin");
-            object plugin = FormatterServices.GetUninitializedObject(pluginType);
-            object prefs = New("PersonalPreferences");
-            cs.PreferenceExtensionPoint.RegisterExtension(prefs);
-            pluginType.GetField("_preferences", Any).SetValue(plugin, prefs);
-            pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
-            pluginType.GetField("_instance", Any).SetValue(null, plugin);
+            // in the started program, with the personal plug-in's data folder and preferences
+            ProgramStart.Run("personal", new[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
+                delegate(IPoderosaWorld world, System.Windows.Forms.Form main) {
+                    ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
+                    Type pluginType = PersonalType("PersonalPlugin");
+                    object plugin = FormatterServices.GetUninitializedObject(pluginType);
+                    object prefs = New("PersonalPreferences");
+                    cs.PreferenceExtensionPoint.RegisterExtension(prefs);
+                    pluginType.GetField("_preferences", Any).SetValue(plugin, prefs);
+                    pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
+                    pluginType.GetField("_instance", Any).SetValue(null, plugin);
 
-            // the dialog is the process's host, which shows its progress
-            using (System.Windows.Forms.Form dialog = (System.Windows.Forms.Form)New("DailyDataUpdateDialog")) {
-                IntPtr handle = dialog.Handle;
-                int[] dates = { 20240105, 20240109, 20240110 };
-                Func<string, object> update = password => New("WelvoTroDailyDataUpdateProcess", dialog, "user1", password, dates);
+                    // the dialog is the process's host, which shows its progress
+                    using (System.Windows.Forms.Form dialog = (System.Windows.Forms.Form)New("DailyDataUpdateDialog")) {
+                        IntPtr handle = dialog.Handle;
+                        int[] dates = { 20240105, 20240109, 20240110 };
+                        Func<string, object> update = password => New("WelvoTroDailyDataUpdateProcess", dialog, "user1", password, dates);
 
-                object wrong = update("guess");
-                Assert.False((bool)Call(wrong, "Start"));
-                Assert.Equal("認証エラーです", Call(wrong, "get_ErrorMessage"));
-                Assert.Equal(known, File.ReadAllBytes(dataHome + "daily/7203"));
+                        object wrong = update("guess");
+                        Assert.False((bool)Call(wrong, "Start"));
+                        Assert.Equal("認証エラーです", Call(wrong, "get_ErrorMessage"));
+                        Assert.Equal(known, File.ReadAllBytes(dataHome + "daily/7203"));
 
-                Assert.True((bool)Call(update("secret"), "Start"));
-                byte[] once = File.ReadAllBytes(dataHome + "daily/7203");
-                Assert.True((bool)Call(update("secret"), "Start"));
-                Assert.Equal(once, File.ReadAllBytes(dataHome + "daily/7203"));
-                // the index, new here: all three days, its prices in hundredths and its volume in thousands
-                byte[] index = File.ReadAllBytes(dataHome + "daily/0101");
-                Assert.Equal(96, index.Length);
-                Assert.Equal(new[] { 20240109, 3310000, 3320000, 3300000, 3315000, 1600000, 0, 0 }, Record(index, 32));
-            }
+                        Assert.True((bool)Call(update("secret"), "Start"));
+                        byte[] once = File.ReadAllBytes(dataHome + "daily/7203");
+                        Assert.True((bool)Call(update("secret"), "Start"));
+                        Assert.Equal(once, File.ReadAllBytes(dataHome + "daily/7203"));
+                        // the index, new here: all three days, its prices in hundredths and its volume in thousands
+                        byte[] index = File.ReadAllBytes(dataHome + "daily/0101");
+                        Assert.Equal(96, index.Length);
+                        Assert.Equal(new[] { 20240109, 3310000, 3320000, 3300000, 3315000, 1600000, 0, 0 }, Record(index, 32));
+                    }
+                });
             server.Stop();
 
             // the chart's reader: yen become tenths, a decimal price keeps its tenths

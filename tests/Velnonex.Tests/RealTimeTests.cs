@@ -1,5 +1,8 @@
+using System.IO;
+using Brarevan.ORT;
 using Velnonex.Chart;
 using Velnonex.Data;
+using Velnonex.Environment;
 using Velnonex.Values;
 using Xunit;
 
@@ -11,6 +14,7 @@ namespace Velnonex.Tests
     {
         static RealTimeTests()
         {
+            VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
             VelnonexEnvironmentParam p = new VelnonexEnvironmentParam();
             p.SetupForUnitTest();
             VelnonexRoot.Init(p);
@@ -49,7 +53,13 @@ namespace Velnonex.Tests
             Assert.NotNull(provider.Lookup(stock));
             Assert.Equal(10, provider.Lookup(stock).Minutely.Count);
 
+            // a 5-minute chart of a kit, without indicators, made as the session makes it
+            ExtensionKit kit = new ExtensionKit("test");
+            new XmlORReader("test", new StringReader("<tactico-extension id='test' version='1.0'><chart id='rt5' description='5分足' unit='minutely' scale='5'/></tactico-extension>"))
+                .Read(VelnonexRoot.SchemaRoot.ExtensionKitSchema, kit);
+            kit.Load();
             RealTimeChartDocument doc = new RealTimeChartDocument(5);
+            doc.ConstructWithSchema(kit.chart[0]);
             doc.SetCurrentStock(stock);
             ((IStockBasedDataSubscriber)doc).SubscribeComplete();
             // the conversion leaves out the last bucket, complete or not

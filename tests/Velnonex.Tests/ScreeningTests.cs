@@ -21,7 +21,8 @@ namespace Velnonex.Tests
     // screening runs and back-tests over stocks whose daily quotes a test loader serves
     public class ScreeningTests
     {
-        // serves each stock's candles {date, open, high, low, close, volume}, the last max_length of them
+        // serves each stock's candles {date, open, high, low, close, volume}, the last max_length of them; prices are
+        // given in yen and served in tenths of a yen, the unit the program keeps daily quotes in
         class TestLoader : IStaticQuoteDataLoader
         {
             public readonly Dictionary<Stock, int[][]> Data = new Dictionary<Stock, int[][]>();
@@ -45,7 +46,7 @@ namespace Velnonex.Tests
                 int start = max_length > 0 ? Math.Max(0, d.Length - max_length) : 0;
                 holder.InitializeStream(d.Length - start, false, true, SplitReflection.Reflected);
                 for (int i = start; i < d.Length; i++)
-                    holder.AddRecord(d[i][0], d[i][1], d[i][2], d[i][3], d[i][4], d[i][5], 0, 0);
+                    holder.AddRecord(d[i][0], d[i][1] * 10, d[i][2] * 10, d[i][3] * 10, d[i][4] * 10, d[i][5], 0, 0);
                 holder.Complete(null);
             }
             public AsyncOpResult AsyncLoad(Stock stock, Quote.QuoteUnit unit, int max_length, IStaticQuoteWriteStream holder, QuoteLoadOption option, ref string error)
@@ -145,7 +146,7 @@ namespace Velnonex.Tests
             Assert.Equal("1001", r[1].StockProfile.Code);
             ScreeningQuery q = r.Query;
             Assert.Equal("19.05", q.Columns[0].formatter.Format(r[0].Results[0]));
-            Assert.Equal("250", q.Columns[1].formatter.Format(r[0].Results[1]));
+            Assert.Equal("250.00", q.Columns[1].formatter.Format(r[0].Results[1])); // a number without format: two decimals
             Assert.Equal(1, ((BInt)r[0].Results[2]).Value);
             Assert.Equal("7.84", q.Columns[0].formatter.Format(r[1].Results[0]));
             Assert.Equal(2, ((BInt)r[1].Results[2]).Value);
@@ -254,7 +255,7 @@ namespace Velnonex.Tests
         }
 
         // buys at the close when it is above 105; takes the profit at the next open once the close is 6 above the entry,
-        // cuts the loss at the close once it is 5 below
+        // cuts the loss at the close once it is 5 below; the results keep prices in tenths of a yen
         [Fact]
         public void ABackTestOfAKnownSeriesTradesWhereTheQuotesSayAndTotalsThem()
         {
@@ -281,23 +282,23 @@ namespace Velnonex.Tests
 
             Assert.Equal(2, r.Count);
             SignalResult t1 = r[0], t2 = r[1];
-            Assert.Equal(new[] { 20240307, 108, 20240311, 20240312, 116, 3 }, new[] { t1.EntryDate, t1.EntryPrice, t1.ExitSignalDate, t1.ExitDate, t1.ExitPrice, t1.DateLength });
+            Assert.Equal(new[] { 20240307, 1080, 20240311, 20240312, 1160, 3 }, new[] { t1.EntryDate, t1.EntryPrice, t1.ExitSignalDate, t1.ExitDate, t1.ExitPrice, t1.DateLength });
             Assert.Equal(SignalResultType.Exit, t1.ResultType);
-            Assert.Equal(new[] { 20240314, 107, 20240318, 20240318, 100, 2 }, new[] { t2.EntryDate, t2.EntryPrice, t2.ExitSignalDate, t2.ExitDate, t2.ExitPrice, t2.DateLength });
+            Assert.Equal(new[] { 20240314, 1070, 20240318, 20240318, 1000, 2 }, new[] { t2.EntryDate, t2.EntryPrice, t2.ExitSignalDate, t2.ExitDate, t2.ExitPrice, t2.DateLength });
             Assert.Equal(SignalResultType.Losscut, t2.ResultType);
 
             Assert.Equal(2, r._totalCount);
             Assert.Equal(1, r._exitCount);
             Assert.Equal(1, r._losscutCount);
-            Assert.Equal(8, r._totalProfit);
-            Assert.Equal(7, r._totalLosscut);
+            Assert.Equal(80, r._totalProfit);
+            Assert.Equal(70, r._totalLosscut);
             Assert.Equal(8.0 / 108 - 7.0 / 107, r._totalPerformance, 9);
             Assert.Equal(2.5, r._avgTradeLength, 9);
             Assert.Same(t1, r._maxExit);
             Assert.Same(t2, r._maxLosscut);
-            // a day per trading day; one unit of 100 shares, amounts at a tenth of the price: the cash ends 80 - 70 up
+            // a day per trading day; one unit of 100 shares, amounts in yen: the cash ends 800 - 700 up
             Assert.Equal(12, r.DateTags.Count);
-            Assert.Equal(10, r.LastDateTag.cash);
+            Assert.Equal(100, r.LastDateTag.cash);
         }
 
         // a stop order 5 below the entry, placed each evening, fills the first day whose low reaches it
@@ -324,7 +325,7 @@ namespace Velnonex.Tests
             Assert.Equal(SignalResultType.Losscut, r[0].ResultType);
             Assert.Equal(20240306, r[0].ExitSignalDate);
             Assert.Equal(20240307, r[0].ExitDate);
-            Assert.Equal(95, r[0].ExitPrice);
+            Assert.Equal(950, r[0].ExitPrice);
         }
 
         [Fact]

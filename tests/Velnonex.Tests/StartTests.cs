@@ -8,9 +8,6 @@ using Poderosa.Boot;
 using Poderosa.Plugins;
 using Xunit;
 
-// the start and several tests set the program's static root (VelnonexRoot); they run one at a time
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Velnonex.Tests
 {
     // plug-ins of the test assembly, found by the same discovery as the program's own
@@ -39,19 +36,23 @@ namespace Velnonex.Tests
 
     public class StartTests
     {
-        // the start as Program.Main makes it, with a temporary user data folder; the window is closed once it is idle
+        // the start as Program.Main makes it: the user data folder under a temporary ApplicationData, holding the
+        // stock index (no daily data yet); each form is closed once the program is idle, the main window at the end
         [Fact]
         public void StartInitialisesPluginsInDependencyOrderSkipsDisabledOnesAndOpensTheTacticoWindow()
         {
             VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
             PoderosaPluginEnv.WINDOW_CAPTION_KEY = "Tactico";
-            string profile = Path.Combine(Path.GetTempPath(), "velnonex-start-" + Guid.NewGuid().ToString("N"));
+            string appData = Path.Combine(Path.GetTempPath(), "velnonex-start-" + Guid.NewGuid().ToString("N"));
+            string profile = Path.Combine(appData, VelnonexVersionInfo.USER_DATA_PATH);
+            Directory.CreateDirectory(profile);
+            File.WriteAllText(Path.Combine(profile, "index.txt"), "date=20260105\n");
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             string caption = null;
+            List<string> otherForms = new List<string>();
             Exception failure = null;
             IPluginManager pluginManager = null;
 
-            // the program's user data folder (ApplicationData) goes to a temporary folder too
-            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", profile);
             Thread ui = new Thread(delegate() {
                 try {
                     IPoderosaApplication app = PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile });
@@ -62,20 +63,18 @@ namespace Velnonex.Tests
                         "jp.co.dravavan.tactico.alert",
                         "jp.co.dravavan.tactico.ordering",
                         "test.disabled"});
-                    // each time the program is idle, the topmost form is closed (the first start's data set-up offer,
-                    // then the main window, without the quit question)
                     Application.Idle += delegate {
                         if (Application.OpenForms.Count == 0)
                             return;
                         Form f = Application.OpenForms[Application.OpenForms.Count - 1];
-                        var fld = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                        System.Console.Error.WriteLine("DBG " + Application.OpenForms.Count + " " + f.GetType() + " " + f.Text + " " + f.Visible + " " + (fld == null ? "" : fld.GetValue(f)));
                         if (f is Poderosa.Forms.IPoderosaMainWindow) {
                             if (VelnonexRoot.FixedPreferences.FirstLaunch)
-                                return; // the start has not reached its end yet
+                                return; // OnAllWindowsLoaded has not run yet
                             caption = f.Text;
                             VelnonexRoot.FixedPreferences.AskQuit = false;
                         }
+                        else
+                            otherForms.Add(f.Text);
                         f.Close();
                     };
                     app.Start();
@@ -90,6 +89,10 @@ namespace Velnonex.Tests
             Assert.Null(failure);
 
             Assert.Equal("Tactico", caption);
+            // the first start's data set-up offer only: no boot error, no error message
+            Assert.Equal(new string[] { "データの初期化" }, otherForms);
+            // the edition's first layout was opened and kept at exit
+            Assert.Equal("((Velnonex.Chart.StaticChartSession,A0T,(tactico.daily-default,NK225)))", VelnonexRoot.FixedPreferences.SessionFormat);
             List<string> order = RecordingPlugin.Initialized;
             Assert.True(order.IndexOf("test.first") < order.IndexOf("test.second") && order.IndexOf("test.first") >= 0);
             Assert.DoesNotContain("test.disabled", order);
@@ -99,7 +102,7 @@ namespace Velnonex.Tests
                 Assert.NotNull(pluginManager.FindPlugin(id, typeof(IPoderosaPlugin)));
             foreach (string id in new string[] { "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" })
                 Assert.Null(pluginManager.FindPlugin(id, typeof(IPoderosaPlugin)));
-            Assert.True(Directory.Exists(profile));
+            Assert.True(File.Exists(Path.Combine(profile, "options.conf")));
         }
     }
 }

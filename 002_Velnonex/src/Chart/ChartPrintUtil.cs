@@ -71,7 +71,8 @@ namespace Velnonex.Chart {
 				// page.
 				args.HasMorePages = false;
 
-				Rectangle drect = args.MarginBounds;
+				//Monoのプレビューは横向きでも縦向きのページに描くので、描ける範囲に収める
+				Rectangle drect = Rectangle.Intersect(args.MarginBounds, Rectangle.Truncate(g.VisibleClipBounds));
 				// Scale info has to be rebuilt for the printer's margin rectangle before painting,
 				// because it differs from the screen area.
 				_drawing.BuildScaleInfoDirect(drect);

@@ -64,6 +64,9 @@ namespace Velnonex.Chart {
 		/// </summary>
 		public virtual CommandResult InternalSetCurrentStock(Stock stock) {
 			_view.PrepareStockChange();
+			//自由直線は銘柄ごと。別の銘柄の線は消し、保存されたものは購読の完了で読み込まれる
+			if (stock!=_document.CurrentStock)
+				_document.ClearFreeLineSet();
 			_document.SetCurrentStock(stock);
 			_view.ResetCodeInputBox(stock);
 			RefreshDocumentStatus();

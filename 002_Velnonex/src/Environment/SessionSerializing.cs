@@ -57,6 +57,8 @@ namespace Velnonex.Environment {
 					foreach(IVelnonexSessionFactory f in factories) {
 						if(f.SessionClassName==e[0]) {
 							VelnonexSessionBase session = f.CreateSession(Unwrap(e[2]));
+							if(session==null)
+								break;
 							sm.StartNewSession(session, window.ViewManager.GetCandidateViewForNewDocument());
 							if(e[1].EndsWith("T"))
 								toActivate = session.IPoderosaDocument;

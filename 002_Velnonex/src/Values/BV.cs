@@ -31,6 +31,11 @@ namespace Velnonex.Values
 			_nil = v.IsNil;
 		}
 
+		protected void LetNil(bool nil)
+		{
+			_nil = nil;
+		}
+
 		/// <summary>
 		/// 内容をコピーする。参照を付け替えるのではない。
 		/// </summary>

@@ -92,6 +92,7 @@ namespace Velnonex.Values
 			_close = c;
 			_volume = vol;
 			_flags = flags;
+			LetNil(false); // nil にした足も値を入れ直せば足に戻る
 		}
 
 		public int Open { get { return _open; } set { _open = value; } }

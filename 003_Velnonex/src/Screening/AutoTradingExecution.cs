@@ -148,6 +148,8 @@ namespace Velnonex.Screening {
 					_insufficientDataStocks.Add(prof);
 					continue;
 				}
+				//キャッシュは直近の足だけなので、期間の初めに届くまで伸ばす
+				while(q.CandleAt(0).RawTime>_query.OriginDate && ScreeningPlugin.Instance.DailyDataCache.ExtendDataIfPossible(prof, ref q)) { }
 				StockEntry se = new StockEntry();
 				se.prof = prof;
 				se.quote = q;
@@ -351,7 +353,8 @@ namespace Velnonex.Screening {
 				AutoTradingQuery.Strategy s = sr.Strategy;
 				int idx = se.index;
 				int dayCount = idx - _entryIndex[sr];
-				AutoTradingEvalContext ctx = new AutoTradingEvalContext(new SubseqQuote(se.quote, 0, idx+1), sr.EntryPrice, dayCount);
+				//entry()はclose()と同じ円単位で(足の価格は0.1円単位)
+				AutoTradingEvalContext ctx = new AutoTradingEvalContext(new SubseqQuote(se.quote, 0, idx+1), sr.EntryPrice / 10, dayCount);
 				ctx.CurrentStock = new StockRef(se.prof.Primary);
 				ctx.UnderBacktest = true;
 
@@ -525,10 +528,11 @@ namespace Velnonex.Screening {
 			return !v.IsNil && ((BBoolean)v).Value;
 		}
 
+		// 式の値は円、指値は足と同じ0.1円単位
 		private static int EvalPrice(StandAloneEvaluator e, EvalContext ctx) {
 			if(e==null)
 				return 0;
-			return (int)Math.Round(ScreeningUtil.BVToDouble(e.Eval(ctx)));
+			return (int)Math.Round(ScreeningUtil.BVToDouble(e.Eval(ctx)) * 10);
 		}
 
 		private int ClosePriceOn(AbstractStockProfile prof, int date) {
