@@ -116,7 +116,8 @@ namespace Poderosa.Boot {
             w.Load += delegate { OnWindowLoaded(w); };
             w.Shown += delegate { OnWindowShown(w); };
             w.FormClosing += delegate(object sender, FormClosingEventArgs e) { OnWindowClosing(w, e); };
-            w.FormClosed += delegate { _windowManager.Windows.Remove(w); };
+            // the loop ends here: Mono's own quit, posted to the main form's handle as it goes, may be lost
+            w.FormClosed += delegate { _windowManager.Windows.Remove(w); Application.ExitThread(); };
             Application.Run(w);
 
             _exiting = true;

@@ -9,9 +9,16 @@ namespace Velnonex.Tests
 {
     public class EnvironmentTests
     {
+        // as VelnonexPlugin.InitializePlugin: VelnonexRoot made anew (a new FixedPreferences), which is registered at the
+        // preference point of a store on the user data folder
         private static ICoreServices OpenPreferenceStore(string profile)
         {
-            return (ICoreServices)PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile }).GetAdapter(typeof(ICoreServices));
+            VelnonexEnvironmentParam param = new VelnonexEnvironmentParam();
+            param.SetupForUnitTest();
+            VelnonexRoot.Init(param);
+            ICoreServices cs = (ICoreServices)PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile }).GetAdapter(typeof(ICoreServices));
+            VelnonexRoot.FixedPreferences.RegisterExtension(cs.PreferenceExtensionPoint);
+            return cs;
         }
 
         // the values are written to options.conf in the user data folder and read back by a new store on the same folder
@@ -19,9 +26,10 @@ namespace Velnonex.Tests
         public void FixedPreferencesValuesSurviveARestartOfThePreferenceStore()
         {
             string profile = Path.Combine(Path.GetTempPath(), "velnonex-env-" + Guid.NewGuid().ToString("N"));
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", profile);
+            VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
             ICoreServices cs = OpenPreferenceStore(profile);
-            FixedPreferences prefs = new FixedPreferences();
-            prefs.RegisterExtension(cs.PreferenceExtensionPoint);
+            FixedPreferences prefs = VelnonexRoot.FixedPreferences;
             Assert.True(prefs.FirstLaunch);
             Assert.True(prefs.AskQuit);
             prefs.FirstLaunch = false;
@@ -31,8 +39,8 @@ namespace Velnonex.Tests
             cs.Preferences.Flush();
 
             ICoreServices restarted = OpenPreferenceStore(profile);
-            FixedPreferences read = new FixedPreferences();
-            read.RegisterExtension(restarted.PreferenceExtensionPoint);
+            FixedPreferences read = VelnonexRoot.FixedPreferences;
+            Assert.NotSame(prefs, read);
             Assert.False(read.FirstLaunch);
             Assert.False(read.AskQuit);
             Assert.Equal("((Velnonex.Chart.StaticChartSession,A0T,(tactico.daily-default,NK225)))", read.SessionFormat);

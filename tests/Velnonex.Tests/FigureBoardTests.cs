@@ -34,14 +34,16 @@ namespace Velnonex.Tests
         public void ScratchPadShowsTheValueOfAScriptAndRefusesOneThatDoesNotParse()
         {
             // in the started program, its main window the pad's owner
+            string value = null;
             ProgramStart.Run("figureboard", new string[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
                 delegate(IPoderosaWorld world, Form main) {
                     using (ScriptScratchPad pad = new ScriptScratchPad(main)) {
                         ((TextBox)Field(pad, "_scriptBox")).Text = "let((a = 6, b = 7)\n a * b - 2)";
                         pad.GetType().GetMethod("OnEval", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pad, new object[] { null, null });
-                        Assert.Equal("40", ((TextBox)Field(pad, "_valueLabel")).Text);
+                        value = ((TextBox)Field(pad, "_valueLabel")).Text;
                     }
                 });
+            Assert.Equal("40", value);
 
             VelnonexException e = Assert.Throws<VelnonexException>(() =>
                 EvaluatorBuilderFromText.BuildStandAlone("let((a = 6)\n a * )", null, null, LocalVariable.EmptyArray, BV.EmptyArray));

@@ -103,7 +103,7 @@ namespace Velnonex.Tests
         public void EnabledOrderingAndAlertPluginsRegisterAndTheOrderFormChecksWhatIsEntered()
         {
             Result r = new Result();
-            ProgramStart.Run("ordering", new string[] { "zenmelio.tactico", "jp.co.dravavan.tactico.figureBoard" },
+            ProgramStart.Run("ordering", new string[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard" },
                 delegate(IPoderosaWorld world, Form main) { Check(world, r); });
 
             Assert.Equal(new bool[] { true, true, true, true }, r.Commands);

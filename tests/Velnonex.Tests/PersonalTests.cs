@@ -153,6 +153,7 @@ namespace Velnonex.Tests
             System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port + "/");
 
             // in the started program, with the personal plug-in's data folder and preferences
+            byte[] index = null;
             ProgramStart.Run("personal", new[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
                 delegate(IPoderosaWorld world, System.Windows.Forms.Form main) {
                     ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
@@ -163,6 +164,8 @@ namespace Velnonex.Tests
                     pluginType.GetField("_preferences", Any).SetValue(plugin, prefs);
                     pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
                     pluginType.GetField("_instance", Any).SetValue(null, plugin);
+                    // the system's proxy by the program's setting: this process may have read its default proxy before http_proxy was set
+                    VelnonexRoot.FixedPreferences.EnableWebProxyItem.Value = true;
 
                     // the dialog is the process's host, which shows its progress
                     using (System.Windows.Forms.Form dialog = (System.Windows.Forms.Form)New("DailyDataUpdateDialog")) {
@@ -179,13 +182,13 @@ namespace Velnonex.Tests
                         byte[] once = File.ReadAllBytes(dataHome + "daily/7203");
                         Assert.True((bool)Call(update("secret"), "Start"));
                         Assert.Equal(once, File.ReadAllBytes(dataHome + "daily/7203"));
-                        // the index, new here: all three days, its prices in hundredths and its volume in thousands
-                        byte[] index = File.ReadAllBytes(dataHome + "daily/0101");
-                        Assert.Equal(96, index.Length);
-                        Assert.Equal(new[] { 20240109, 3310000, 3320000, 3300000, 3315000, 1600000, 0, 0 }, Record(index, 32));
+                        index = File.ReadAllBytes(dataHome + "daily/0101");
                     }
                 });
             server.Stop();
+            // the index, new here: all three days, its prices in hundredths and its volume in thousands
+            Assert.Equal(96, index.Length);
+            Assert.Equal(new[] { 20240109, 3310000, 3320000, 3300000, 3315000, 1600000, 0, 0 }, Record(index, 32));
 
             // the chart's reader: yen become tenths, a decimal price keeps its tenths
             BasicStockProfile toyota = new BasicStockProfile("トヨタ", "7203", StockProfileFlags.ONLINE, 100);

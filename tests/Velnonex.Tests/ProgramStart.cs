@@ -28,13 +28,13 @@ namespace Velnonex.Tests
             // the program's user data folder (ApplicationData) goes to the temporary folder too
             System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", profile);
             Exception failure = null;
+            bool readyRun = false;
 
             Thread ui = new Thread(delegate() {
                 try {
                     IPoderosaApplication app = PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile });
                     IPoderosaWorld world = (IPoderosaWorld)app.GetAdapter(typeof(IPoderosaWorld));
                     world.PluginManager.DisablePlugin(disabledPlugins);
-                    bool readyRun = false;
                     Application.Idle += delegate {
                         if (readyRun || Application.OpenForms.Count == 0)
                             return;
@@ -64,6 +64,7 @@ namespace Velnonex.Tests
             Assert.True(ui.Join(TimeSpan.FromSeconds(90)), "the main window did not close");
             if (failure != null)
                 ExceptionDispatchInfo.Capture(failure).Throw();
+            Assert.True(readyRun, "the start did not reach its main window");
             return profile;
         }
     }

@@ -43,6 +43,7 @@ namespace Velnonex.Tests
         {
             VelnonexVersionInfo.Init(VelnonexEditions.WelvoTroPersonal, VelnonexVersionCategory.Regular);
             PoderosaPluginEnv.WINDOW_CAPTION_KEY = "Tactico";
+            RecordingPlugin.Initialized.Clear(); // other tests start the program too
             string appData = Path.Combine(Path.GetTempPath(), "velnonex-start-" + Guid.NewGuid().ToString("N"));
             string profile = Path.Combine(appData, VelnonexVersionInfo.USER_DATA_PATH);
             Directory.CreateDirectory(profile);
@@ -52,6 +53,7 @@ namespace Velnonex.Tests
             List<string> otherForms = new List<string>();
             Exception failure = null;
             IPluginManager pluginManager = null;
+            EventHandler closer = null;
 
             Thread ui = new Thread(delegate() {
                 try {
@@ -63,7 +65,8 @@ namespace Velnonex.Tests
                         "jp.co.dravavan.tactico.alert",
                         "jp.co.dravavan.tactico.ordering",
                         "test.disabled"});
-                    Application.Idle += delegate {
+                    // (Mono shares Application.Idle between threads: the handler is taken off at the end)
+                    closer = delegate {
                         if (Application.OpenForms.Count == 0)
                             return;
                         Form f = Application.OpenForms[Application.OpenForms.Count - 1];
@@ -77,11 +80,13 @@ namespace Velnonex.Tests
                             otherForms.Add(f.Text);
                         f.Close();
                     };
+                    Application.Idle += closer;
                     app.Start();
                 }
                 catch (Exception ex) {
                     failure = ex;
                 }
+                Application.Idle -= closer;
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
