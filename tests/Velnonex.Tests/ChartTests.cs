@@ -22,7 +22,8 @@ namespace Velnonex.Tests
     [Collection("VelnonexRoot")]
     public class ChartTests
     {
-        class Loader : IStaticQuoteDataLoader
+        // daily quotes served from memory, shared with the chart tools' tests
+        internal class Loader : IStaticQuoteDataLoader
         {
             public readonly Dictionary<Stock, int[][]> Data = new Dictionary<Stock, int[][]>();
             public int GuessLatestTradeDate { get { return 20991231; } }

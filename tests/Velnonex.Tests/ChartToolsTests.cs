@@ -16,6 +16,8 @@ using Velnonex.PointFigure;
 using Velnonex.Values;
 using Xunit;
 
+using Loader = Velnonex.Tests.ChartTests.Loader;
+
 namespace Velnonex.Tests
 {
     // tools of an open chart: the indicator editor, free lines, bookmarks (started program), point & figure columns
@@ -138,30 +140,6 @@ namespace Velnonex.Tests
         }
 
         delegate void Step(StaticChartSession session, Stock a, Stock b, Action<Func<Form, bool>> answer);
-
-        class Loader : IStaticQuoteDataLoader
-        {
-            public readonly Dictionary<Stock, int[][]> Data = new Dictionary<Stock, int[][]>();
-            public int GuessLatestTradeDate { get { return 20991231; } }
-            public bool GetLatestDateOfLocalData(Stock stock, Quote.QuoteUnit unit, out int date) { date = 20240304; return true; }
-            public AsyncOpResult UpdateLocalData(Stock stock, Quote.QuoteUnit unit, bool reload_required, out string errorMsg) { errorMsg = null; return AsyncOpResult.Succeeded; }
-            public void Load(Stock stock, Quote.QuoteUnit unit, int max_length, IStaticQuoteWriteStream holder, QuoteLoadOption option)
-            {
-                int[][] d = Data[stock];
-                holder.InitializeStream(d.Length, false, true, SplitReflection.NotRefrected);
-                foreach (int[] c in d)
-                    holder.AddRecord(c[0], c[1], c[2], c[3], c[4], c[5], 0, 0);
-                holder.Complete(null);
-            }
-            public AsyncOpResult AsyncLoad(Stock stock, Quote.QuoteUnit unit, int max_length, IStaticQuoteWriteStream holder, QuoteLoadOption option, ref string error)
-            {
-                Load(stock, unit, max_length, holder, option);
-                return AsyncOpResult.Succeeded;
-            }
-            public void Prepare(IPrimaryStreamDataHostBase site) { }
-            public void Terminate() { }
-            public IAdaptable GetAdapter(Type adapter) { return adapter.IsInstanceOfType(this) ? this : null; }
-        }
 
         const string Kit = "<tactico-extension id='tools' version='1.0'><chart id='daily-ma' description='日足' unit='daily'>"
             + "<parameter id='n' initial='3'/>"

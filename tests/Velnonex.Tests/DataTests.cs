@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Poderosa.Util;
 using Velnonex.Data;
 using Velnonex.Values;
 using Xunit;
@@ -5,6 +11,7 @@ using Xunit;
 namespace Velnonex.Tests
 {
     // the daily quote set a chart reads: weekly and monthly derived from the daily, splits applied on request
+    [Collection("VelnonexRoot")]
     public class DataTests
     {
         // 2024-01-29 (Mon) .. 2024-02-06 (Tue): one week over the month end, and the next week
@@ -67,6 +74,95 @@ namespace Velnonex.Tests
 
             // the weekly candle over the split date joins adjusted and unadjusted days
             AssertCandle(set.GetOrCreate(Quote.QuoteUnit.Weekly, SplitReflection.Both).CandleAt(0), 20240129, 500, 1110, 480, 1100, 2100);
+        }
+
+        // a chart's part as the subscriber engine sees it: told once of the end of its subscription
+        class Subscriber : IRealTimeDataSubscriber
+        {
+            public bool Done, Completed;
+            public string Failure;
+            public DataThreadToMainThread NotifyDelegate { get { return null; } }
+            public void SubscribeComplete() { Completed = true; Done = true; }
+            public void SubscribeFailed(string reason) { Failure = reason; Done = true; }
+            public void NotifyPartialSubscribe(Stock stock, SubscribeDataKind kind, AsyncOpResult result) { }
+            public void NotifyStartReload() { }
+            public int ThinningTime { get { return 0; } }
+            public void RealTimeProcess(DataProcessArg arg) { }
+        }
+
+        // in the started program (the personal edition's daily files under its data folder): a (stock, DailyChart)
+        // subscription through the engine, waited for while the program's messages are handled; a failure ends when
+        // the program's error boxes have been shown (they are closed here)
+        static Subscriber SubscribeDaily(string name, string code, bool writeDailyFile, Func<Stock, Quote> read, out Quote quote, List<string> errors)
+        {
+            Subscriber subscriber = new Subscriber();
+            Quote loaded = null;
+            ProgramStart.Run(name, new[] { "zenmelio.tactico", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
+                delegate(Poderosa.Plugins.IPoderosaWorld world, Form main) {
+                    string daily = Path.Combine(VelnonexRoot.PathInfo.DataHomeDir, "daily");
+                    Directory.CreateDirectory(daily);
+                    if (writeDailyFile)
+                        File.WriteAllBytes(Path.Combine(daily, code), ScreeningTests.DailyFile(Days).ToArray());
+                    Stock stock = new BasicStockProfile("テスト銘柄", code, StockProfileFlags.None, 1000).CreatePrimary(StockExchange.T, StockExchangeSubType.Ichibu, StockFlags.None);
+                    EventHandler closer = delegate {
+                        Form f = Application.OpenForms[Application.OpenForms.Count - 1];
+                        if (f != main) {
+                            errors.Add(f.Text);
+                            f.Close();
+                        }
+                    };
+                    Application.Idle += closer;
+                    VelnonexRoot.DataSubscriberManager.AddRealtimeSubscriber(subscriber, new SubscribeRequest(stock, SubscribeDataKind.DailyChart));
+                    // a failure's error boxes (the engine shows more than one) all come before the end: one quiet second after the last
+                    DateTime limit = DateTime.Now.AddSeconds(30), quiet = limit;
+                    for (int shown = 0; !subscriber.Completed && DateTime.Now < limit; ) {
+                        if (errors.Count != shown) {
+                            shown = errors.Count;
+                            quiet = DateTime.Now.AddSeconds(1);
+                        }
+                        else if (subscriber.Done && shown > 0 && DateTime.Now > quiet)
+                            break;
+                        Application.DoEvents();
+                        Application.RaiseIdle(EventArgs.Empty); // (Mono's DoEvents raises no Idle, where the error box is shown)
+                        Thread.Sleep(20);
+                    }
+                    Application.Idle -= closer;
+                    Assert.True(subscriber.Done, "the subscription did not end");
+                    if (subscriber.Completed)
+                        loaded = read(stock);
+                    VelnonexRoot.DataSubscriberManager.RemoveRealTimeSubscriber(subscriber);
+                });
+            quote = loaded;
+            return subscriber;
+        }
+
+        [Fact]
+        public void ADailyChartSubscriberReceivesTheStocksWholeDailyFileInTenthsOfAYen()
+        {
+            Quote weekly = null;
+            Quote daily;
+            Subscriber s = SubscribeDaily("data-load", "1301", true, stock => {
+                weekly = VelnonexRoot.DateBasedQuoteProvider.GetActive(stock, Quote.QuoteUnit.Weekly, SplitReflection.None);
+                return VelnonexRoot.DateBasedQuoteProvider.GetActive(stock, Quote.QuoteUnit.Daily, SplitReflection.None);
+            }, out daily, new List<string>());
+
+            Assert.True(s.Completed, s.Failure);
+            Assert.Equal(Days.Length, daily.Count);
+            AssertCandle(daily.CandleAt(0), 20240129, 10000, 10500, 9900, 10200, 100);
+            AssertCandle(daily.LastCandle, 20240206, 10950, 11300, 10600, 10650, 700);
+            Assert.Equal(2, weekly.Count);
+        }
+
+        [Fact]
+        public void AStockWithoutADailyFileEndsItsSubscriptionAsAFailure()
+        {
+            Quote daily;
+            List<string> errors = new List<string>();
+            Subscriber s = SubscribeDaily("data-missing", "9999", false, stock => null, out daily, errors);
+
+            Assert.False(s.Completed);
+            Assert.Contains("9999", s.Failure);
+            Assert.NotEmpty(errors); // the program's error box was shown to the user
         }
     }
 }

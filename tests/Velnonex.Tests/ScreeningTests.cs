@@ -170,7 +170,7 @@ namespace Velnonex.Tests
         }
 
         // one daily file: 8 ints a candle (date, open, high, low, close, volume, credit long, credit short)
-        static MemoryStream DailyFile(params int[][] candles)
+        internal static MemoryStream DailyFile(params int[][] candles)
         {
             MemoryStream m = new MemoryStream();
             BinaryWriter w = new BinaryWriter(m);

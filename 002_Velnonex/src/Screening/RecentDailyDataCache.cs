@@ -138,7 +138,7 @@ namespace Velnonex.Screening {
 
 			Quote q = null;
 			bool fully_read = false;
-			if(_enableMMFQuote) {
+			if(_enableMMFQuote && _mmfQuoteBase != null) {
 				MMFQuote mmfq;
 				// The bool from RequestMMFQuote becomes fully_read directly.
 				fully_read = _mmfQuoteBase.RequestMMFQuote(prof.Code, out mmfq);

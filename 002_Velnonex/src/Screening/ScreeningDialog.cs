@@ -57,6 +57,7 @@ namespace Velnonex.Screening {
 			_progressBar = new ProgressBar();
 			_okButton = FormUtil.CreateOKButton();
 			_okButton.Text = "実行";
+			_okButton.DialogResult = DialogResult.None; // 閉じるのは実行完了時(OnComplete)
 			_okButton.Click += new EventHandler(OnOK);
 			_cancelButton = FormUtil.CreateCancelButton();
 			_cancelButton.Click += new EventHandler(OnCancel);
