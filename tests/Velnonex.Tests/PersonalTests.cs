@@ -178,9 +178,11 @@ namespace Velnonex.Tests
                         Assert.Equal("認証エラーです", Call(wrong, "get_ErrorMessage"));
                         Assert.Equal(known, File.ReadAllBytes(dataHome + "daily/7203"));
 
-                        Assert.True((bool)Call(update("secret"), "Start"));
+                        object right = update("secret");
+                        Assert.True((bool)Call(right, "Start"), (string)Call(right, "get_ErrorMessage"));
                         byte[] once = File.ReadAllBytes(dataHome + "daily/7203");
-                        Assert.True((bool)Call(update("secret"), "Start"));
+                        object again = update("secret");
+                        Assert.True((bool)Call(again, "Start"), (string)Call(again, "get_ErrorMessage"));
                         Assert.Equal(once, File.ReadAllBytes(dataHome + "daily/7203"));
                         index = File.ReadAllBytes(dataHome + "daily/0101");
                     }

@@ -35,11 +35,12 @@ namespace Velnonex.Tests
                     IPoderosaApplication app = PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile });
                     IPoderosaWorld world = (IPoderosaWorld)app.GetAdapter(typeof(IPoderosaWorld));
                     world.PluginManager.DisablePlugin(disabledPlugins);
-                    Application.Idle += delegate {
-                        if (readyRun || Application.OpenForms.Count == 0)
-                            return;
+                    bool readyDone = false;
+                    EventHandler closer = delegate {
+                        if (Application.OpenForms.Count == 0 || (readyRun && !readyDone))
+                            return; // nothing to close, or ready is running and closes what it shows itself
                         Form f = Application.OpenForms[Application.OpenForms.Count - 1];
-                        if (f is IPoderosaMainWindow) {
+                        if (f is IPoderosaMainWindow && !readyRun) {
                             if (VelnonexRoot.FixedPreferences.FirstLaunch)
                                 return; // the start has not reached its end yet
                             readyRun = true;
@@ -49,11 +50,18 @@ namespace Velnonex.Tests
                             catch (Exception ex) {
                                 failure = ex;
                             }
+                            readyDone = true;
                             VelnonexRoot.FixedPreferences.AskQuit = false;
                         }
                         f.Close();
                     };
-                    app.Start();
+                    Application.Idle += closer;
+                    try {
+                        app.Start();
+                    }
+                    finally {
+                        Application.Idle -= closer;
+                    }
                 }
                 catch (Exception ex) {
                     failure = failure ?? ex;
