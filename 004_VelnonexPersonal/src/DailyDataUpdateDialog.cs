@@ -61,7 +61,7 @@ namespace Velnonex.Personal {
 			_progressLabel = new Label();
 			_startButton = new Button();
 			_startButton.Text = "開始";
-			_startButton.DialogResult = DialogResult.OK;
+			_startButton.DialogResult = DialogResult.None; // 閉じるのは取得完了時(SuccessfullyExit)
 			_startButton.Click += new System.EventHandler(OnStart);
 			_cancelButton = new Button();
 			_cancelButton.Text = "キャンセル";

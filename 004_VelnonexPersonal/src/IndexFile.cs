@@ -81,10 +81,10 @@ namespace Velnonex.Personal {
             try {
                 //組み込み
                 MarketIndex idx = new MarketIndex("日経平均", MarketIndex.Builtins.NK225, "0101");  //内部コードに01と入っていると後の処理がうまく行かない
-                idx.Flags = StockProfileFlags.BUILTIN | StockProfileFlags.ONLY_MARKET_OPENDATES;
+                idx.Flags |= StockProfileFlags.BUILTIN | StockProfileFlags.ONLY_MARKET_OPENDATES;
                 _constructor.AddStock(idx);
                 idx = new MarketIndex("TOPIX", MarketIndex.Builtins.TOPIX, "0201");
-                idx.Flags = StockProfileFlags.BUILTIN | StockProfileFlags.ONLY_MARKET_OPENDATES;
+                idx.Flags |= StockProfileFlags.BUILTIN | StockProfileFlags.ONLY_MARKET_OPENDATES;
                 _constructor.AddStock(idx);
                 AddGyoshubetsu();
                 string f = PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir + "index.txt";

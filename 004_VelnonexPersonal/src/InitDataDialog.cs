@@ -37,7 +37,7 @@ namespace Velnonex.Personal {
 
             _okButton = new Button();
             _okButton.Text = "OK";
-            _okButton.DialogResult = DialogResult.OK;
+            _okButton.DialogResult = DialogResult.None; // 閉じるのは取り込み完了時(OnOK)
             _okButton.Click += OnOK;
             this.AcceptButton = _okButton;
 

@@ -110,7 +110,7 @@ namespace DataSites {
         }
 
         private static void Send(Stream stream, string status, string extraHeaders, byte[] body) {
-            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\n" + extraHeaders + "Content-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\n" + extraHeaders + "Content-Length: " + body.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
             stream.Write(head, 0, head.Length);
             stream.Write(body, 0, body.Length);
             stream.Flush();

@@ -74,7 +74,7 @@ namespace Velnonex.Tests
             ProgramStart.Run("chart", new string[] {
                     "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
                 delegate(IPoderosaWorld world, Form main) { Run(seen); });
-            Assert.Equal(new[] { "loaded", "next", "prev", "split" }, seen.ToArray());
+            Assert.Equal(new[] { "loaded", "next", "prev", "code", "split" }, seen.ToArray());
         }
 
         // on the UI thread of the started program; each step waits for the document to complete again
@@ -116,6 +116,15 @@ namespace Velnonex.Tests
             WaitComplete(session);
             Assert.Same(a, session.CurrentStock);
             seen.Add("prev");
+
+            // a digit on the chart starts the code box with it, the caret after it, so the next digits follow it
+            session.ViewContent.OnKeyDown(new KeyEventArgs(Keys.D7));
+            TextBox box = (TextBox)typeof(ChartViewContentBase).GetField("_codeInputBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session.ViewContent);
+            for (int i = 0; i < 10; i++) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.True(box.Focused);
+            Assert.Equal("7", box.Text);
+            Assert.Equal(0, box.SelectionLength);
+            seen.Add("code");
 
             ChartPlugin.Instance.ChartCommands.toggleReflectSplit.InternalExecute((ICommandTarget)session.ViewContent);
             Assert.Equal(SplitReflection.None, VelnonexRoot.FixedPreferences.Chart.ReflectSplit);

@@ -70,16 +70,7 @@ namespace Velnonex.Tests
         {
             string saved = null;
             RunOnChart(delegate(StaticChartSession session, Stock a, Stock b, Action<Func<Form, bool>> answer) {
-                ChartViewContentBase view = session.ViewContent;
-                System.Drawing.Rectangle r = view.ChartDrawing.MainLocation.Value;
-                Assert.False(r.IsEmpty);
-                // from 30 bars back from the right edge to 10 bars back
-                int pitch = view.ChartDrawing.ChartDrawingSettings.candlePitch;
-                int x0 = r.Right - pitch * 30, x1 = r.Right - pitch * 10, y0 = r.Top + r.Height * 3 / 4, y1 = r.Top + r.Height / 2;
-                view.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x0, y0, 0));
-                view.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, (x0 + x1) / 2, y1, 0));
-                view.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x1, y1, 0));
-                view.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
+                DrawLine(session.ViewContent);
                 Assert.Equal(1, Count(session.Document.FreeLineSet));
                 saved = session.Document.FreeLineSet.Serialize(session.Document.SourceQuote);
                 session.SetCurrentStockCommand(b);
@@ -91,6 +82,42 @@ namespace Velnonex.Tests
                 Assert.Same(a, session.CurrentStock);
                 Assert.Equal(1, Count(session.Document.FreeLineSet));
                 Assert.Equal(saved, session.Document.FreeLineSet.Serialize(session.Document.SourceQuote));
+            });
+        }
+
+        // "自由直線のクリア" clears the saved lines too: they do not come back when the stock is shown again
+        [Fact]
+        public void ClearedFreeLinesStayClearedWhenTheStockIsShownAgain()
+        {
+            RunOnChart(delegate(StaticChartSession session, Stock a, Stock b, Action<Func<Form, bool>> answer) {
+                DrawLine(session.ViewContent);
+                Assert.Equal(CommandResult.Succeeded, ChartPlugin.Instance.ChartCommands.clearFreeLine.InternalExecute((ICommandTarget)session.ViewContent));
+                session.SetCurrentStockCommand(b);
+            }, delegate(StaticChartSession session, Stock a, Stock b, Action<Func<Form, bool>> answer) {
+                session.SetCurrentStockCommand(a);
+            }, delegate(StaticChartSession session, Stock a, Stock b, Action<Func<Form, bool>> answer) {
+                Assert.Same(a, session.CurrentStock);
+                Assert.Equal(0, Count(session.Document.FreeLineSet));
+            });
+        }
+
+        // the colour scheme "白" chosen on the option dialog's "フォントと色の設定" page repaints the open chart white
+        [Fact]
+        public void TheColourSchemeChosenInTheOptionDialogTurnsTheOpenChartWhite()
+        {
+            RunOnChart(delegate(StaticChartSession session, Stock a, Stock b, Action<Func<Form, bool>> answer) {
+                Control chart = session.ViewContent.ContainerControl;
+                Assert.Equal(System.Drawing.Color.Black, chart.BackColor);
+                answer(delegate(Form f) {
+                    ComboBox scheme = Find<ComboBox>(f).Find(c => c.Items.Contains("白"));
+                    if (scheme == null)
+                        return false;
+                    scheme.SelectedIndex = 1;
+                    ((Button)f.AcceptButton).PerformClick();
+                    return true;
+                });
+                Assert.Equal(CommandResult.Succeeded, VelnonexPlugin.Instance.CommandManager.Find("org.poderosa.optiondialog.open").InternalExecute(null));
+                Assert.Equal(System.Drawing.Color.White, chart.BackColor);
             });
         }
 
@@ -129,6 +156,19 @@ namespace Velnonex.Tests
                 l.AddRange(Find<T>(x));
             }
             return l;
+        }
+
+        // a line drawn with the mouse from 30 bars back from the right edge to 10 bars back
+        static void DrawLine(ChartViewContentBase view)
+        {
+            System.Drawing.Rectangle r = view.ChartDrawing.MainLocation.Value;
+            Assert.False(r.IsEmpty);
+            int pitch = view.ChartDrawing.ChartDrawingSettings.candlePitch;
+            int x0 = r.Right - pitch * 30, x1 = r.Right - pitch * 10, y0 = r.Top + r.Height * 3 / 4, y1 = r.Top + r.Height / 2;
+            view.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x0, y0, 0));
+            view.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, (x0 + x1) / 2, y1, 0));
+            view.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x1, y1, 0));
+            view.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
         }
 
         static int Count(FreeLineSet set)

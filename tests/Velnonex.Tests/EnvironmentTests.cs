@@ -56,6 +56,29 @@ namespace Velnonex.Tests
             Assert.Same(read.AskQuitItem, restarted.Preferences.FindPreferenceFolder("cyritia.common").ChildAt(read.AskQuitItem.Index));
         }
 
+        // the bookmarks read back at the start: a folder holding no stocks of its own still resolves the stocks of the
+        // folders under it (the root and "A" hold none, "B" holds 7201)
+        [Fact]
+        public void StocksInASubfolderAreReadBackAtTheStart()
+        {
+            VelnonexEnvironmentParam param = new VelnonexEnvironmentParam();
+            param.SetupForUnitTest();
+            VelnonexRoot.Init(param);
+            BasicStockProfile p = new BasicStockProfile("銘柄7201", "7201", StockProfileFlags.None, 100);
+            p.CreatePrimary(StockExchange.T, StockExchangeSubType.Ichibu, StockFlags.None);
+            VelnonexRoot.GlobalStockCollection.Add(p);
+            Poderosa.StructuredText content = new Poderosa.StructuredText("content"), a = new Poderosa.StructuredText("A"), b = new Poderosa.StructuredText("B");
+            b.Set("stocks", "7201");
+            a.AddChild(b);
+            content.AddChild(a);
+            Velnonex.Bookmark.BookmarkFeature bookmark = new Velnonex.Bookmark.BookmarkFeature();
+            bookmark.LoadFrom(content);
+            bookmark.AssureLateBind();
+            Velnonex.Bookmark.BookmarkFolder folder = bookmark.RootFolder.Folders[0].Folders[0];
+            Assert.Equal("B", folder.Name);
+            Assert.Same(p.Primary, ((Velnonex.Bookmark.StockBookmark)Assert.Single(folder.Items)).Stock);
+        }
+
         // in the started program: the layout restored (as BootProcedureServer does at the start) opens the two charts in
         // order with the second active, and the layout written at exit (OnStartShutdown) is the same string
         [Fact]

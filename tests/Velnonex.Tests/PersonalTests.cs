@@ -201,5 +201,68 @@ namespace Velnonex.Tests
             Assert.Equal(new[] { 20240104, 20240105, 20240109, 20240110 }, records.Rows.ConvertAll(r => r[0]));
             Assert.Equal(new[] { 20240110, 25300, 25455, 25200, 25400, 1200000, 0, 0 }, records.Rows[3]);
         }
+
+        // File "データの初期化" with a zip of one's own: OK without a file name is warned of and the dialog stays open
+        // (under Mono a button's DialogResult closes the modal dialog before the click handler can keep it); the zip then
+        // fills the data folder
+        [Fact]
+        public void TheDataSetUpFromALocalZipFillsTheDataFolderAfterAWarningThatKeepsTheDialogOpen()
+        {
+            string dataHome = TempDir("personal") + Path.DirectorySeparatorChar;
+            string zipFile = Path.Combine(TempDir("zip"), "SD.zip");
+            byte[] day = new byte[32];
+            Buffer.BlockCopy(new[] { 20240110, 2530, 2545, 2520, 2540, 1200000, 0, 0 }, 0, day, 0, 32);
+            using (ZipArchive zip = new ZipArchive(File.Create(zipFile), ZipArchiveMode.Create)) {
+                using (StreamWriter w = new StreamWriter(zip.CreateEntry("index.txt").Open()))
+                    w.Write("date=20240110\n7203,トヨタ自動車,T1,100,TA\n");
+                using (Stream s = zip.CreateEntry("daily/7203").Open())
+                    s.Write(day, 0, day.Length);
+            }
+            List<string> warnings = new List<string>();
+            System.Windows.Forms.DialogResult result = System.Windows.Forms.DialogResult.None;
+            ProgramStart.Run("initdata", new[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
+                delegate(IPoderosaWorld world, System.Windows.Forms.Form main) {
+                    Type pluginType = PersonalType("PersonalPlugin");
+                    object plugin = FormatterServices.GetUninitializedObject(pluginType);
+                    pluginType.GetField("_coreServices", Any).SetValue(plugin, world.GetAdapter(typeof(ICoreServices)));
+                    pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
+                    pluginType.GetField("_instance", Any).SetValue(null, plugin);
+                    using (System.Windows.Forms.Form dialog = (System.Windows.Forms.Form)New("InitDataDialog")) {
+                        System.Windows.Forms.Button ok = (System.Windows.Forms.Button)dialog.AcceptButton;
+                        int step = 0;
+                        DateTime limit = DateTime.Now.AddSeconds(30);
+                        EventHandler idle = delegate {
+                            System.Windows.Forms.Form top = System.Windows.Forms.Application.OpenForms[System.Windows.Forms.Application.OpenForms.Count - 1];
+                            if (top != dialog && top != main && top.Visible) {
+                                warnings.Add(top.Text); // the warning's message box
+                                top.Close();
+                            }
+                            else if (top == dialog && step == 0) {
+                                step = 1;
+                                ((System.Windows.Forms.RadioButton)dialog.GetType().GetField("_externalData", Any).GetValue(dialog)).Checked = true;
+                                ok.PerformClick();
+                            }
+                            else if (top == dialog && step == 1) {
+                                step = 2;
+                                ((System.Windows.Forms.TextBox)dialog.GetType().GetField("_fileNameBox", Any).GetValue(dialog)).Text = zipFile;
+                                ok.PerformClick();
+                            }
+                            else if (top == dialog && DateTime.Now > limit)
+                                dialog.Close();
+                        };
+                        System.Windows.Forms.Application.Idle += idle;
+                        try {
+                            result = dialog.ShowDialog(main);
+                        }
+                        finally {
+                            System.Windows.Forms.Application.Idle -= idle;
+                        }
+                    }
+                });
+            Assert.Single(warnings);
+            Assert.Equal(System.Windows.Forms.DialogResult.OK, result);
+            Assert.Equal(day, File.ReadAllBytes(dataHome + "daily/7203"));
+            Assert.StartsWith("date=20240110", File.ReadAllText(dataHome + "index.txt"));
+        }
     }
 }

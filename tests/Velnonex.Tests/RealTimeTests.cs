@@ -77,5 +77,24 @@ namespace Velnonex.Tests
             Assert.Equal(3, doc.SourceQuote.Count);
             AssertCandle(doc.SourceQuote.CandleAt(2), T(9, 10, 0), 110, 111, 110, 111, 1500);
         }
+
+        // the current price board shows the time of the last trade as the provider records it
+        [Fact]
+        public void TheCurrentPriceTimeOfALiveTickReadsAsHoursAndMinutes()
+        {
+            Stock stock = new RandomStock("テスト銘柄", "9998", 100, 2).Primary;
+            IntraDayTradeProvider provider = VelnonexRoot.IntraDayTradeProvider;
+            IntraDayTrade trade = null;
+            string message = null;
+            provider.Open(stock, ref trade, ref message);
+            IIntraDayTradeHost host = provider;
+            InitialPriceInfo info = new InitialPriceInfo();
+            info.lastCloseValue = 99;
+            info.longSwap = info.shortSwap = InitialPriceInfo.INVALID_SWAP;
+            host.OnInitialPriceInfo(stock, IntraDayTradeInitMode.Ticks, 1, info);
+            host.OnTickData(stock, 0, T(9, 0, 10), 100, 100, 0);
+            host.OnTickData(stock, 1, T(9, 11, 10), 101, 200, 100.5);
+            Assert.Equal("09:11", provider.Lookup(stock).CurrentPriceInfo.CurrentPriceTime.CurrentString);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using Brarevan.ORT;
@@ -222,6 +223,34 @@ namespace Velnonex.Tests
                 mmf.Dispose();
                 File.Delete(path);
             }
+        }
+
+        // the option page "売買検証" in the started program writes what is entered to cyritia.screening, and when the
+        // dialog opens again after closing (Dispose) it shows a fresh page with the value kept
+        [Fact]
+        public void TheScreeningOptionPageKeepsWhatIsEnteredAndIsShownAgainOnTheNextOpening()
+        {
+            bool disposed = true;
+            string shown = null;
+            int kept = 0;
+            ProgramStart.Run("screeningoptions", new[] { "zenmelio.tactico", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
+                delegate(IPoderosaWorld world, System.Windows.Forms.Form main) {
+                    ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
+                    ScreeningAndAutoTradingOptionPanelExtension page = world.PluginManager.FindExtensionPoint("org.poderosa.optionpanel").GetExtensions().OfType<ScreeningAndAutoTradingOptionPanelExtension>().First();
+                    Poderosa.Preferences.IPreferenceFolder[] folders = { cs.Preferences.FindPreferenceFolder("cyritia.screening") };
+                    page.InitiUI(folders);
+                    page.ContentPanel.Controls.OfType<System.Windows.Forms.TextBox>().First().Text = "1500";
+                    Assert.True(page.Commit(folders));
+                    page.Dispose();
+                    kept = ScreeningPlugin.Instance.Preferences.MaximumDailyDataLength;
+                    page.InitiUI(folders);
+                    disposed = page.ContentPanel.IsDisposed;
+                    shown = page.ContentPanel.Controls.OfType<System.Windows.Forms.TextBox>().First().Text;
+                    page.Dispose();
+                });
+            Assert.Equal(1500, kept);
+            Assert.False(disposed);
+            Assert.Equal("1500", shown);
         }
 
         static void AssertCandle(Candle c, int date, int open, int high, int low, int close, int volume)

@@ -100,6 +100,8 @@ namespace Velnonex.Bookmark {
 		public void AssureLateBind() {
 			if (!_bound) {
 				_rootFolder.LateBind();
+				foreach (BookmarkFolder f in _rootFolder.Folders)
+					f.LateBind();
 				_bound = true;
 			}
 		}

@@ -212,6 +212,7 @@ namespace Velnonex.Bookmark {
 				else
 					f.AddItem(LoadFrom((StructuredText)r));
 			}
+			f._status = FolderStatus.Unbound;
 			return f;
 		}
 	}

@@ -219,6 +219,7 @@ namespace Velnonex.Chart
 		private static commands.CommandResult ClearFreeLine(commands.ICommandTarget target) {
 			ChartViewContentBase view = AsViewContent(target);
 			view.ChartSessionBase.ChartDocument.ClearFreeLineSet();
+			view.SerializeFreeLine(view.ChartSessionBase.ChartDocument.FreeLineSet);
 			// The free lines are cleared in the document, then the view is repainted only when it
 			// is attached to a control.
 			if(view.ContainerControl!=null)

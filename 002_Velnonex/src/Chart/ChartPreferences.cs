@@ -60,9 +60,18 @@ namespace Velnonex.Chart {
 			_staticChartViewSettings.Define(builder, folder);
 			_pointAndFigureDrawingSettings.Define(builder, folder);
 			_multipleIndicatorEditorSettings.Define(builder, folder);
+			folder.AddChangeListener(this);
 		}
 
+		//オプションダイアログで変わった描画設定を読み直し、開いているチャートをすべて描き直す
 		public void OnPreferenceImport(IPreferenceFolder oldvalues, IPreferenceFolder newvalues) {
+			foreach (DrawingSettingsBase s in new DrawingSettingsBase[] { _chartDrawingSettings, _currentPriceInfoGraphicsSettings, _itaGraphicsSettings, _tickGraphicsSettings, _indicatorFigureDrawingSettings, _realTimeChartViewSettings, _staticChartViewSettings, _pointAndFigureDrawingSettings, _multipleIndicatorEditorSettings })
+				s.Refresh();
+			ChartPreferenceUpdateInfo info = new ChartPreferenceUpdateInfo();
+			info.UpdatedAllSchema = true;
+			info.UpdatedAllIndicators = true;
+			if (VelnonexPlugin.Instance!=null)
+				VelnonexPlugin.Instance.Commands.ReloadPreference.InternalExecute(null, info);
 		}
 
 		public ChartDrawingSettings ChartDrawingSettings { get { return _chartDrawingSettings; } }

@@ -399,7 +399,7 @@ namespace Velnonex.Chart {
 			}
 		}
 
-		private void SerializeFreeLine(FreeLineSet lineset) {
+		internal void SerializeFreeLine(FreeLineSet lineset) {
 			// Free lines are saved per stock, unit and scale only for non-minute charts. Lines
 			// drawn on minute charts are not saved.
 			if (_sessionBase.GetSourceSchema().ChartUnit != Values.Quote.QuoteUnit.Minutely) {

@@ -19,6 +19,7 @@ namespace Velnonex.Checker {
 		private string _lastCorrectText;
 		private AbstractStockProfile _currentItem;
 		private bool _externalChange;
+		private bool _keepCaret;
 
 		public event EventHandler StockChanged;
 
@@ -79,14 +80,17 @@ namespace Velnonex.Checker {
 			HideDropDown();
 		}
 		public void SetFocusWithoutSelection() {
+			_keepCaret = true;
 			Focus();
+			_keepCaret = false;
 			SelectionStart = Text.Length;
 			SelectionLength = 0;
 		}
 
 		protected override void OnGotFocus(EventArgs e) {
 			base.OnGotFocus(e);
-			BeginInvokeIfPossible(SelectAll);
+			if (!_keepCaret)
+				BeginInvokeIfPossible(SelectAll);
 		}
 		protected override void OnLostFocus(EventArgs e) {
 			base.OnLostFocus(e);

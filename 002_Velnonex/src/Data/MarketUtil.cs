@@ -86,10 +86,10 @@ namespace Velnonex.Data {
         #endregion
 
         /// <summary>
-        /// 気配の本数です。
+        /// 気配の本数です。板の枠(見出しを含め11行)に売り5本・買い5本が収まります。
         /// </summary>
         public static int ItaSize(Stock stock) {
-            return 10;
+            return 5;
         }
 
         /// <summary>

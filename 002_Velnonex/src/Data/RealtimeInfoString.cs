@@ -42,7 +42,7 @@ namespace Velnonex.Data {
         public int Spread { get { return _spread; } }
 
         public void SetValue(T value) {
-            SetValue(value, Convert.ToString(value));
+            SetValue(value, value is Velnonex.Values.BV ? Velnonex.Values.BV.DefaultFormat((Velnonex.Values.BV)(object)value) : Convert.ToString(value));
         }
         public void SetValue(T value, int spread, string text) {
             _spread = spread;

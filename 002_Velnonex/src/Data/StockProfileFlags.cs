@@ -3,7 +3,7 @@ using System;
 namespace Velnonex.Data {
     /// <summary>
     /// 銘柄プロファイルのフラグです。F1/F2/F4はFigureMask内の値で、価格の小数点以下の桁数を表します。
-    /// REGARD_IN_MULTISTOCKはNikkei225の別名です。
+    /// REGARD_IN_MULTISTOCKはNikkei225の別名です。ONLINE(日足ファイルの銘柄)の値段は1/10円単位で読まれるのでF1を含みます。
     /// </summary>
     [Flags]
     public enum StockProfileFlags {
@@ -24,7 +24,7 @@ namespace Velnonex.Data {
         FXSwapScale2 = 0x1000,
         DerivativeMask = Future,
 
-        ONLINE = 0x10000,
+        ONLINE = 0x10000 | F1,
         BUILTIN = 0x20000,
         ONLY_MARKET_OPENDATES = 0x40000,
         REGARD_IN_MULTISTOCK = Nikkei225

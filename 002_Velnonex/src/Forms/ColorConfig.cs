@@ -8,13 +8,13 @@ namespace Velnonex.Forms {
   /// moves y past the row.
   /// </summary>
   public abstract class ConfigRow {
-    public const int RowHeight = 26;
+    public const int RowHeight = 24;
 
     protected ConfigRow(GroupBox parent, string label, int x, ref int y, Control editor) {
       Label l = new Label();
       l.Text = label;
-      l.Bounds = new Rectangle(x, y + 4, 140, 18);
-      editor.Location = new Point(x + 144, y);
+      l.Bounds = new Rectangle(x, y + 4, 116, 18);
+      editor.Location = new Point(x + 120, y);
       parent.Controls.Add(l);
       parent.Controls.Add(editor);
       y += RowHeight;
@@ -46,7 +46,7 @@ namespace Velnonex.Forms {
     }
     private FontConfig(GroupBox parent, string label, int x, ref int y, Button b) : base(parent, label, x, ref y, b) {
       _button = b;
-      _button.Size = new Size(160, 22);
+      _button.Size = new Size(160, 23);
       _button.Click += delegate {
         using (FontDialog d = new FontDialog()) {
           d.Font = _font.F;

@@ -421,6 +421,7 @@ namespace Velnonex.Screening {
         public void Dispose() {
             if(_panel!=null)
                 _panel.Dispose();
+            _panel = null; // a later InitiUI builds a fresh panel
         }
     }
 
@@ -647,8 +648,8 @@ namespace Velnonex.Screening {
                     }
                 }
                 // Sent only after the loop finishes. After an exception or an abort, the catch
-                // block skips this line.
-                Invoke(_progressDelegate, new object[]{-1});
+                // block skips this line. Not waited for: Close runs OnClosed, which joins this thread.
+                BeginInvoke(_progressDelegate, new object[]{-1});
             }
             catch(System.Exception) {
             }

@@ -204,6 +204,8 @@ namespace Velnonex.Screening {
         #region 本体・スクリーニングデータベース作成
 
         internal CommandResult CreateScreeningDataBaseImpl(Poderosa.Commands.ICommandTarget target) {
+            // The cache's open base holds the file, so it is let go first, as BuildQuoteBase does.
+            _dataCache.Clear();
             // A dialog shown with ShowDialog is not disposed when closed, hence the explicit
             // Dispose.
             MMFQuoteBaseBuildingDialog dlg = new MMFQuoteBaseBuildingDialog();

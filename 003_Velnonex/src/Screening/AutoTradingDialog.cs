@@ -70,6 +70,7 @@ namespace Velnonex.Screening {
 			_progressBar.Bounds = new Rectangle(8, y+20, 464, 16);
 			_okButton = FormUtil.CreateOKButton();
 			_okButton.Text = "実行";
+			_okButton.DialogResult = DialogResult.None; // 閉じるのは実行完了時(OnComplete)
 			_okButton.Click += new EventHandler(OnOK);
 			_cancelButton = FormUtil.CreateCancelButton();
 			_cancelButton.Click += new EventHandler(OnCancel);
@@ -90,6 +91,7 @@ namespace Velnonex.Screening {
 					sel = i;
 			}
 			_schemaBox.SelectedIndex = sel;
+			OnSchemaChanged(this, EventArgs.Empty); // 0は作ったときから選ばれていて変更の通知が来ない
 			_schemaBox.Enabled = _schemas.Length>0;
 
 			// 期間は最新のデータまでの1年間

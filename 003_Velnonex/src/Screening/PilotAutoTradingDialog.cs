@@ -56,6 +56,7 @@ namespace Velnonex.Screening
             _endDatePicker.MinDate = new DateTime(1990, 1, 1);
             _progressLabel = FormUtil.CreateLabel("");
             _okButton = FormUtil.CreateOKButton();
+            _okButton.DialogResult = DialogResult.None; // 閉じるのは実行完了時(OnComplete)
             _cancelButton = FormUtil.CreateCancelButton();
             const int Height = 24;
 

@@ -106,9 +106,9 @@ using System.Collections.Generic;
             if( _schemas.Count == 0 ) {
                 return;
             }
-            // The file is written in the system ANSI code page, which must agree with the
-            // shift_jis encoding stated in the header.
-            _writer = new StreamWriter( filename, false, Encoding.Default );
+            // The file is written in shift_jis, the encoding stated in the header (the system
+            // ANSI code page is not shift_jis everywhere: under Mono it is UTF-8).
+            _writer = new StreamWriter( filename, false, Encoding.GetEncoding( "shift_jis" ) );
             try {
                 _writer.WriteLine( "<?xml version=\"1.0\" encoding=\"shift_jis\"?>" );
                 _writer.WriteLine( string.Format( "<tactico-extension id=\"{0}\" version=\"1.0\">", "strategy_editor" ) );
