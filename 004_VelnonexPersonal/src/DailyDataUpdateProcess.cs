@@ -110,6 +110,7 @@ namespace Velnonex.Personal {
 
 			int total = _data.Count;
 			int current=0;
+			ScreeningPlugin.Instance.DailyDataCache.Clear(); //スクリーニングのキャッシュが開いているデータベースを先に閉じる
 			MMFQuoteBaseBuilder mmf_builder =  ScreeningPlugin.Instance.Preferences.MMFQuoteAutoUpdate? 
 				new MMFQuoteBaseBuilder(ScreeningPlugin.Instance.DailyDataBasePath, ScreeningPlugin.Instance.Preferences.MaximumDailyDataLength ) : null;
 

@@ -202,6 +202,67 @@ namespace Velnonex.Tests
             Assert.Equal(new[] { 20240110, 25300, 25455, 25200, 25400, 1200000, 0, 0 }, records.Rows[3]);
         }
 
+        // with the screening database preference on, the update rewrites the database that a screening before it left open
+        [Fact]
+        public void TheDailyUpdateAppendsTheNewDayToTheScreeningDatabaseAScreeningHasOpen()
+        {
+            string dataHome = TempDir("personal") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dataHome + "daily");
+            byte[] known = new byte[32];
+            Buffer.BlockCopy(new[] { 20240105, 2490, 2520, 2480, 2500, 800000, 0, 0 }, 0, known, 0, 32);
+            File.WriteAllBytes(dataHome + "daily/7203", known);
+            string site = Path.Combine(TempDir("sites"), "www.welvotro.com");
+            Directory.CreateDirectory(Path.Combine(site, "data/2024"));
+            File.WriteAllText(Path.Combine(site, ".accounts"), "user1:secret\n");
+            using (ZipArchive zip = new ZipArchive(File.Create(Path.Combine(site, "data/2024/20240109.php")), ZipArchiveMode.Create))
+            using (StreamWriter w = new StreamWriter(zip.CreateEntry("20240109.txt").Open()))
+                w.Write("20240109,7203,トヨタ,2510,2550,2500,2530,1000000\n");
+            DataSitesServer server = new DataSitesServer(Path.GetDirectoryName(site), 0);
+            server.Start();
+            System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port + "/");
+
+            int[] last = null;
+            ProgramStart.Run("personaldb", new[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
+                delegate(IPoderosaWorld world, System.Windows.Forms.Form main) {
+                    ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
+                    Type pluginType = PersonalType("PersonalPlugin");
+                    object plugin = FormatterServices.GetUninitializedObject(pluginType);
+                    object prefs = New("PersonalPreferences");
+                    cs.PreferenceExtensionPoint.RegisterExtension(prefs);
+                    pluginType.GetField("_preferences", Any).SetValue(plugin, prefs);
+                    pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
+                    pluginType.GetField("_instance", Any).SetValue(null, plugin);
+                    VelnonexRoot.FixedPreferences.EnableWebProxyItem.Value = true;
+                    BasicStockProfile toyota = new BasicStockProfile("トヨタ", "7203", StockProfileFlags.ONLINE, 100);
+                    toyota.CreatePrimary(StockExchange.T, StockExchangeSubType.Ichibu, StockFlags.None);
+                    VelnonexRoot.GlobalStockCollection.Add(toyota);
+
+                    // the database of the known day, opened by the screening cache as a screening run does
+                    string db = ScreeningPlugin.Instance.DailyDataBasePath;
+                    MMFQuoteBaseBuilder builder = new MMFQuoteBaseBuilder(db, 10);
+                    using (FileStream f = File.OpenRead(dataHome + "daily/7203"))
+                        builder.AppendQuote(toyota, f);
+                    builder.Close();
+                    Assert.NotNull(ScreeningPlugin.Instance.DailyDataCache.Request(toyota));
+                    Assert.NotNull(ScreeningPlugin.Instance.DailyDataCache.MMFQuoteBase);
+
+                    ScreeningPlugin.Instance.Preferences.MMFQuoteAutoUpdateItem.Value = true;
+                    using (System.Windows.Forms.Form dialog = (System.Windows.Forms.Form)New("DailyDataUpdateDialog")) {
+                        IntPtr handle = dialog.Handle;
+                        object update = New("WelvoTroDailyDataUpdateProcess", dialog, "user1", "secret", new[] { 20240109 });
+                        Assert.True((bool)Call(update, "Start"), (string)Call(update, "get_ErrorMessage"));
+                    }
+                    MMFQuoteBase mmf = new MMFQuoteBase(db);
+                    MMFQuote q;
+                    mmf.RequestMMFQuote("7203", out q);
+                    last = new[] { q.Count, q.LastCandle.RawTime, q.LastCandle.Close };
+                    mmf.Dispose();
+                    VelnonexRoot.GlobalStockCollection.Remove(toyota);
+                });
+            server.Stop();
+            Assert.Equal(new[] { 2, 20240109, 25300 }, last);
+        }
+
         // File "データの初期化" with a zip of one's own: OK without a file name is warned of and the dialog stays open
         // (under Mono a button's DialogResult closes the modal dialog before the click handler can keep it); the zip then
         // fills the data folder

@@ -406,6 +406,36 @@ namespace Velnonex.Tests
             }
         }
 
+        // the editor's kit file, written by the editor and read as the loader reads kit files, keeps its Japanese text
+        [Fact]
+        public void TheStrategyEditorsKitFileReadsBack()
+        {
+            Setup();
+            string xml = "<tactico-extension id=\"strategy_editor\" version=\"1.0\"><autotrading id=\"ED01\" editor=\"complete\" description=\"移動平均の上抜け\" longshort=\"long\">" +
+                "<entry type=\"todayclose\"><condition>ma(5) &gt; ma(25)</condition><editorCondition>&gt; ma (5) ma (25) </editorCondition></entry>" +
+                "<exit type=\"todayclose\"><condition>close() &gt; 200</condition></exit><losscut type=\"todayclose\"><condition>close() &lt; 50</condition></losscut></autotrading></tactico-extension>";
+            ExtensionKit kit = new ExtensionKit("");
+            new XmlORReader("", new StringReader(xml)).Read(VelnonexRoot.SchemaRoot.ExtensionKitSchema, kit);
+            kit.Load();
+            VelnonexRoot.SchemaRoot.AddFixedExtensionKit(kit);
+            string file = Path.Combine(Path.GetTempPath(), "velnonex-ateditor-" + Guid.NewGuid().ToString("N") + ".xml");
+            try {
+                StEditorSchemaCollection schemas = new StEditorSchemaCollection();
+                schemas.Load();
+                schemas.WriteToFile(file);
+
+                ExtensionKit read = new ExtensionKit(file);
+                using (System.Xml.XmlTextReader r = new System.Xml.XmlTextReader(new FileStream(file, FileMode.Open, FileAccess.Read)))
+                    new XmlORReader(file, r).Read(VelnonexRoot.SchemaRoot.ExtensionKitSchema, read);
+                Assert.Equal("移動平均の上抜け", read.autotrading[0].description.Value);
+                Assert.Equal("> ma (5) ma (25) ", read.autotrading[0].entry[0].editorCondition.Value);
+            }
+            finally {
+                VelnonexRoot.SchemaRoot.RemoveExtensionKitDirect(kit);
+                File.Delete(file);
+            }
+        }
+
         static StEditorIndicatorItem Indicator(string id, string label, string parameters, string defaultArgs, string expression)
         {
             StEditorIndicatorItem i = new StEditorIndicatorItem();
