@@ -95,6 +95,8 @@ namespace Velnonex.Tests
             Assert.Equal(new object[] { StockExchange.TOKYO, StockExchangeSubType.FIRST, StockFlags.ISSUE_TA, 100 }, new object[] { toyota.Primary.Market, toyota.Primary.MarketSubType, toyota.Primary.StockFlags, toyota.VolumeUnit });
             Assert.Equal(StockProfileFlags.ONLINE | StockProfileFlags.REGARD_IN_MULTISTOCK, toyota.Flags);
             Assert.Equal(new[] { 20150101.0, 5.0 }, new[] { toyota.SplitInfo[0].Date, toyota.SplitInfo[0].Ratio });
+            // its daily file is read in tenths of a yen: shown in yen, and an indicator's figure with two decimals
+            Assert.Equal(new object[] { 2443.5, "2443.80" }, new object[] { toyota.ToRealPriceD(24435), Velnonex.Chart.IndicatorLocation.Chart.FormatForFigure(2443.8, toyota) });
             Assert.Equal(new object[] { StockExchange.OSAKA, StockExchangeSubType.SECOND, StockFlags.NONE, StockProfileFlags.ONLINE }, new object[] { sony.Primary.Market, sony.Primary.MarketSubType, sony.Primary.StockFlags, sony.Flags });
             Assert.Equal(20000101, sony.SplitInfo[0].Date);
             Assert.Equal(new object[] { "4755", StockExchange.JASDAQ, StockExchangeSubType.NONE, null }, new object[] { rakuten.Code, rakuten.Primary.Market, rakuten.Primary.MarketSubType, rakuten.SplitInfo });

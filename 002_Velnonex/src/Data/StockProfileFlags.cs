@@ -2,7 +2,7 @@ using System;
 
 namespace Velnonex.Data {
     /// <summary>
-    /// 銘柄プロファイルのフラグです。F1/F2/F4はFigureMask内の値で、価格の小数点以下の桁数を表します。
+    /// 銘柄プロファイルのフラグです。F1/F2/F4はFigureMask内の別々のビットで、価格の小数点以下の桁数を表します。
     /// REGARD_IN_MULTISTOCKはNikkei225の別名です。ONLINE(日足ファイルの銘柄)の値段は1/10円単位で読まれるのでF1を含みます。
     /// </summary>
     [Flags]
@@ -18,8 +18,8 @@ namespace Velnonex.Data {
 
         F1 = 0x100,
         F2 = 0x200,
-        F4 = 0x300,
-        FigureMask = 0x300,
+        F4 = 0x400,
+        FigureMask = 0x700,
 
         FXSwapScale2 = 0x1000,
         DerivativeMask = Future,

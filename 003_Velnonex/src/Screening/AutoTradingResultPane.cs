@@ -94,10 +94,10 @@ namespace Velnonex.Screening {
 				ListViewItem li = new ListViewItem(string.Format("{0} {1}", sr.StockProfile.Code, sr.StockProfile.Name));
 				li.SubItems.Add(sr.Strategy.longShort==LongShort.Long? "買" : "売");
 				li.SubItems.Add(FormatDate(byCondition? sr.SignalDate : sr.EntryDate));
-				li.SubItems.Add((sr.EntryPrice / 10.0).ToString("0.#")); //価格は0.1円単位
+				li.SubItems.Add(sr.StockProfile.ToRealPriceD(sr.EntryPrice).ToString("0.##")); //内部の値段を円に直す
 				bool closed = sr.ResultType!=SignalResultType.None && sr.ResultType!=SignalResultType.EndOfData;
 				li.SubItems.Add(closed? FormatDate(byCondition? sr.ExitSignalDate : sr.ExitDate) : "");
-				li.SubItems.Add(closed? (sr.ExitPrice / 10.0).ToString("0.#") : "");
+				li.SubItems.Add(closed? sr.StockProfile.ToRealPriceD(sr.ExitPrice).ToString("0.##") : "");
 				li.SubItems.Add(valid? (sr.ResultType==SignalResultType.Exit? "利益確定" : "ロスカット") : message);
 				li.SubItems.Add(closed? FormatPerformance(sr) : "");
 				li.SubItems.Add(closed? sr.DateLength.ToString() : "");
@@ -113,7 +113,7 @@ namespace Velnonex.Screening {
 
 		private string FormatPerformance(SignalResult sr) {
 			if(_query.ResultDisplayStyle==AutoTradingQuery.ResultDisplayStyleT.Price)
-				return (sr.RawProfitPerUnit / 10.0).ToString("+0.#;-0.#;0");
+				return sr.StockProfile.ToRealPriceD(sr.RawProfitPerUnit).ToString("+0.##;-0.##;0");
 			return (sr.RawPerformance * 100).ToString("+0.00;-0.00;0.00") + "%";
 		}
 
