@@ -127,6 +127,37 @@ namespace Velnonex.Tests
             Assert.Equal(new[] { 20240110, 12000, 12100, 11900, 12050, 500000, 0, 0 }, day("6758"));
         }
 
+        // the WelvoTro site with an account and a zip of each day (yyyymmdd, the day's text), served as this process's http proxy
+        static DataSitesServer ServeWelvoTro(params string[][] days)
+        {
+            string site = Path.Combine(TempDir("sites"), "www.welvotro.com");
+            Directory.CreateDirectory(Path.Combine(site, "data/2024"));
+            File.WriteAllText(Path.Combine(site, ".accounts"), "user1:secret\n");
+            foreach (string[] d in days)
+                using (ZipArchive zip = new ZipArchive(File.Create(Path.Combine(site, "data/2024/" + d[0] + ".php")), ZipArchiveMode.Create))
+                using (StreamWriter w = new StreamWriter(zip.CreateEntry(d[0] + ".txt").Open()))
+                    w.Write(d[1]);
+            DataSitesServer server = new DataSitesServer(Path.GetDirectoryName(site), 0);
+            server.Start();
+            System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port + "/");
+            return server;
+        }
+
+        // the personal plug-in (disabled in the start) as the update reaches it: its preferences and data folder
+        static void UsePersonalPlugin(IPoderosaWorld world, string dataHome)
+        {
+            ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
+            Type pluginType = PersonalType("PersonalPlugin");
+            object plugin = FormatterServices.GetUninitializedObject(pluginType);
+            object prefs = New("PersonalPreferences");
+            cs.PreferenceExtensionPoint.RegisterExtension(prefs);
+            pluginType.GetField("_preferences", Any).SetValue(plugin, prefs);
+            pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
+            pluginType.GetField("_instance", Any).SetValue(null, plugin);
+            // the system's proxy by the program's setting: this process may have read its default proxy before http_proxy was set
+            VelnonexRoot.FixedPreferences.EnableWebProxyItem.Value = true;
+        }
+
         // the update as the download dialog runs it: one zip a day from the data site (here the local stand-in, reached as
         // the http proxy), new days appended to the daily files, which the chart then reads
         [Fact]
@@ -138,36 +169,17 @@ namespace Velnonex.Tests
             Buffer.BlockCopy(new[] { 20240104, 2480, 2500, 2470, 2490, 900000, 0, 0, 20240105, 2490, 2520, 2480, 2500, 800000, 0, 0 }, 0, known, 0, 64);
             File.WriteAllBytes(dataHome + "daily/7203", known);
 
-            // the site's files: an account, and the day files 2024-01-05 (already held), 01-09 and 01-10 (01-08 is a holiday)
-            string site = Path.Combine(TempDir("sites"), "www.welvotro.com");
-            Directory.CreateDirectory(Path.Combine(site, "data/2024"));
-            File.WriteAllText(Path.Combine(site, ".accounts"), "user1:secret\n");
-            string[][] days = {
+            // the site's files: the day files 2024-01-05 (already held), 01-09 and 01-10 (01-08 is a holiday)
+            DataSitesServer server = ServeWelvoTro(
                 new[] { "20240105", "20240105,0101,日経平均,33000,33100,32900,33050,1500000000\n20240105,7203,トヨタ,2490,2520,2480,2500,800000\n" },
                 new[] { "20240109", "20240109,0101,日経平均,33100,33200,33000,33150,1600000000\n20240109,7203,トヨタ,2510,2550,2500,2530,1000000\n" },
-                new[] { "20240110", "20240110,0101,日経平均,33150,33300,33100,33250,1700000000\n20240110,7203,トヨタ,2530,2545.5,2520,2540,1200000\n" } };
-            foreach (string[] d in days)
-                using (ZipArchive zip = new ZipArchive(File.Create(Path.Combine(site, "data/2024/" + d[0] + ".php")), ZipArchiveMode.Create))
-                using (StreamWriter w = new StreamWriter(zip.CreateEntry(d[0] + ".txt").Open()))
-                    w.Write(d[1]);
-            DataSitesServer server = new DataSitesServer(Path.GetDirectoryName(site), 0);
-            server.Start();
-            System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port + "/");
+                new[] { "20240110", "20240110,0101,日経平均,33150,33300,33100,33250,1700000000\n20240110,7203,トヨタ,2530,2545.5,2520,2540,1200000\n" });
 
             // in the started program, with the personal plug-in's data folder and preferences
             byte[] index = null;
             ProgramStart.Run("personal", new[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
                 delegate(IPoderosaWorld world, System.Windows.Forms.Form main) {
-                    ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
-                    Type pluginType = PersonalType("PersonalPlugin");
-                    object plugin = FormatterServices.GetUninitializedObject(pluginType);
-                    object prefs = New("PersonalPreferences");
-                    cs.PreferenceExtensionPoint.RegisterExtension(prefs);
-                    pluginType.GetField("_preferences", Any).SetValue(plugin, prefs);
-                    pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
-                    pluginType.GetField("_instance", Any).SetValue(null, plugin);
-                    // the system's proxy by the program's setting: this process may have read its default proxy before http_proxy was set
-                    VelnonexRoot.FixedPreferences.EnableWebProxyItem.Value = true;
+                    UsePersonalPlugin(world, dataHome);
 
                     // the dialog is the process's host, which shows its progress
                     using (System.Windows.Forms.Form dialog = (System.Windows.Forms.Form)New("DailyDataUpdateDialog")) {
@@ -213,28 +225,12 @@ namespace Velnonex.Tests
             byte[] known = new byte[32];
             Buffer.BlockCopy(new[] { 20240105, 2490, 2520, 2480, 2500, 800000, 0, 0 }, 0, known, 0, 32);
             File.WriteAllBytes(dataHome + "daily/7203", known);
-            string site = Path.Combine(TempDir("sites"), "www.welvotro.com");
-            Directory.CreateDirectory(Path.Combine(site, "data/2024"));
-            File.WriteAllText(Path.Combine(site, ".accounts"), "user1:secret\n");
-            using (ZipArchive zip = new ZipArchive(File.Create(Path.Combine(site, "data/2024/20240109.php")), ZipArchiveMode.Create))
-            using (StreamWriter w = new StreamWriter(zip.CreateEntry("20240109.txt").Open()))
-                w.Write("20240109,7203,トヨタ,2510,2550,2500,2530,1000000\n");
-            DataSitesServer server = new DataSitesServer(Path.GetDirectoryName(site), 0);
-            server.Start();
-            System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port + "/");
+            DataSitesServer server = ServeWelvoTro(new[] { "20240109", "20240109,7203,トヨタ,2510,2550,2500,2530,1000000\n" });
 
             int[] last = null;
             ProgramStart.Run("personaldb", new[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
                 delegate(IPoderosaWorld world, System.Windows.Forms.Form main) {
-                    ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
-                    Type pluginType = PersonalType("PersonalPlugin");
-                    object plugin = FormatterServices.GetUninitializedObject(pluginType);
-                    object prefs = New("PersonalPreferences");
-                    cs.PreferenceExtensionPoint.RegisterExtension(prefs);
-                    pluginType.GetField("_preferences", Any).SetValue(plugin, prefs);
-                    pluginType.GetField("_velnonexEnv", Any).SetValue(plugin, new Env { DataHomeDir = dataHome });
-                    pluginType.GetField("_instance", Any).SetValue(null, plugin);
-                    VelnonexRoot.FixedPreferences.EnableWebProxyItem.Value = true;
+                    UsePersonalPlugin(world, dataHome);
                     BasicStockProfile toyota = new BasicStockProfile("トヨタ", "7203", StockProfileFlags.ONLINE, 100);
                     toyota.CreatePrimary(StockExchange.T, StockExchangeSubType.Ichibu, StockFlags.None);
                     VelnonexRoot.GlobalStockCollection.Add(toyota);
