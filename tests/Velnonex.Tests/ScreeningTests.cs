@@ -328,6 +328,9 @@ namespace Velnonex.Tests
             // a day per trading day; one unit of 100 shares, amounts in yen: the cash ends 800 - 700 up
             Assert.Equal(12, r.DateTags.Count);
             Assert.Equal(100, r.LastDateTag.cash);
+            // the summary shows the totals in yen, as the trade list shows the prices
+            using (AutoTradingResultPane pane = new AutoTradingResultPane(r))
+                Assert.Contains("利益合計: 8  損失合計: 7  差引: 1", ((System.Windows.Forms.TabControl)pane.Controls[0]).TabPages[1].Controls[0].Text);
         }
 
         // a stop order 5 below the entry, placed each evening, fills the first day whose low reaches it

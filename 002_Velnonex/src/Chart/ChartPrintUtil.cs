@@ -71,8 +71,9 @@ namespace Velnonex.Chart {
 				// page.
 				args.HasMorePages = false;
 
-				//Monoのプレビューは横向きでも縦向きのページに描くので、描ける範囲に収める
-				Rectangle drect = Rectangle.Intersect(args.MarginBounds, Rectangle.Truncate(g.VisibleClipBounds));
+				//Monoのプレビューは横向きでも縦向きのページに描くので、描ける範囲に収める。プリンタでは描ける範囲が空なのでマージンの範囲に描く
+				Rectangle drect = args.MarginBounds;
+				if(!g.VisibleClipBounds.IsEmpty) drect.Intersect(Rectangle.Truncate(g.VisibleClipBounds));
 				// Scale info has to be rebuilt for the printer's margin rectangle before painting,
 				// because it differs from the screen area.
 				_drawing.BuildScaleInfoDirect(drect);

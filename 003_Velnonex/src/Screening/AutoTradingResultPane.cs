@@ -153,7 +153,7 @@ namespace Velnonex.Screening {
 			b.AppendFormat("利益確定の平均: {0}  標準偏差: {1}  平均期間: {2:F1}日\r\n", FormatPerf(r._avgExit, isFX), FormatPerf(r._sdevExit, isFX), r._avgExitTradeLength);
 			b.AppendFormat("ロスカットの平均: {0}  標準偏差: {1}  平均期間: {2:F1}日\r\n", FormatPerf(r._avgLosscut, isFX), FormatPerf(r._sdevLosscut, isFX), r._avgLosscutTradeLength);
 			b.AppendFormat("平均取引期間: {0:F1}日\r\n", r._avgTradeLength);
-			b.AppendFormat("利益合計: {0}  損失合計: {1}  差引: {2}\r\n", r._totalProfit, r._totalLosscut, r._totalProfit - r._totalLosscut);
+			b.AppendFormat("利益合計: {0}  損失合計: {1}  差引: {2}\r\n", r._totalProfit / 10.0, r._totalLosscut / 10.0, (r._totalProfit - r._totalLosscut) / 10.0); //価格は1/10円単位
 			if(r._maxExit!=null)
 				b.AppendFormat("最大の利益: {0} {1} {2}\r\n", r._maxExit.StockProfile.Code, FormatDate(r._maxExit.EntryDate), FormatPerformance(r._maxExit));
 			if(r._maxLosscut!=null)
