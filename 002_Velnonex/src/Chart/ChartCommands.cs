@@ -210,6 +210,8 @@ namespace Velnonex.Chart
 
 		private static bool SecondaryMarketExists(commands.ICommandTarget target) {
 			ChartViewContentBase view = AsViewContent(target);
+			if(view==null)
+				return false;
 			Stock s = view.ChartSessionBase.CurrentStock;
 
 			return s!=null && s.Profile.Secondary!=null;
