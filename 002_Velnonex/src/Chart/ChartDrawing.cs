@@ -380,8 +380,9 @@ namespace Velnonex.Chart {
 					DrawStringUtil.MiddleCenter(g, g0.MinValueString, _settings.oscillatorScaleFont.F, br, (int)rx + 12, y0 + a.height - m);
 
 					br.Dispose();
-					y0 += a.height;
 				}
+				if (a.visible)
+					y0 += a.height;
 
 			}
 		}
