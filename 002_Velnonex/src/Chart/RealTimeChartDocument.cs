@@ -155,9 +155,9 @@ namespace Velnonex.Chart {
 				// the last built one. With scale 5, first_index 3 and one built candle, it waits
 				// for 7 source candles, then merges source 2..6.
 				while ((first_index + src.Count) >= (_priceRecord.Count + 1) * _scale) {
-					int cur = _priceRecord.Count * _scale - first_index;
+					int cur = Math.Max(0, _priceRecord.Count * _scale - first_index);
 					Candle candle = new Candle(src.CandleAt(cur++));
-					for (int i = 1; i < _scale; i++) {
+					while (cur < (_priceRecord.Count + 1) * _scale - first_index) {
 						candle.Update(src.CandleAt(cur++));
 					}
 					_priceRecord.Add(candle);
