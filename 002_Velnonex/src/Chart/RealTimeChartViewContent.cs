@@ -38,6 +38,7 @@ namespace Velnonex.Chart {
 		private int _lastTickMotionCount;
 		private int _lastOHLMotionCount;
 		private int _lastBestBidAskMotionCount;
+		private bool _loadPending = true;
 
 		//可視性管理
 		private CurrentPriceInfoGraphicsSettings.LayoutStyle _currentPriceLayout;
@@ -92,6 +93,7 @@ namespace Velnonex.Chart {
 
 		public override void PrepareStockChange() {
 			base.PrepareStockChange();
+			_loadPending = true;
 			// Counters go back to zero and a fresh tag is made, so the first event for the new
 			// stock counts as a change for every panel.
 			_lastTimeAndSalesCount = 0;
@@ -129,8 +131,11 @@ namespace Velnonex.Chart {
 
 		public override void DocumentEvent() {
 			RealTimeChartDocument doc = _session.Document;
-			if (doc.DocumentStatus == VelnonexDocumentStatus.Loading) {
+			if (doc.DocumentStatus == VelnonexDocumentStatus.Loading)
+				_loadPending = true;
+			else if (_loadPending) {
 				if (doc.DocumentStatus == VelnonexDocumentStatus.Complete) {
+					_loadPending = false;
 					bool isDerivative = doc.Stock.Profile.IsDerivative;
 
 					if (_container != null)
