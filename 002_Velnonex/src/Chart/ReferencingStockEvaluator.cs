@@ -66,6 +66,8 @@ namespace Velnonex.Chart {
                 cur_tail = cur.Count - 1;
             if (tail == -1)
                 tail = _referenceQuote.Count - 1;
+            if (cur_tail < 0 || tail < 0)
+                return;
 
             _conversionValue = (double)cur.CandleAt(cur_tail).Close / (double)_referenceQuote.CandleAt(tail).Close;
             _dataIndexDiff = cur_tail - tail;
@@ -79,6 +81,8 @@ namespace Velnonex.Chart {
 
             if (!_conversionValueFixed) {
                 FixConversionValue(context);
+                if (!_conversionValueFixed)
+                    return BT.Nil;
             }
 
             int dataIndex = GetDataIndexInReference(context);//context target が Quote の場合のみ。cast操作をしている点に注意
