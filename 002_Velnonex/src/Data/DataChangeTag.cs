@@ -8,7 +8,7 @@ namespace Velnonex.Data {
 
         public DataChangeTag Copy() {
             DataChangeTag t = new DataChangeTag();
-            Let(t);
+            t.Let(this);
             return t;
         }
         
