@@ -294,7 +294,7 @@ namespace Velnonex.Data {
 				return;
 			}
 
-			while(i<eveningday.Count-1 || j<oneday.Count) { //データのベースは翌日なので、i==I.Count-1と等しくなるまで作る
+			while(i<eveningday.Count-1 && j<oneday.Count) { //データのベースは翌日なので、i==I.Count-1と等しくなるまで作る
 				Candle another=eveningday.CandleAt(i);
 				Candle oneday1=oneday.CandleAt(j);
 				Candle eve1=eveningday.CandleAt(i+1);
