@@ -96,5 +96,25 @@ namespace Velnonex.Tests
             host.OnTickData(stock, 1, T(9, 11, 10), 101, 200, 100.5);
             Assert.Equal("09:11", provider.Lookup(stock).CurrentPriceInfo.CurrentPriceTime.CurrentString);
         }
+
+        // a tick at the close joins the day's last minute, which ends the day
+        [Fact]
+        public void AClosingTickJoinsTheLastMinuteAndEndsTheDay()
+        {
+            Stock stock = new RandomStock("テスト銘柄", "9997", 100, 3).Primary;
+            IntraDayTradeProvider provider = VelnonexRoot.IntraDayTradeProvider;
+            IntraDayTrade trade = null;
+            string message = null;
+            provider.Open(stock, ref trade, ref message);
+            IIntraDayTradeHost host = provider;
+            InitialPriceInfo info = new InitialPriceInfo();
+            info.lastCloseValue = 99;
+            info.longSwap = info.shortSwap = InitialPriceInfo.INVALID_SWAP;
+            host.OnInitialPriceInfo(stock, IntraDayTradeInitMode.Ticks, 1, info);
+            host.OnTickData(stock, 0, T(14, 59, 10), 100, 100, 0);
+            Assert.True(System.Threading.Tasks.Task.Run(() => host.OnTickData(stock, 1, T(15, 0, 0), 101, 200, 0)).Wait(10000));
+            Candle last = provider.Lookup(stock).Minutely.LastCandle;
+            Assert.Equal(new[] { T(14, 59, 0), 101 }, new[] { last.Time, last.Close });
+        }
     }
 }

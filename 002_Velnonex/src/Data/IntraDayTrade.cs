@@ -343,7 +343,10 @@ namespace Velnonex.Data{
             }
 
             int next_minute = GetNextMinute(); //ここで、hike_timeに当たってる場合は繰り上げられない
-
+            if (next_minute == BTime.MaxAsInt) { //繰り上げる足がない（通貨の初回tick前・最終セクション引け後）
+                _fixedLength = Math.Max(_fixedLength, _minutely.Count);
+                return;
+            }
             UpdateDateMapIfNecessary(next_minute);
             while (next_minute + _intervalSec <= time) {
                 int last = _minutely.Count > 0 ? _minutely.LastCandle.Close : 0;
@@ -351,6 +354,7 @@ namespace Velnonex.Data{
                 if (!is_empty_candle) c.Flags = CandleFlags.Nil;
 
                 next_minute = GetNextMinute();
+                if (next_minute == BTime.MaxAsInt) break;
                 UpdateDateMapIfNecessary(next_minute);
             }
             if (_lastMinuteCandle.IsNil && next_minute <= time && !IsHikeTime(time)) { //板寄せ中には繰り上がらないようにする
@@ -486,6 +490,8 @@ namespace Velnonex.Data{
         /// </summary>
         private int GetNextMinute() {
             if (_stock.Profile.IsCurrency) {
+                if (this._lastMinuteCandle.IsNil && _minutely.Count == 0)
+                    return BTime.MaxAsInt;
                 Values.Candle t = this._lastMinuteCandle.IsNil ? _minutely.LastCandle : _lastMinuteCandle;
                 int next = t.Time + _intervalSec;
                 int date = t.DateIndex;
