@@ -202,12 +202,18 @@ namespace Velnonex.Tests
             builder.AppendQuote(b, DailyFile(
                 new[] { 20240306, 2000, 2100, 1990, 2050, 30000 },
                 new[] { 20240307, 2050, 2060, 2000, 2010, 20000 }));
+            BasicStockProfile c = new BasicStockProfile("C", "9984", StockProfileFlags.None, 100);
+            c.SplitInfo = new[] { new SplitInfo(20240306, 2.0) };
+            builder.AppendQuote(c, DailyFile(
+                new[] { 20240304, 1000, 1000, 1000, 1000, 100 },
+                new[] { 20240305, 990, 990, 990, 990, 0 },         // before the split, with the last close, halved once
+                new[] { 20240306, 500, 500, 500, 500, 200 }));
             builder.Close();
 
             MMFQuoteBase mmf = new MMFQuoteBase(path);
             try {
-                Assert.Equal(2, mmf.TagCount);
-                MMFQuote qa, qb;
+                Assert.Equal(3, mmf.TagCount);
+                MMFQuote qa, qb, qc;
                 Assert.False(mmf.RequestMMFQuote("1301", out qa)); // more candles than kept
                 Assert.True(mmf.RequestMMFQuote("7203", out qb));
                 // prices are stored tenfold
@@ -218,6 +224,8 @@ namespace Velnonex.Tests
                 Assert.Equal(2, qb.Count);
                 AssertCandle(qb.CandleAt(0), 20240306, 20000, 21000, 19900, 20500, 30000);
                 AssertCandle(qb.LastCandle, 20240307, 20500, 20600, 20000, 20100, 20000);
+                Assert.True(mmf.RequestMMFQuote("9984", out qc));
+                AssertCandle(qc.CandleAt(1), 20240305, 5000, 5000, 5000, 5000, 0);
             }
             finally {
                 mmf.Dispose();

@@ -268,6 +268,7 @@ namespace Velnonex.Data {
 				}
 				double ratio = 1;
 				List<IntPtr> volume_buf = new List<IntPtr>(); //Volumeが0の足
+				List<double> volume_ratio = new List<double>();
 				int split_date = (splitindex >= 0) ? splits[splitindex].Date : 0;
 				for(int* candle_addr = last_addr; dataptr <= (byte*)candle_addr; candle_addr = (int*)((byte*)candle_addr - 32)) {
 					if(*candle_addr < split_date) {
@@ -280,18 +281,23 @@ namespace Velnonex.Data {
 						splitindex--;
 						split_date = (splitindex >= 0) ? splits[splitindex].Date : 0;
 					}
-					AdjustRawCandle(candle_addr, ratio);
-					// Buffered zero-volume records are scaled again by the ratio in force at the
+					// Buffered zero-volume records are scaled by the ratio in force at the
 					// next older record with volume.
 					if(candle_addr[Candle.VolumeDelegate.OffsetByIntPtr] > 0) {
+						AdjustRawCandle(candle_addr, ratio);
 						for(int j = 0; j < volume_buf.Count; j++) {
 							AdjustRawCandle((int*)volume_buf[j], ratio);
 						}
 						volume_buf.Clear();
+						volume_ratio.Clear();
 					}
 					else {
 						volume_buf.Add(new IntPtr(candle_addr));
+						volume_ratio.Add(ratio);
 					}
+				}
+				for(int j = 0; j < volume_buf.Count; j++) {
+					AdjustRawCandle((int*)volume_buf[j], volume_ratio[j]);
 				}
 			}
 		}
