@@ -542,6 +542,8 @@ namespace Velnonex.Data {
 		}
 		public static DerivativeStockProfile CreateElement(string ninecode, BrandT br, StockExchange exch, bool invalid) {
 			StockProfileFlags flags = StockProfileFlags.Future;
+			if(invalid)
+				flags |= StockProfileFlags.Hidden;
 			EveningSessionAware e3 = EveningSessionAware.Default;
 			DerivativeStockProfile prof = new DerivativeStockProfile(FormatName(ninecode, e3), FormatCode(ninecode, e3), ninecode, br, exch, flags, e3);
 			return prof;
