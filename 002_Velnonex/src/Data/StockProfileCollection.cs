@@ -7,7 +7,8 @@ using Brarevan.Collections;
 namespace Velnonex.Data {
 	/// <summary>
 	/// Keeps profiles in ordinal order of Code, with sorting deferred. Add marks the list dirty
-	/// only when an item arrives out of order, and each ordered read sorts first.
+	/// when an item arrives out of order (always for GlobalStockCollection, whose subsets are
+	/// rebuilt on sort), and each ordered read sorts first.
 	/// </summary>
 	public class StockProfileCollection : IEnumerable<AbstractStockProfile> {
 		//もしdirtyだったらsortしてからアクセスするのを忘れない
@@ -26,6 +27,7 @@ namespace Velnonex.Data {
 			if (!_dirty && _data.Count>0)
 				_dirty = _data[_data.Count - 1].Code.CompareTo(stock.Code) > 0;
 			_data.Add(stock);
+			if (this is GlobalStockCollection) _dirty = true; //サブセットを作り直すため
 		}
 		public void Remove(AbstractStockProfile stock) {
 			//注意：_dirty分岐させたまま
@@ -133,7 +135,7 @@ namespace Velnonex.Data {
 		}
 
 		public bool CurrenciesExist {
-			get { return _currencies.Count > 0; }
+			get { if (_dirty) Sort(); return _currencies.Count > 0; }
 		}
 
 		/// <summary>
@@ -239,6 +241,7 @@ namespace Velnonex.Data {
 		//ctrl+up/downや データ -> 切替　のために
 		//このあたりまでChartに具体化される
 		public AbstractStockProfile GetNextStock(AbstractStockProfile p) {
+			if (_dirty) Sort();
 			if (p.IsCurrency) {
 				int index = this._currencies.IndexOf((BasicStockProfile)p) + 1;
 				if (index == _currencies.Count) index = 0;
@@ -264,7 +267,7 @@ namespace Velnonex.Data {
 				} else {
 					do {
 						if (e == MarketIndex.Builtins.JASDAQ) //上の分岐より前の要素を渡している場合
-							return _customMarketIndices[0];
+							return _customMarketIndices.Count == 0 ? FindExact(MarketIndex.Builtins.NK225.ToString()) : _customMarketIndices[0];
 						e++;
 						p = FindExact(e.ToString());
 					} while (p == null);
@@ -276,6 +279,7 @@ namespace Velnonex.Data {
 
 		//ctrl+up/downや データ -> 切替　のために
 		public AbstractStockProfile GetPrevStock(AbstractStockProfile p) {
+			if (_dirty) Sort();
 			if (p.IsCurrency) {
 				int index = this._currencies.IndexOf((BasicStockProfile)p) - 1;
 				if (index == -1) index = _currencies.Count - 1;
@@ -299,8 +303,10 @@ namespace Velnonex.Data {
 					return index == -1 ? FindExact(MarketIndex.Builtins.NK225.ToString()) : _customMarketIndices[index];
 				} else {
 					do {
-						if (e == MarketIndex.Builtins.NK225) //上の分岐より前の要素を渡している場合
-							return _customMarketIndices[_customMarketIndices.Count - 1];
+						if (e == MarketIndex.Builtins.NK225) { //上の分岐より前の要素を渡している場合
+							if (_customMarketIndices.Count > 0) return _customMarketIndices[_customMarketIndices.Count - 1];
+							e = MarketIndex.Builtins.END + 1; //カスタム指数がなければ最後の組込み指数から
+						}
 						e--;
 						p = FindExact(e.ToString());
 					} while (p == null);
