@@ -99,7 +99,11 @@ namespace Velnonex.Data {
                     }
                     return r;
                 }
-                catch (Exception) {
+                catch (Exception ex) {
+                    _data.Remove(stock);
+                    value = null;
+                    message = ex.Message;
+                    t.value.DataChangeTag.SetErrorStatus(message);
                     return AsyncOpResult.Failed;
                 }
             }
@@ -155,7 +159,11 @@ namespace Velnonex.Data {
                         }
                         return r;
                     }
-                    catch (Exception) {
+                    catch (Exception ex) {
+                        _data.Remove(stock);
+                        value = null;
+                        message = ex.Message;
+                        t.value.DataChangeTag.SetErrorStatus(message);
                         return AsyncOpResult.Failed;
                     }
                 }
