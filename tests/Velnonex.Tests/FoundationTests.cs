@@ -138,7 +138,6 @@ namespace Velnonex.Tests {
             cs = (ICoreServices)PoderosaStartup.CreatePoderosaApplication(new string[] { "-p", profile }).GetAdapter(typeof(ICoreServices));
             DrawingSupplier s = new DrawingSupplier();
             cs.PreferenceExtensionPoint.RegisterExtension(s);
-            s.Settings.labelFont.Refresh();     // SmartFont does not read the preference by itself
             return s.Settings;
         }
 

@@ -168,7 +168,10 @@ namespace Velnonex.Drawing {
 			}
 		}
 		public SmartFont SmartFont {
-			get { return _font; } 
+			get {
+				if (_dirty) Refresh();
+				return _font;
+			}
 		}
 
 		public override void Refresh() {
