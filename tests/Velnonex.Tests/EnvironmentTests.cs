@@ -43,6 +43,13 @@ namespace Velnonex.Tests
             prefs.AskQuit = false;
             prefs.SessionFormat = "((Velnonex.Chart.StaticChartSession,A0T,(tactico.daily-default,NK225)))";
             prefs.SavedAccount = "user01";
+            // a user-operation value (as a free line's), registered as FreeLineSerializeUtil registers the stored ones
+            Func<DynamicPreferenceItemImpl> line = () => {
+                DynamicPreferenceItemImpl i = new DynamicPreferenceItemImpl(new DynamicPreferenceItemImpl(null, "freeline", ""), "7203", "");
+                VelnonexRoot.FixedPreferences.Chart.UserOperation.RegisterItem(i);
+                return i;
+            };
+            prefs.Chart.UserOperation.InternalSetValue(line(), "v");
             cs.Preferences.Flush();
 
             ICoreServices restarted = OpenPreferenceStore(profile);
@@ -54,6 +61,11 @@ namespace Velnonex.Tests
             Assert.Equal("user01", read.SavedAccount);
             Assert.False(read.EnableWebProxy);
             Assert.Same(read.AskQuitItem, restarted.Preferences.FindPreferenceFolder("cyritia.common").ChildAt(read.AskQuitItem.Index));
+            // a run that does not read it writes it again
+            line();
+            restarted.Preferences.Flush();
+            OpenPreferenceStore(profile);
+            Assert.Equal("v", VelnonexRoot.FixedPreferences.Chart.UserOperation.InternalGetValue(line()));
         }
 
         // the bookmarks read back at the start: a folder holding no stocks of its own still resolves the stocks of the

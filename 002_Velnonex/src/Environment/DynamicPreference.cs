@@ -224,6 +224,8 @@ namespace Velnonex.Environment {
 			_loaded = false;
 		}
 		public void SaveTo(StructuredText text) {
+			if (!_loaded)
+				LoadMain();
 			if (_rootNode.childNodes != null) {
 				foreach (Node n in _rootNode.childNodes) {
 					SaveNode(text, n);
