@@ -319,7 +319,7 @@ namespace Velnonex.FigureBoard {
                 CurrencyUI ui = HitTest(location);
                 // A click on a gap between rows gives a null stock. The chart folder is then
                 // disabled, while the list editor stays available.
-                Stock stock = ui == null || ui.header ? null : ui.lightIntraDayTrade.Stock;
+                Stock stock = ui == null || ui.header ? null : ui.stock;
 
                 string caption = "チャートを開く(&C)";
                 if (stock != null)
