@@ -149,10 +149,12 @@ namespace Velnonex.FigureBoard {
 
         protected override void OnFormClosing(FormClosingEventArgs e) {
             base.OnFormClosing(e);
-            // Closing is cancelled and the pad is only hidden, so the same instance, its script
+            // A user close is cancelled and the pad is only hidden, so the same instance, its script
             // and any subscription are kept for reuse.
-            e.Cancel = true;
-            InternalHide();
+            if (e.CloseReason == CloseReason.UserClosing) {
+                e.Cancel = true;
+                InternalHide();
+            }
         }
 
         private void InternalHide() {
