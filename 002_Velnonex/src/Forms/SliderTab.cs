@@ -68,7 +68,7 @@ namespace Velnonex.Forms {
 			// Items are fixed-width columns of _itemPitch pixels, so with pitch 48 an x of 100
 			// gives index 2; positions past the last item or on a disabled item count as no hover.
 			int index = e.X / _itemPitch;
-			if (index >= _items.Count || !_items[index].enabled)
+			if (index < 0 || index >= _items.Count || !_items[index].enabled)
 				index = -1;
 			// Repaints only when the hovered item changes, not on every mouse move.
 			if (index != _hoverIndex) {
