@@ -317,7 +317,9 @@ namespace Velnonex.Ordering.FX {
 			return FinalComparisonPrimitive(i1,i2);
 		}
 		private static int TypeComparison(TradePositionItem i1, TradePositionItem i2){
-			int result = CodeComparisonPrimitive(i1,i2);
+			int result = i1.LongShort.CompareTo(i2.LongShort);
+			if(result != 0) return result;
+			result = CodeComparisonPrimitive(i1,i2);
 			if(result != 0) return result;
 			result = ProfitComparisonPrimitive(i1,i2);
 			if(result != 0) return result;
