@@ -387,7 +387,7 @@ namespace Velnonex.Ordering {
 
 			//***** UIパーツを追加 *****
 			this.Controls.AddRange(new Control[]{
-				_orderTypeLabel, 
+				_orderTypeLabel, _baibaiLabel,
 				_buyButton, _sellButton, _newPositionButton, _closePositionButton, 
 				_currentPositionOrOrder, _positionDetailList,
 				_separator2,
@@ -396,7 +396,7 @@ namespace Velnonex.Ordering {
 				_altSashine1.label, _altSashine1.priceBox, _altSashine1.inc10, _altSashine1.inc, _altSashine1.dec, _altSashine1.dec10, _altSashine1.conditionBox,
 				_altSashine2.label, _altSashine2.priceBox, _altSashine2.inc10, _altSashine2.inc, _altSashine2.dec, _altSashine2.dec10, _altSashine2.conditionBox,
 				_separator3,
-				_dateLabel, _dateBox,
+				_dateLabel, _dateBox, _omitConfirmDialogBox,
 				_pinCodeLabel, _pinCodeBox, _savePinCodeBox
 			});
 
