@@ -84,7 +84,9 @@ namespace Velnonex.Ordering.Sec {
 
 			// Half-transparent view sets the parent form's opacity to 0.8; otherwise the form is
 			// fully opaque.
-			_parentForm.Opacity = op.HalfTransparentView ? 0.8 : 1; 
+			if (_parentForm != null) {
+				_parentForm.Opacity = op.HalfTransparentView ? 0.8 : 1; 
+			}
 		}
 		
 		protected override void OnResize(EventArgs e) {
@@ -520,7 +522,7 @@ namespace Velnonex.Ordering.Sec {
 		private static string FormatPriceHI(int value) {
 			// The value is in hundredths; when it divides evenly it prints as a whole number, e.g.
 			// 150000 shows as "1,500".
-			return (value % 100 == 0) ? (value / 100).ToString("N0") : ((double)value / 100).ToString("N0");
+			return (value % 100 == 0) ? (value / 100).ToString("N0") : ((double)value / 100).ToString("N2");
 		}
 
 		protected override void Dispose(bool disposing) {
