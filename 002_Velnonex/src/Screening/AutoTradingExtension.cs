@@ -611,8 +611,10 @@ namespace Velnonex.Screening {
         protected override void OnClosed(EventArgs e) {
             base.OnClosed (e);
             // Waits for the worker so it never outlives the dialog.
-            if(_thread!=null)
+            if(_thread!=null) {
+                _thread.Abort();
                 _thread.Join();
+            }
         }
 
         /// <summary>
@@ -651,7 +653,17 @@ namespace Velnonex.Screening {
                 // block skips this line. Not waited for: Close runs OnClosed, which joins this thread.
                 BeginInvoke(_progressDelegate, new object[]{-1});
             }
-            catch(System.Exception) {
+            catch(ThreadAbortException) {
+            }
+            catch(System.Exception ex) {
+                if(builder!=null) {
+                    builder.Close();
+                    builder = null;
+                    string dbpath = ScreeningPlugin.Instance.DailyDataBasePath;
+                    if(System.IO.File.Exists(dbpath))
+                        System.IO.File.Delete(dbpath);
+                }
+                BeginInvoke((MethodInvoker)delegate { BUtil.ShowWarningMessageBox(this, ex.Message); Close(); });
             }
             finally { //構築が中断されると中途半端なファイルが残ってしまう
                 if(builder!=null)
