@@ -459,7 +459,7 @@ namespace Velnonex.Values {
       // Spearman rank correlation between sort rank and 1-based position: 1 -
       // 6*Sum(d^2)/(n(n^2-1)). Rising input gives 1.0. For [3,2,1] the ranks are 3,2,1 against
       // positions 1,2,3, so Sum(d^2)=8 and 1 - 48/24 = -1.0.
-      return 1.0 - 6.0 * Sd / ((size - 1) * size * (size + 1));
+      return 1.0 - 6.0 * Sd / ((double)(size - 1) * size * (size + 1));
     }
 
     /// <summary>
