@@ -75,6 +75,19 @@ namespace Velnonex.Tests
             Assert.True(Eval("sqrt(nil())").IsNil);
             Assert.True(Eval("7 / 0").IsNil);
             Assert.Equal(-1.0, D("nilProof(ma(10), -1.0)"), 9);
+            // a nil from each's function leaves the quote whole for what is evaluated after it
+            SubseqQuote q = new SubseqQuote(Days(), 0, 5);
+            Assert.True(EvaluatorBuilderFromText.BuildStandAlone("each(3, lambda((Quote x) x.ma(5)))", null, QuoteType.instance, LocalVariable.EmptyArray, BV.EmptyArray).Eval(new EvalContext(q)).IsNil);
+            Assert.Equal(5, q.Count);
+        }
+
+        // a back-test reads prices in tenths of a yen: indicators give yen
+        [Fact]
+        public void UnderABackTestIndicatorsAreInYen()
+        {
+            EvalContext ctx = new EvalContext(Days());
+            ctx.UnderBacktest = true;
+            Assert.Equal(10.6, ((BDouble)EvaluatorBuilderFromText.BuildStandAlone("ema(3, 2)", null, QuoteType.instance, LocalVariable.EmptyArray, BV.EmptyArray).Eval(ctx)).Value, 9);
         }
 
         [Fact]

@@ -895,7 +895,7 @@ namespace Velnonex.Values
             {
                 return ExecResult.Nil;
             }
-            int sum = 0;
+            double sum = 0;
             int i;
             Candle c;
             for (i = 0; i < num; i++)
@@ -905,7 +905,7 @@ namespace Velnonex.Values
                 {
                     return ExecResult.Nil;
                 }
-                sum += c.Close;
+                sum += AdjustYonhonnePrice(c.Close, extra, c);
             }
             double tmp = (double)sum / num;
             double a = 2.0 / (num + 1);
@@ -1143,6 +1143,7 @@ namespace Velnonex.Values
                     ExecResult exec = func.Execute(null, context, fargs, temp);
                     if (exec == ExecResult.Nil)
                     {
+                        originalQuote.SetLength(len);
                         return ExecResult.Nil;
                     }
                     arr.LetAt(i, temp);
