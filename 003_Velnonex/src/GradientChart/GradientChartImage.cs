@@ -232,7 +232,7 @@ namespace Velnonex.GradientChart
                 string tl = GetTimeLabel(i);
                 if (null != tl)
                 {
-                    labels.Add(i, tl);
+                    labels.Add(x + i, tl);
                 }
 
                 DrawLine(buf, _elements[i], x + i, (null != tl), image_width);
