@@ -270,6 +270,8 @@ namespace Velnonex.GradientChart {
             // The period shown is taken from the first item's chart only; the other items are
             // taken to cover the same range.
             GradientChartDocumentItem firstItem = _session.Document.GetItemAt(0);
+            if (firstItem.ChartImage == null)
+                return;
             int start_time, end_time;
             firstItem.ChartImage.GetDateTimeRange(out start_time, out end_time);
             String display_range = String.Format("表示期間\u3000{0}～{1}",
