@@ -223,7 +223,7 @@ namespace Velnonex.Screening
             NumberFormatter nf = new NumberFormatter(""); // とりあえずデフォルトフォーマッタを作る
             _title = keisan.Parse(autotrading.title);
             _filter = (autotrading.filter.IsOmitted ? null : 
-                EvaluatorBuilderFromText.BuildStandAlone(autotrading.filter, autotrading, QuoteType.instance,
+                EvaluatorBuilderFromText.BuildStandAlone(autotrading.filter, _parameterProvider, QuoteType.instance,
                 LocalVariable.EmptyArray, BV.EmptyArray));
             
             // Omitted initialCash yields UNLIMITED_CASH.
