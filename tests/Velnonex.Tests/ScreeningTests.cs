@@ -417,12 +417,12 @@ namespace Velnonex.Tests
             }
         }
 
-        // the editor's kit file, written by the editor and read as the loader reads kit files, keeps its Japanese text
+        // the editor's kit file, written by the editor and read as the loader reads kit files, keeps its Japanese text and its quotes and ampersands
         [Fact]
         public void TheStrategyEditorsKitFileReadsBack()
         {
             Setup();
-            string xml = "<tactico-extension id=\"strategy_editor\" version=\"1.0\"><autotrading id=\"ED01\" editor=\"complete\" description=\"移動平均の上抜け\" longshort=\"long\">" +
+            string xml = "<tactico-extension id=\"strategy_editor\" version=\"1.0\"><autotrading id=\"ED01\" editor=\"complete\" description=\"移動平均の&quot;上抜け&quot; &amp; 出来高\" longshort=\"long\">" +
                 "<entry type=\"todayclose\"><condition>ma(5) &gt; ma(25)</condition><editorCondition>&gt; ma (5) ma (25) </editorCondition></entry>" +
                 "<exit type=\"todayclose\"><condition>close() &gt; 200</condition></exit><losscut type=\"todayclose\"><condition>close() &lt; 50</condition></losscut></autotrading></tactico-extension>";
             ExtensionKit kit = new ExtensionKit("");
@@ -438,7 +438,7 @@ namespace Velnonex.Tests
                 ExtensionKit read = new ExtensionKit(file);
                 using (System.Xml.XmlTextReader r = new System.Xml.XmlTextReader(new FileStream(file, FileMode.Open, FileAccess.Read)))
                     new XmlORReader(file, r).Read(VelnonexRoot.SchemaRoot.ExtensionKitSchema, read);
-                Assert.Equal("移動平均の上抜け", read.autotrading[0].description.Value);
+                Assert.Equal("移動平均の\"上抜け\" & 出来高", read.autotrading[0].description.Value);
                 Assert.Equal("> ma (5) ma (25) ", read.autotrading[0].entry[0].editorCondition.Value);
             }
             finally {

@@ -87,7 +87,7 @@ using System.Collections.Generic;
 
         /// <summary>
         /// The file is always written to the extension folder under the data home directory.
-        /// WriteToFile skips writing when the list is empty.
+        /// With no schemas left, WriteToFile writes a kit that holds none.
         /// </summary>
         public void SaveIfNeeded()
         {
@@ -101,11 +101,6 @@ using System.Collections.Generic;
 
         public void WriteToFile( string filename )
         {
-            // When there are no schemas, any existing file is left unchanged, so removing the last
-            // schema does not clear the file.
-            if( _schemas.Count == 0 ) {
-                return;
-            }
             // The file is written in shift_jis, the encoding stated in the header (the system
             // ANSI code page is not shift_jis everywhere: under Mono it is UTF-8).
             _writer = new StreamWriter( filename, false, Encoding.GetEncoding( "shift_jis" ) );
@@ -123,8 +118,8 @@ using System.Collections.Generic;
         }
 
         /// <summary>
-        /// Attribute and element values are written as they are, without XML escaping, so a quote
-        /// or '&lt;' in a value produces broken XML. Only the first entry, exit and losscut
+        /// Attribute values are XML-escaped; element values are written as they are, without XML
+        /// escaping, so a '&lt;' in one produces broken XML. Only the first entry, exit and losscut
         /// conditions are written, and each list must have at least one item.
         /// </summary>
         public void WriteSchema( AutoTradingSchema sc )
@@ -206,7 +201,7 @@ using System.Collections.Generic;
             _writer.Write( ' ' );
             _writer.Write( name );
             _writer.Write( "=\"" );
-            _writer.Write( data.Value );
+            _writer.Write( System.Security.SecurityElement.Escape( data.Value ) );
             _writer.Write( '\"' );
         }
 
