@@ -284,6 +284,11 @@ namespace Velnonex.Screening {
             }
             catch (Exception e) {
                 RuntimeUtil.ReportException(e);
+                if (!this.IsDisposed)
+                    this.BeginInvoke(new VoidVoidDelegate(delegate {
+                        _runButton.Text = "実行";
+                        _runButton.Enabled = true;
+                    }));
             }
         }
 
