@@ -108,7 +108,14 @@ namespace Velnonex.Personal {
             HttpWebResponse res = (HttpWebResponse)req.GetResponse();
             if(res.StatusCode==HttpStatusCode.OK) {
                 FileStream fs = new FileStream(dest_file, FileMode.Create, FileAccess.Write);
-                PUtil.CopyStream(res.GetResponseStream(), fs, 16384);
+                try {
+                    PUtil.CopyStream(res.GetResponseStream(), fs, 16384);
+                }
+                catch {
+                    fs.Close();
+                    File.Delete(dest_file);
+                    throw;
+                }
                 fs.Close();
                 res.Close();
             }
