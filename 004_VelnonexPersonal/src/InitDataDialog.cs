@@ -94,9 +94,9 @@ namespace Velnonex.Personal {
 
         private void OnOK(object sender, EventArgs args) {
             DialogResult = DialogResult.None;
+            string t = this.Text;
             try {
                 if(_defaultData.Checked) {
-                    string t = this.Text;
                     this.Text = t + "  ダウンロード中...";
                     string f = DownloadShortInitialDataToTempFile();
                     this.Text = t + "\u3000展開中(数分時間がかかります)...";
@@ -117,8 +117,9 @@ namespace Velnonex.Personal {
                     }
                 }
             }
-            catch(Exception) {
-                
+            catch(Exception ex) {
+                this.Text = t;
+                PUtil.ShowWarningMessageBox(this, "データの初期化に失敗しました\n" + ex.Message);
             }
         }
 

@@ -261,11 +261,11 @@ namespace Velnonex.Tests
             Assert.Equal(new[] { 2, 20240109, 25300 }, last);
         }
 
-        // File "データの初期化" with a zip of one's own: OK without a file name is warned of and the dialog stays open
+        // File "データの初期化" with a zip of one's own: OK without a file name, or with a file that is no zip, is warned of and the dialog stays open
         // (under Mono a button's DialogResult closes the modal dialog before the click handler can keep it); the zip then
         // fills the data folder
         [Fact]
-        public void TheDataSetUpFromALocalZipFillsTheDataFolderAfterAWarningThatKeepsTheDialogOpen()
+        public void TheDataSetUpFromALocalZipFillsTheDataFolderAfterWarningsThatKeepTheDialogOpen()
         {
             string dataHome = TempDir("personal") + Path.DirectorySeparatorChar;
             string zipFile = Path.Combine(TempDir("zip"), "SD.zip");
@@ -277,6 +277,8 @@ namespace Velnonex.Tests
                 using (Stream s = zip.CreateEntry("daily/7203").Open())
                     s.Write(day, 0, day.Length);
             }
+            string badZip = Path.Combine(Path.GetDirectoryName(zipFile), "bad.zip");
+            File.WriteAllText(badZip, "not a zip");
             List<string> warnings = new List<string>();
             System.Windows.Forms.DialogResult result = System.Windows.Forms.DialogResult.None;
             ProgramStart.Run("initdata", new[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard", "jp.co.dravavan.tactico.alert", "jp.co.dravavan.tactico.ordering" },
@@ -301,9 +303,8 @@ namespace Velnonex.Tests
                                 ((System.Windows.Forms.RadioButton)dialog.GetType().GetField("_externalData", Any).GetValue(dialog)).Checked = true;
                                 ok.PerformClick();
                             }
-                            else if (top == dialog && step == 1) {
-                                step = 2;
-                                ((System.Windows.Forms.TextBox)dialog.GetType().GetField("_fileNameBox", Any).GetValue(dialog)).Text = zipFile;
+                            else if (top == dialog && step < 3) {
+                                ((System.Windows.Forms.TextBox)dialog.GetType().GetField("_fileNameBox", Any).GetValue(dialog)).Text = step++ == 1 ? badZip : zipFile;
                                 ok.PerformClick();
                             }
                             else if (top == dialog && DateTime.Now > limit)
@@ -318,7 +319,7 @@ namespace Velnonex.Tests
                         }
                     }
                 });
-            Assert.Single(warnings);
+            Assert.Equal(2, warnings.Count);
             Assert.Equal(System.Windows.Forms.DialogResult.OK, result);
             Assert.Equal(day, File.ReadAllBytes(dataHome + "daily/7203"));
             Assert.StartsWith("date=20240110", File.ReadAllText(dataHome + "index.txt"));
