@@ -171,7 +171,13 @@ namespace Velnonex.Personal {
 		/// </summary>
 		unsafe public bool GetLatestDateOfLocalData(Stock stock, Values.Quote.QuoteUnit unit, out int result) {
 			result = 0;
-			string fn = GetFileName(stock);
+			string fn;
+			try {
+				fn = GetFileName(stock);
+			}
+			catch (FileNotFoundException) {
+				return false;
+			}
 			if (!File.Exists(fn)) {
 				return false;
 			}

@@ -214,6 +214,9 @@ namespace Velnonex.Tests
             Assert.True(records.IsCompleted);
             Assert.Equal(new[] { 20240104, 20240105, 20240109, 20240110 }, records.Rows.ConvertAll(r => r[0]));
             Assert.Equal(new[] { 20240110, 25300, 25455, 25200, 25400, 1200000, 0, 0 }, records.Rows[3]);
+            // a listed stock with no daily file yet has no latest date, which the back-tests' cache asks of every stock
+            int latest;
+            Assert.False(((IStaticQuoteDataLoader)New("OmegaChartStyleDailyDataProvider")).GetLatestDateOfLocalData(new BasicStockProfile("新規", "1301", StockProfileFlags.ONLINE, 100).CreatePrimary(StockExchange.T, StockExchangeSubType.Ichibu, StockFlags.None), Quote.QuoteUnit.Daily, out latest));
         }
 
         // with the screening database preference on, the update rewrites the database that a screening before it left open
