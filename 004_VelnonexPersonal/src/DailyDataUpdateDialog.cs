@@ -272,7 +272,14 @@ namespace Velnonex.Personal {
 					//意味はないがindex.txtを上書きしておく。Atomでindex.txtを更新したことになる。
 					string path = PersonalPlugin.Instance.VelnonexEnvironment.DataHomeDir + "index.txt";
 					FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
-					PUtil.CopyStream(response.GetResponseStream(), fs, 16384);
+					try {
+						PUtil.CopyStream(response.GetResponseStream(), fs, 16384);
+					}
+					catch {
+						fs.Close();
+						File.Delete(path);
+						throw;
+					}
 					fs.Close();
 					response.Close();
 				}
