@@ -250,6 +250,15 @@ namespace Velnonex.Screening
                 // OnComplete touches the UI, so it is marshalled to the dialog's thread.
                 this.Invoke(new VoidVoidDelegate(this.OnComplete));
             }
+            catch(ThreadAbortException)
+            {
+            }
+            catch(Exception ex)
+            {
+                Poderosa.RuntimeUtil.ReportException(ex);
+                if(!this.IsDisposed)
+                    this.BeginInvoke(new VoidVoidDelegate(delegate { _okButton.Enabled = true; }));
+            }
             finally
             {
                 _writer.Close();
