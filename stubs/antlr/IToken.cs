@@ -1,3 +1,4 @@
+// Stand-in for the ANTLR 2 runtime (namespace antlr), with only what the expression parser uses.
 namespace antlr
 {
 	/// <summary>
