@@ -907,7 +907,7 @@ namespace Velnonex.Values
                 }
                 sum += AdjustYonhonnePrice(c.Close, extra, c);
             }
-            double tmp = (double)sum / num;
+            double tmp = sum / num;
             double a = 2.0 / (num + 1);
             for (i = 0; i < n; i++)
             {
