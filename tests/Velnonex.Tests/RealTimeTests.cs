@@ -78,20 +78,27 @@ namespace Velnonex.Tests
             AssertCandle(doc.SourceQuote.CandleAt(2), T(9, 10, 0), 110, 111, 110, 111, 1500);
         }
 
+        // a stock opened at the provider, whose data source then announces one tick of today's history
+        static IIntraDayTradeHost OpenWithOneTickOfHistory(Stock stock)
+        {
+            IntraDayTrade trade = null;
+            string message = null;
+            VelnonexRoot.IntraDayTradeProvider.Open(stock, ref trade, ref message);
+            IIntraDayTradeHost host = VelnonexRoot.IntraDayTradeProvider;
+            InitialPriceInfo info = new InitialPriceInfo();
+            info.lastCloseValue = 99;
+            info.longSwap = info.shortSwap = InitialPriceInfo.INVALID_SWAP;
+            host.OnInitialPriceInfo(stock, IntraDayTradeInitMode.Ticks, 1, info);
+            return host;
+        }
+
         // the current price board shows the time of the last trade as the provider records it
         [Fact]
         public void TheCurrentPriceTimeOfALiveTickReadsAsHoursAndMinutes()
         {
             Stock stock = new RandomStock("テスト銘柄", "9998", 100, 2).Primary;
             IntraDayTradeProvider provider = VelnonexRoot.IntraDayTradeProvider;
-            IntraDayTrade trade = null;
-            string message = null;
-            provider.Open(stock, ref trade, ref message);
-            IIntraDayTradeHost host = provider;
-            InitialPriceInfo info = new InitialPriceInfo();
-            info.lastCloseValue = 99;
-            info.longSwap = info.shortSwap = InitialPriceInfo.INVALID_SWAP;
-            host.OnInitialPriceInfo(stock, IntraDayTradeInitMode.Ticks, 1, info);
+            IIntraDayTradeHost host = OpenWithOneTickOfHistory(stock);
             host.OnTickData(stock, 0, T(9, 0, 10), 100, 100, 0);
             host.OnTickData(stock, 1, T(9, 11, 10), 101, 200, 100.5);
             Assert.Equal("09:11", provider.Lookup(stock).CurrentPriceInfo.CurrentPriceTime.CurrentString);
@@ -103,14 +110,7 @@ namespace Velnonex.Tests
         {
             Stock stock = new RandomStock("テスト銘柄", "9997", 100, 3).Primary;
             IntraDayTradeProvider provider = VelnonexRoot.IntraDayTradeProvider;
-            IntraDayTrade trade = null;
-            string message = null;
-            provider.Open(stock, ref trade, ref message);
-            IIntraDayTradeHost host = provider;
-            InitialPriceInfo info = new InitialPriceInfo();
-            info.lastCloseValue = 99;
-            info.longSwap = info.shortSwap = InitialPriceInfo.INVALID_SWAP;
-            host.OnInitialPriceInfo(stock, IntraDayTradeInitMode.Ticks, 1, info);
+            IIntraDayTradeHost host = OpenWithOneTickOfHistory(stock);
             host.OnTickData(stock, 0, T(14, 59, 10), 100, 100, 0);
             Assert.True(System.Threading.Tasks.Task.Run(() => host.OnTickData(stock, 1, T(15, 0, 0), 101, 200, 0)).Wait(10000));
             Candle last = provider.Lookup(stock).Minutely.LastCandle;
