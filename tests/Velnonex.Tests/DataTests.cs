@@ -59,6 +59,23 @@ namespace Velnonex.Tests
             AssertCandle(monthly.CandleAt(1), 20240201, 980, 1130, 970, 1065, 2200);
         }
 
+        // a currency keeps its spread where a stock keeps its volume and its swaps where a stock keeps its credit
+        // balances: the week's candle takes the last day's spread and the sum of the days' swaps
+        [Fact]
+        public void ACurrencysWeeklyCandleTakesTheLastSpreadAndTheSummedSwaps()
+        {
+            BasicStockProfile profile = new BasicStockProfile("米ドル/円", "USDJPY", StockProfileFlags.Currency, 1);
+            Stock stock = profile.CreatePrimary(StockExchange.T, StockExchangeSubType.None, StockFlags.None);
+            ConcreteQuote daily = new ConcreteQuote(Quote.QuoteUnit.Daily, 1);
+            for (int i = 0; i < 5; i++)
+                daily.Add(Days[i][0], Days[i][1], Days[i][2], Days[i][3], Days[i][4], 3 + i, 10 * (i + 1), -20 * (i + 1));
+            DateBasedQuoteSet set = new DateBasedQuoteSet(stock);
+            set.SetCompleteDaily(daily);
+
+            Candle week = set.GetOrCreate(Quote.QuoteUnit.Weekly, SplitReflection.None).CandleAt(0);
+            Assert.Equal(new[] { 1000, 1110, 960, 1100, 7, 150, -300 }, new[] { week.Open, week.High, week.Low, week.Close, week.Volume, week.CreditLong, week.CreditShort });
+        }
+
         [Fact]
         public void ASplitHalvesEarlierPricesAndDoublesTheirVolumeOnlyWhenReflected()
         {

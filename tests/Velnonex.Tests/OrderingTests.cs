@@ -95,6 +95,8 @@ namespace Velnonex.Tests
             public List<string> GoodMessages;
             public List<string> SetupMessages;
             public List<string> PageMessages;
+            public List<string> FailedListMessages;
+            public bool OpenAfterAFailedList;
         }
 
         // the start as Program.Main makes it but with ordering and alerts left enabled; once the start has ended the
@@ -104,7 +106,7 @@ namespace Velnonex.Tests
         {
             Result r = new Result();
             ProgramStart.Run("ordering", new string[] { "zenmelio.tactico", "welvotro.cyritia", "jp.co.dravavan.tactico.figureBoard" },
-                delegate(IPoderosaWorld world, Form main) { Check(world, r); });
+                delegate(IPoderosaWorld world, Form main) { Check(world, main, r); });
 
             Assert.Equal(new bool[] { true, true, true, true }, r.Commands);
             Assert.Equal(3, r.OrderingToolBarButtons);
@@ -128,9 +130,13 @@ namespace Velnonex.Tests
             Assert.Equal(OrderLimitDate.Today, r.Good.LimitDate);
             Assert.Equal(OrderKouza.Tokutei, r.Good.Kouza);
             Assert.Equal(OrderStatus.Ordered, r.Good.OrderStatus);
+
+            // a broker's failed answer for the order list is warned of, and the program stays open
+            Assert.Equal(new string[] { "注文一覧を取得できません" }, r.FailedListMessages);
+            Assert.True(r.OpenAfterAFailedList);
         }
 
-        private static void Check(IPoderosaWorld world, Result r)
+        private static void Check(IPoderosaWorld world, Form main, Result r)
         {
             ICoreServices cs = (ICoreServices)world.GetAdapter(typeof(ICoreServices));
             r.Commands = new string[] { "openOrderForm", "openPositionListForm", "openOrderListForm", "openYoryokuForm" }
@@ -178,6 +184,11 @@ namespace Velnonex.Tests
                 form.SetSashineExternal(2505);
                 r.GoodMessages = ShownMessages(delegate { r.Good = form.CreateTradeOrderItemUI(); });
             }
+
+            r.FailedListMessages = ShownMessages(delegate {
+                VelnonexRoot.OrderDataProvider.StockOrder.SetResponse(DataResponseCode.Failed | DataResponseCode.AsyncResponse, null, "注文一覧を取得できません");
+            });
+            r.OpenAfterAFailedList = !main.IsDisposed && main.Visible;
         }
     }
 }

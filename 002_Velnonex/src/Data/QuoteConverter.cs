@@ -10,7 +10,7 @@ namespace Velnonex.Data {
 		/// <summary>
 		/// Daily candles must be ascending and non-empty. Each output candle takes its open from
 		/// the week's first day, the highest high, the lowest low, the last close and the summed
-		/// volume.
+		/// volume; a currency's candle takes the last day's spread and the summed swaps instead.
 		/// </summary>
 		public static ConcreteQuote DailyToWeekly(AbstractStockProfile prof, Quote daily) {
 			bool isfx = prof.IsCurrency;
@@ -54,6 +54,7 @@ namespace Velnonex.Data {
 						weekly.Close = src.Close;
 						weekly.Volume += src.Volume;
 						if(isfx) {
+							spreadfx.Let(src);
 							temp.Spread = spreadfx.Spread;
 							temp.LongSwap += spreadfx.LongSwap;
 							temp.ShortSwap += spreadfx.ShortSwap;
@@ -61,6 +62,11 @@ namespace Velnonex.Data {
 						
 						records++;
 						src = daily.CandleAtOrNull(records);
+					}
+					if(isfx) {
+						weekly.Volume = temp.Spread;
+						weekly.CreditLong = temp.LongSwap;
+						weekly.CreditShort = temp.ShortSwap;
 					}
 					dest.Add(weekly);
 				}

@@ -16,8 +16,8 @@ namespace Velnonex.Forms {
     }
 
     protected override void OnPaint(PaintEventArgs args) {
-      base.OnPaint(args);
       args.Graphics.TextRenderingHint = _clearType ? TextRenderingHint.ClearTypeGridFit : TextRenderingHint.SystemDefault;
+      base.OnPaint(args);
     }
   }
 }

@@ -47,11 +47,10 @@ namespace Velnonex.Ordering {
       // Only the result bits are compared.
       DataResponseCode result = dt & DataResponseCode.ResultMask;
 
-      // A failed response clears the value, warns the user and exits the application.
+      // A failed response clears the value and warns the user.
       if (result == DataResponseCode.Failed) {
         InternalSetValueAndStatus(null, VelnonexDocumentStatus.Empty);
         BUtil.ShowWarningMessageBox(message);
-        VelnonexRoot.ExitApplication();
         return;
       }
 
